@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace DranoBex.Runtime.MacroLibrary
+{
+    public static class TalosLetteList
+    {
+        /// <summary>
+        /// This list starts empty, and nothing in this class adds to it.
+        /// </summary>
+        private static readonly List<string> GreekLettes = new List<string>();
+    }
+}

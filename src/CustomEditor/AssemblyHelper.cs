@@ -6,6 +6,7 @@ using JetBrains.Annotations;
 
 namespace DranoBex.Runtime.CustomEditor
 {
+    using Type = System.Type;
     public static class AssemblyHelper
     {
 

@@ -5,6 +5,7 @@ using Mono.Cecil.Cil;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+	using Type = System.Type;
 	/// <summary>
 	/// Inspects compiled IL to see whether a method calls a method of the same name on its direct
 	/// base type.

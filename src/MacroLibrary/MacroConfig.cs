@@ -1,4 +1,4 @@
-using MacroFile;
+using static DranoBex.Runtime.MacroLibrary.MacroFile;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,7 @@ using UnityEngine.UIElements;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+	using Type = System.Type;
 
 	/// <summary>
 	/// Holds the URI settings and a runtime key-value store; both are static, so every caller

@@ -1,5 +1,5 @@
 #define UNITY_ASSERTIONS
-using MacroFile;
+using static DranoBex.Runtime.MacroLibrary.MacroFile;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +10,7 @@ using Object = UnityEngine.Object;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+	using Type = System.Type;
 	/// <summary>
 	/// 从这个调试器转发，用于更替unity的默认Debuger的输出方式，并且添加新的功能
 	/// </summary>

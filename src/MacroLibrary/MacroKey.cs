@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+    using Coroutine = UnityEngine.Coroutine;
     /// <summary>
     /// 按键操作映射库
     /// </summary>

@@ -11,6 +11,7 @@ using UnityEngine;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+    using Type = System.Type;
 
     #region 自定义消息
 

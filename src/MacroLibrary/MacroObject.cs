@@ -9,6 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace DranoBex.Runtime.MacroLibrary
 {
+    using Type = System.Type;
     public static class MacroObject
     {
         /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using DranoBex.Runtime.Version;
-using ralnevia_constant;
 
 namespace DranoBex.Runtime.MacroLibrary
 {

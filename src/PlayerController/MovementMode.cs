@@ -1,11 +1,8 @@
 using UnityEngine;
 using DranoBex.Runtime.CustomEditor;
-using DranoBex.Runtime.CustomEditor.TypeEditor;
 using DranoBex.Runtime.Debuger;
-using DranoBex.Runtime.Extend.Corel;
 using DranoBex.Runtime.MacroLibrary;
 using DranoBex.Runtime.Net;
-using DranoBex.Runtime.Settings;
 
 namespace DranoBex.Runtime.PlayerController
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using DranoBex.Runtime.CustomEditor;
 using DranoBex.Runtime.Debuger;
 using DranoBex.Runtime.MacroLibrary;
-using DranoBex.Runtime.Settings;
 
 namespace DranoBex.Runtime.PlayerController
 {

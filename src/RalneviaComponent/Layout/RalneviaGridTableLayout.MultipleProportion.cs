@@ -6,8 +6,6 @@ using DranoBex.Runtime.MacroLibrary;
 
 namespace DranoBex.Runtime.RalneviaComponent.Layout
 {
-    [Serializable]
-    [Obsolete("未完成",false)]
     public partial class RalneviaGridTableLayout:MonoBehaviour
     {
         /// <summary>

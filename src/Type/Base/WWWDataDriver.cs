@@ -9,6 +9,7 @@ using DranoBex.Runtime.CustomEditor;
 
 namespace DranoBex.Runtime.Type.Base
 {
+    using Coroutine = UnityEngine.Coroutine;
     /// <summary>
     /// Unity component that sends one HTTP request per cycle and reports the text, image or error
     /// through both a serialized UnityEvent and a plain delegate, so inspector and code listeners

@@ -6,6 +6,7 @@ using UnityEngine.Networking;
 
 namespace DranoBex.Runtime.Type.Base
 {
+    using Coroutine = UnityEngine.Coroutine;
     /// <summary>
     /// A queue of loads run one at a time; each finished step starts the next through CompleteAny.
     /// </summary>

@@ -8,6 +8,7 @@ using DranoBex.Runtime.CustomEditor;
 
 namespace DranoBex.Runtime.Type.DataSource
 {
+    using Coroutine = UnityEngine.Coroutine;
     /// <summary>
     /// 数据请求基类
     /// </summary>

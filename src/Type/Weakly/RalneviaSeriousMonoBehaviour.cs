@@ -5,7 +5,7 @@ namespace DranoBex.Runtime.Type.Weakly
     //  解决ILR类无法继承mono问题
 #if ILRuntime
 #else
-    internal class RalneviaSeriousMonoBehaviour : UnityEngine.MonoBehaviour
+    public class RalneviaSeriousMonoBehaviour : UnityEngine.MonoBehaviour
     {
         public void DebugLogAssertion(string message) => RalneviaLogger.CCAssertion(message, this);
         public void DebugLogException(System.Exception message) => RalneviaLogger.CCException(message, this);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
+using DranoBex.Runtime.Type;
 
 // 批量处理代理
 // 通过批量处理代理器，可以一次性处理多个事件，而不是每帧每个多次调用Update函数。

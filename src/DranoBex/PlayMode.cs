@@ -72,6 +72,7 @@ namespace DranoBex
 
         private static void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
         {
+            CallAllAwake();
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Component = UnityEngine.Component;
 using Random = System.Random;
 
 namespace DranoBex.Runtime.MacroLibrary
@@ -39,7 +40,7 @@ namespace DranoBex.Runtime.MacroLibrary
         { 
             return type.AssemblyQualifiedName; 
         }
-        public static IEnumerable<(FieldInfo,T)> GetTargetRuntimeFieldsAttribute<T>(this object target)where T:Attribute
+        public static IEnumerable<(FieldInfo field, T attribute)> GetTargetRuntimeFieldsAttribute<T>(this object target)where T:Attribute
         {
             if (target == null) throw new ArgumentNullException(nameof(target));
             // GetRuntimeFields includes inherited and non-public fields; the sequence is lazy, so

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using DranoBex.Runtime.MacroLibrary;
 using DranoBex.Runtime.Type;
-using DranoBex.Runtime.Type.Peculiarity;
 using static UnityEngine.Debug;
 
 namespace DranoBex.Runtime.Security

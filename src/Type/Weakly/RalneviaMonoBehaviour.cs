@@ -35,7 +35,7 @@ namespace DranoBex.Runtime.Type.Weakly
             if (!forceRefresh && !m_snapshootDirty) return lastMemberSnapshoot;
             // The previous pooled snapshot is released before a new one replaces it.
             if (m_lastSnapshootDisposed != null) m_lastSnapshootDisposed.Dispose();
-            m_lastSnapshootDisposed = this.GetPropertiesAnonymousSnapshoot().Endeavor(this.GetFieldsAnonymousSnapshoot()).ToPooledCollect(out lastMemberSnapshoot);
+            m_lastSnapshootDisposed = MacroReflection.GetPropertiesAnonymousSnapshoot(this).Endeavor(MacroReflection.GetFieldsAnonymousSnapshoot(this)).ToPooledCollect(out lastMemberSnapshoot);
             this.m_snapshootDirty = false;
             return lastMemberSnapshoot;
         }

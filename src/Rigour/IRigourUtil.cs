@@ -1,0 +1,7 @@
+namespace DranoBex.Runtime.Rigour
+{
+    public interface IRigourUtil
+    {
+        RigourMemSet Build(object target);
+    }
+}

@@ -1,0 +1,126 @@
+// Stand-in for the Unity engine (no Unity here): coroutines and the yield instructions they wait on.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float m_Seconds;
+        public WaitForSeconds(float seconds) => m_Seconds = seconds;
+    }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        float m_WaitUntil = -1;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) => waitTime = time;
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_WaitUntil < 0) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
+                if (Time.realtimeSinceStartup < m_WaitUntil) return true;
+                m_WaitUntil = -1;
+                return false;
+            }
+        }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
+        public override bool keepWaiting => !m_Predicate();
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_Predicate;
+        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
+        public override bool keepWaiting => m_Predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        bool m_IsDone;
+        public virtual bool isDone => m_IsDone;
+        public virtual float progress => isDone ? 1f : 0f;
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        Action<AsyncOperation> m_Completed;
+        public event Action<AsyncOperation> completed
+        {
+            add { if (isDone) value(this); else m_Completed += value; }
+            remove => m_Completed -= value;
+        }
+        protected internal void InvokeCompleted() { m_IsDone = true; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour m_Owner;
+        internal readonly IEnumerator m_Root;
+        readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        static readonly object s_NextFrame = new object();
+        object m_Wait;
+        int m_ResumeFrame;
+        float m_ResumeTime;
+        internal bool m_Done;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Root = routine; m_Stack.Push(routine); }
+        internal void Stop() { m_Done = true; m_Stack.Clear(); }
+
+        bool Waiting()
+        {
+            switch (m_Wait)
+            {
+                case null: return false;
+                case Coroutine c: return !c.m_Done;
+                case AsyncOperation op: return !op.isDone;
+                case WaitForSeconds _: return Time.time < m_ResumeTime;
+                default: return Time.frameCount < m_ResumeFrame;
+            }
+        }
+
+        /// <summary>Runs the routine up to its next wait; returns true when it has ended.</summary>
+        internal bool Step()
+        {
+            while (!m_Done)
+            {
+                if (Waiting()) return false;
+                m_Wait = null;
+                var top = m_Stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e, m_Owner); Stop(); break; }
+                if (!more)
+                {
+                    m_Stack.Pop();
+                    if (m_Stack.Count == 0) m_Done = true;
+                    continue;
+                }
+                switch (top.Current)
+                {
+                    case IEnumerator nested: m_Stack.Push(nested); continue;
+                    case WaitForSeconds w: m_ResumeTime = Time.time + w.m_Seconds; m_Wait = w; break;
+                    case Coroutine c: m_Wait = c; break;
+                    case AsyncOperation op: m_Wait = op; break;
+                    default: m_ResumeFrame = Time.frameCount + 1; m_Wait = s_NextFrame; break;
+                }
+            }
+            m_Owner.m_Coroutines.Remove(this);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,108 @@
+// Stand-in for the Unity engine (no Unity here): Object (identity, destroyed-is-null, Instantiate, Destroy, Find).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public class Object
+    {
+        static int s_NextId;
+        internal static readonly List<Object> s_Live = new List<Object>();
+        internal static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        readonly int m_InstanceID;
+        string m_Name = "";
+        internal bool m_Destroyed;
+
+        public Object() { m_InstanceID = --s_NextId; lock (s_Live) s_Live.Add(this); }
+
+        public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
+        public HideFlags hideFlags { get; set; }
+        public int GetInstanceID() => m_InstanceID;
+        public override int GetHashCode() => m_InstanceID;
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive(this);
+        public override string ToString() => $"{name} ({GetType().FullName})";
+        internal static IEnumerable<Object> AllLive { get { lock (s_Live) return s_Live.ToArray(); } }
+
+        static bool IsAlive(Object o) => !(o is null) && !o.m_Destroyed;
+        public static implicit operator bool(Object exists) => IsAlive(exists);
+        public static bool operator ==(Object x, Object y)
+        {
+            bool ax = IsAlive(x), ay = IsAlive(y);
+            if (!ax || !ay) return ax == ay;
+            return ReferenceEquals(x, y);
+        }
+        public static bool operator !=(Object x, Object y) => !(x == y);
+
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t)
+        {
+            if (!IsAlive(obj)) return;
+            s_PendingDestroy.Add((obj, Time.time + t));
+        }
+        public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) obj.DestroyNow(); }
+        internal virtual void DestroyNow() { m_Destroyed = true; lock (s_Live) s_Live.Remove(this); }
+        internal static void FlushDestroyed()
+        {
+            var due = s_PendingDestroy.Where(p => p.time <= Time.time).ToList();
+            foreach (var p in due) { s_PendingDestroy.Remove(p); if (IsAlive(p.obj)) p.obj.DestroyNow(); }
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go) go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyOnLoadScene);
+        }
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfType(System.Type type, bool includeInactive = false) => AllLive.Where(o => type.IsInstanceOfType(o) && IsInScene(o, includeInactive)).ToArray();
+        static bool IsInScene(Object o, bool includeInactive)
+        {
+            var go = o as GameObject ?? (o as Component)?.gameObject;
+            if (go is null) return o is ScriptableObject;
+            return go.scene.isLoaded && (includeInactive || go.activeInHierarchy);
+        }
+
+        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
+        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        {
+            var clone = Instantiate(original);
+            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
+            t?.SetParent(parent, instantiateInWorldSpace);
+            return clone;
+        }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent = null)
+        {
+            var clone = Instantiate(original, parent);
+            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
+            if (t != null) { t.position = position; t.rotation = rotation; }
+            return clone;
+        }
+        public static Object Instantiate(Object original)
+        {
+            if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original is Component c) { var goClone = GameObject.Clone(c.gameObject, out var map); return map[c]; }
+            if (original is GameObject go) return GameObject.Clone(go, out _);
+            var copy = (Object)original.MemberwiseCloneObject();
+            copy.name = original.name + "(Clone)";
+            return copy;
+        }
+        internal object MemberwiseCloneObject()
+        {
+            var copy = (Object)MemberwiseClone();
+            typeof(Object).GetField(nameof(m_InstanceID), BindingFlags.NonPublic | BindingFlags.Instance).SetValue(copy, --s_NextId);
+            lock (s_Live) s_Live.Add(copy);
+            return copy;
+        }
+    }
+}

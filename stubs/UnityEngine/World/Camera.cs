@@ -1,0 +1,72 @@
+// Stand-in for the Unity engine (no Unity here): Camera (rays and screen points from its transform and perspective maths), RenderTexture, Screen.
+namespace UnityEngine
+{
+    public class RenderTexture : Texture { }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+    }
+
+    // Looks along its transform's +Z; screen pixels run from (0,0) at the bottom left to (pixelWidth, pixelHeight).
+    public class Camera : Behaviour
+    {
+        float m_Aspect = -1;
+
+        public float fieldOfView { get; set; } = 60f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public RenderTexture targetTexture { get; set; }
+        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        public float aspect { get => m_Aspect > 0 ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
+
+        // The first enabled camera tagged "MainCamera", else the first enabled camera.
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (var c in Object.FindObjectsOfType<Camera>())
+                {
+                    if (!c.isActiveAndEnabled) continue;
+                    if (c.CompareTag("MainCamera")) return c;
+                    if (first == null) first = c;
+                }
+                return first;
+            }
+        }
+
+        // Half the view's height and width at one unit in front (perspective) or in all (orthographic).
+        Vector2 HalfExtent()
+        {
+            float h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+            return new Vector2(h * aspect, h);
+        }
+
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            var t = transform;
+            var e = HalfExtent();
+            float nx = pos.x / pixelWidth * 2f - 1f, ny = pos.y / pixelHeight * 2f - 1f;
+            if (orthographic)
+                return new Ray(t.position + t.rotation * new Vector3(nx * e.x, ny * e.y, nearClipPlane), t.forward);
+            var local = new Vector3(nx * e.x, ny * e.y, 1f);
+            return new Ray(t.position + t.rotation * (local * nearClipPlane), t.rotation * local);
+        }
+
+        // x and y in pixels, z the distance in front of the camera along its forward axis.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var t = transform;
+            var local = Quaternion.Inverse(t.rotation) * (position - t.position);
+            var e = HalfExtent();
+            float d = orthographic ? 1f : local.z;
+            float nx = local.x / (d * e.x), ny = local.y / (d * e.y);
+            return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, local.z);
+        }
+    }
+}

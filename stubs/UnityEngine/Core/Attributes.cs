@@ -5,13 +5,13 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    public abstract class PropertyAttribute : Attribute { public int order { get; set; } }
-    public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) => this.header = header; }
-    public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) => this.tooltip = tooltip; }
-    public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() : this(8) { } public SpaceAttribute(float height) => this.height = height; }
-    public class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+    public abstract partial class PropertyAttribute : Attribute { public int order { get; set; } }
+    public partial class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) => this.header = header; }
+    public partial class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) => this.tooltip = tooltip; }
+    public partial class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() : this(8) { } public SpaceAttribute(float height) => this.height = height; }
+    public partial class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
+    public sealed partial class RequireComponent : Attribute
     {
         public System.Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(System.Type requiredComponent) => m_Type0 = requiredComponent;
@@ -20,7 +20,7 @@ namespace UnityEngine
     }
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
     [AttributeUsage(AttributeTargets.Method)]
-    public sealed class RuntimeInitializeOnLoadMethod : Attribute
+    public sealed partial class RuntimeInitializeOnLoadMethod : Attribute
     {
         public RuntimeInitializeLoadType loadType { get; }
         public RuntimeInitializeOnLoadMethod() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
@@ -37,21 +37,21 @@ namespace UnityEngine
 namespace UnityEngine.Internal
 {
     [AttributeUsage(AttributeTargets.Parameter)]
-    public sealed class DefaultValueAttribute : Attribute { public object Value { get; } public DefaultValueAttribute(string value) => Value = value; }
+    public sealed partial class DefaultValueAttribute : Attribute { public object Value { get; } public DefaultValueAttribute(string value) => Value = value; }
 }
 
 namespace UnityEngine.Serialization
 {
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class FormerlySerializedAsAttribute : Attribute { public string oldName { get; } public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName; }
+    public sealed partial class FormerlySerializedAsAttribute : Attribute { public string oldName { get; } public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName; }
 }
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
+    public static partial class Assert
     {
         public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Assertion failed", message); }
         public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message);
     }
-    public class AssertionException : System.Exception { public AssertionException(string message, string userMessage) : base(userMessage ?? message) { } }
+    public partial class AssertionException : System.Exception { public AssertionException(string message, string userMessage) : base(userMessage ?? message) { } }
 }

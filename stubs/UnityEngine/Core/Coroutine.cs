@@ -5,24 +5,24 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction { }
+    public partial class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed partial class WaitForSeconds : YieldInstruction
     {
         internal readonly float m_Seconds;
         public WaitForSeconds(float seconds) => m_Seconds = seconds;
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
+    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float m_WaitUntil = -1;
         public float waitTime { get; set; }
@@ -38,20 +38,20 @@ namespace UnityEngine
             }
         }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed partial class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
         public override bool keepWaiting => !m_Predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
+    public sealed partial class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
         public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
         public override bool keepWaiting => m_Predicate();
     }
 
-    public class AsyncOperation : YieldInstruction
+    public partial class AsyncOperation : YieldInstruction
     {
         bool m_IsDone;
         public virtual bool isDone => m_IsDone;
@@ -67,7 +67,7 @@ namespace UnityEngine
         protected internal void InvokeCompleted() { m_IsDone = true; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Root;

@@ -12,7 +12,7 @@ namespace UnityEngine
         void LogException(Exception exception, Object context);
     }
 
-    public class Logger
+    public partial class Logger
     {
         public ILogHandler logHandler { get; set; }
         public bool logEnabled { get; set; } = true;
@@ -26,7 +26,7 @@ namespace UnityEngine
     }
 
     /// <summary>The engine's own handler: writes each message to the console.</summary>
-    internal sealed class DebugLogHandler : ILogHandler
+    internal sealed partial class DebugLogHandler : ILogHandler
     {
         public void LogFormat(LogType logType, Object context, string format, params object[] args) => LogFormat(logType, LogOption.None, context, format, args);
         public void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args)
@@ -37,7 +37,7 @@ namespace UnityEngine
         public void LogException(Exception exception, Object context) => Console.WriteLine($"[Exception] {exception.GetType().Name}: {exception.Message}");
     }
 
-    public static class Debug
+    public static partial class Debug
     {
         public static Logger unityLogger { get; } = new Logger(new DebugLogHandler());
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);

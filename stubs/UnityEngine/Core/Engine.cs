@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public static class Time
+    public static partial class Time
     {
         internal static bool s_InFixed;
         static float s_DeltaTime, s_FixedDeltaTime = 0.02f;
@@ -42,7 +42,7 @@ namespace UnityEngine
         LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
     }
 
-    public static class Application
+    public static partial class Application
     {
         static string Dir(params string[] parts) { var d = Path.Combine(new[] { AppContext.BaseDirectory }.Concat(parts).ToArray()); Directory.CreateDirectory(d); return d; }
         public static bool isEditor => false;
@@ -63,7 +63,7 @@ namespace UnityEngine
     /// [RuntimeInitializeOnLoadMethod] hooks of the loaded assemblies in Unity's order around the first
     /// scene load; Frame runs one frame of the player loop.
     /// </summary>
-    public static class EngineHost
+    public static partial class EngineHost
     {
         static float s_FixedAccumulator;
 

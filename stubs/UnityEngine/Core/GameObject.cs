@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public sealed class GameObject : Object
+    public sealed partial class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal SceneData m_Scene;
@@ -187,7 +187,7 @@ namespace UnityEngine
         }
     }
 
-    public class Component : Object
+    public partial class Component : Object
     {
         internal GameObject m_GameObject;
         public GameObject gameObject => m_GameObject;
@@ -220,7 +220,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         bool m_Enabled = true;
         internal bool m_Awoken, m_IsEnabledCalled;
@@ -250,7 +250,7 @@ namespace UnityEngine
         }
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
@@ -301,7 +301,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
+    public partial class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(System.Type type)
@@ -320,7 +320,7 @@ namespace UnityEngine
     }
 
     /// <summary>Calls the engine's messages (Awake, Update, ...) by name, as the engine finds them on a script.</summary>
-    internal static class Messages
+    internal static partial class Messages
     {
         static readonly Dictionary<(System.Type, string), MethodInfo> s_Cache = new Dictionary<(System.Type, string), MethodInfo>();
         internal static MethodInfo Find(System.Type type, string name)

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     [Serializable]
-    public class Object
+    public partial class Object
     {
         static int s_NextId;
         internal static readonly List<Object> s_Live = new List<Object>();

@@ -7,7 +7,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    internal sealed class SceneData
+    internal sealed partial class SceneData
     {
         static int s_NextHandle;
         internal readonly List<GameObject> roots = new List<GameObject>();
@@ -18,7 +18,7 @@ namespace UnityEngine.SceneManagement
         internal SceneData(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
     }
 
-    public struct Scene
+    public partial struct Scene
     {
         internal readonly SceneData m_Data;
         internal Scene(SceneData data) => m_Data = data;
@@ -37,7 +37,7 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => handle;
     }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
         static SceneData s_Active;

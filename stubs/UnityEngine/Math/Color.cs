@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct Color
+    public partial struct Color
     {
         [DataMember] public float r;
         [DataMember] public float g;

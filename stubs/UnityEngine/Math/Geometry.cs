@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct Rect
+    public partial struct Rect
     {
         [DataMember] public float x;
         [DataMember] public float y;
@@ -27,7 +27,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Bounds
+    public partial struct Bounds
     {
         [DataMember(Name = "center")] Vector3 c;
         [DataMember(Name = "extents")] Vector3 e;
@@ -58,7 +58,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Ray
+    public partial struct Ray
     {
         [DataMember(Name = "origin")] Vector3 o;
         [DataMember(Name = "direction")] Vector3 d;

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct LayerMask
+    public partial struct LayerMask
     {
         [DataMember(Name = "value")] int mask;
         public static implicit operator int(LayerMask m) => m.mask;

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct Matrix4x4
+    public partial struct Matrix4x4
     {
         [DataMember] public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct Quaternion
+    public partial struct Quaternion
     {
         [DataMember] public float x;
         [DataMember] public float y;

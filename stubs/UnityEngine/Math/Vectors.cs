@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace UnityEngine
 {
     [Serializable, DataContract]
-    public struct Vector2
+    public partial struct Vector2
     {
         [DataMember] public float x;
         [DataMember] public float y;
@@ -36,7 +36,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Vector3
+    public partial struct Vector3
     {
         [DataMember] public float x;
         [DataMember] public float y;
@@ -84,7 +84,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Vector4
+    public partial struct Vector4
     {
         [DataMember] public float x;
         [DataMember] public float y;
@@ -103,7 +103,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Vector2Int
+    public partial struct Vector2Int
     {
         [DataMember] public int x;
         [DataMember] public int y;
@@ -115,7 +115,7 @@ namespace UnityEngine
     }
 
     [Serializable, DataContract]
-    public struct Vector3Int
+    public partial struct Vector3Int
     {
         [DataMember] public int x;
         [DataMember] public int y;

@@ -11,18 +11,18 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UploadHandler
+    public partial class UploadHandler
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
     }
 
-    public class UploadHandlerRaw : UploadHandler
+    public partial class UploadHandlerRaw : UploadHandler
     {
         public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
-    public class DownloadHandler
+    public partial class DownloadHandler
     {
         public byte[] data { get; private set; }
         public string text
@@ -37,9 +37,9 @@ namespace UnityEngine.Networking
         internal void Receive(byte[] bytes) => data = bytes;
     }
 
-    public class DownloadHandlerBuffer : DownloadHandler { }
+    public partial class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
+    public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
         readonly Task task;
         int fired;
@@ -58,7 +58,7 @@ namespace UnityEngine.Networking
         public override float progress => task.IsCompleted ? 1f : 0f;
     }
 
-    public class UnityWebRequest : IDisposable
+    public partial class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 

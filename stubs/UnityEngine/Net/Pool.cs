@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Pool
 {
-    public class ObjectPool<T> : IDisposable where T : class
+    public partial class ObjectPool<T> : IDisposable where T : class
     {
         readonly Stack<T> free;
         readonly Func<T> create;

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public static class Resources
+    public static partial class Resources
     {
         static readonly List<(string path, Object asset)> assets = new List<(string, Object)>();
 

@@ -13,13 +13,13 @@ namespace UnityEngine
 {
     public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
 
-    public class Texture : Object
+    public partial class Texture : Object
     {
         public int width { get; protected set; }
         public int height { get; protected set; }
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         byte[] pixels;
         internal byte[] kept;
@@ -47,7 +47,7 @@ namespace UnityEngine
         public void Apply() { }
     }
 
-    public static class ImageConversion
+    public static partial class ImageConversion
     {
         static readonly byte[] PngSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
 

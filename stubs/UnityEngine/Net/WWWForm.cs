@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class WWWForm
+    public partial class WWWForm
     {
         readonly List<(string name, byte[] value, string fileName, string type)> parts = new List<(string, byte[], string, string)>();
         readonly string boundary = Guid.NewGuid().ToString("N");

@@ -1,16 +1,16 @@
 // Stand-in for the Unity engine (no Unity here): Camera (rays and screen points from its transform and perspective maths), RenderTexture, Screen.
 namespace UnityEngine
 {
-    public class RenderTexture : Texture { }
+    public partial class RenderTexture : Texture { }
 
-    public static class Screen
+    public static partial class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
     }
 
     // Looks along its transform's +Z; screen pixels run from (0,0) at the bottom left to (pixelWidth, pixelHeight).
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         float m_Aspect = -1;
 

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (no Unity here): Collider, BoxCollider, SphereCollider, CapsuleCollider and CharacterController, with world bounds as axis-aligned boxes.
 namespace UnityEngine
 {
-    public class Collider : Component
+    public partial class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
@@ -32,7 +32,7 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
+    public partial class BoxCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
@@ -52,7 +52,7 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
+    public partial class SphereCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
@@ -65,7 +65,7 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
+    public partial class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
@@ -77,7 +77,7 @@ namespace UnityEngine
 
     // Move: free sideways and upward motion; the downward part is stopped by the first collider below
     // (a ray from the bottom of the capsule), which snaps the controller onto it and sets isGrounded.
-    public class CharacterController : Collider
+    public partial class CharacterController : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;

@@ -7,7 +7,7 @@ namespace UnityEngine
 
     // Held state is set through the static setters and stays until changed. Down and Up compare it with
     // the state at the end of the previous frame; EngineHost.Frame calls NextFrame at the end of each frame.
-    public static class Input
+    public static partial class Input
     {
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>(), s_PrevKeys = new HashSet<KeyCode>();
@@ -52,7 +52,7 @@ namespace UnityEngine
 
     public enum CursorLockMode { None = 0, Locked = 1 }
 
-    public static class Cursor
+    public static partial class Cursor
     {
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
@@ -61,7 +61,7 @@ namespace UnityEngine
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5 }
 
     // The GUI event being handled; null outside event handling unless a test sets one.
-    public class Event
+    public partial class Event
     {
         public static Event current { get; set; }
         public EventType type { get; set; }
@@ -69,7 +69,7 @@ namespace UnityEngine
         public KeyCode keyCode { get; set; }
     }
 
-    public class GUIContent
+    public partial class GUIContent
     {
         public string text;
         public GUIContent(string text) { this.text = text; }

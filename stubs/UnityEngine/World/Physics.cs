@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
 
-    public struct RaycastHit
+    public partial struct RaycastHit
     {
         internal Collider m_Collider;
         public Vector3 point { get; set; }
@@ -15,11 +15,11 @@ namespace UnityEngine
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 
-    public class Collision { }
+    public partial class Collision { }
 
-    public class Rigidbody : Component { }
+    public partial class Rigidbody : Component { }
 
-    public static class Physics
+    public static partial class Physics
     {
         const bool QueriesHitTriggers = true;
 

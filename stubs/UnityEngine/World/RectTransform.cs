@@ -4,7 +4,7 @@ namespace UnityEngine
     // localPosition holds the pivot's place in the parent; anchoredPosition is read from it relative to the
     // anchor reference point. A parent that is not a RectTransform counts as a zero-size rect at its origin.
     // Changing anchors or pivot keeps anchoredPosition; resizing a parent does not move its children.
-    public class RectTransform : Transform
+    public partial class RectTransform : Transform
     {
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
 
@@ -64,7 +64,7 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-    public class Canvas : Behaviour
+    public partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
@@ -72,7 +72,7 @@ namespace UnityEngine
     }
 
     // A null camera means an overlay canvas, whose world units are screen pixels.
-    public static class RectTransformUtility
+    public static partial class RectTransformUtility
     {
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {

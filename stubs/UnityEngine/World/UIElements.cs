@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (no Unity here): the UnityEngine.UIElements namespace, which a project file imports without using any of its types.
 namespace UnityEngine.UIElements
 {
-    public static class UIElementsNamespace { }
+    public static partial class UIElementsNamespace { }
 }

@@ -115,7 +115,7 @@ namespace DranoBex.Runtime.AI.Chat
         {
             TResponse responseBody = default;
             using (Stream contentStream = await response.Content.ReadAsStreamAsync())
-            using (StreamReader reader = new StreamReader(contentStream, Encoding.UTF8, true, 1024 * 1024 * 1024, true))
+            using (StreamReader reader = new StreamReader(contentStream, Encoding.UTF8, true, 4096, true))
             {
                 string line = string.Empty;
                 bool anyLog = false;

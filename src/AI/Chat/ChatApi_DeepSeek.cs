@@ -472,7 +472,7 @@ namespace DranoBex.Runtime.AI.Chat
             DateTime timestamp = DateTime.Now;
             ResponseStreamingBody responseBody = null;
             using (var contentStream = await response.Content.ReadAsStreamAsync())
-            using (var reader = new System.IO.StreamReader(contentStream, Encoding.UTF8, true, 1024 * 1024 * 1024, true))
+            using (var reader = new System.IO.StreamReader(contentStream, Encoding.UTF8, true, 4096, true))
             {
                 string line = string.Empty;
                 while (!reader.EndOfStream)
@@ -557,6 +557,7 @@ namespace DranoBex.Runtime.AI.Chat
                         break;
                     default: break;
                 }
+                return true;
             }
             return false;
         }

@@ -63,7 +63,7 @@ namespace DranoBex.Runtime.AI.Chat
             public void SwitchToHistoryChat(ChatMessage message)
             {
                 int index = chatMessages.IndexOf(message);
-                if (index <= 0)
+                if (index < 0)
                     throw new Exception("对话历史不存在");
                 lastTimeMessageId = index;
             }

@@ -293,11 +293,11 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         {
             get
             {
-                // Walks the whole tree on every call and includes Root, so an empty tree reports
-                // 1, while enumeration never yields Root.
+                // Walks the whole tree on every call; Root is not counted, as enumeration never
+                // yields it.
                 int count = 0;
                 CountNodesRecursive(Root, ref count);
-                return count;
+                return count - 1;
             }
         }
 
@@ -355,8 +355,6 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         {
             if (array == null) throw new System.ArgumentNullException(nameof(array));
             if (arrayIndex < 0 || arrayIndex >= array.Length) throw new System.ArgumentOutOfRangeException(nameof(arrayIndex));
-            // Count includes Root, so this needs one more slot than the enumeration actually
-            // writes.
             if (array.Length - arrayIndex < Count) throw new System.ArgumentException("目标数组容量不足");
 
             int index = arrayIndex;
@@ -500,7 +498,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             var sb = new System.Text.StringBuilder();
             var parts = new List<CataloguesTreeNode>();
             // 循环累加
-            for (var node = this; node != null && (includeSelf || node != this); node = node.parent)
+            for (var node = includeSelf ? this : parent; node != null; node = node.parent)
             {
                 parts.Add(node);
             }
@@ -535,9 +533,9 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
 
             child.parent = this;
             children.Insert(index, child);
-            // 重新设置插入部分后续节点的优先级
-            // 从插入位置之后的节点开始调整
-            for (int i = index + 1; i < children.Count; i++)
+            // 重新设置各子节点的优先级
+            // 从第一个节点开始调整，插入位置之前的节点也按位置设定优先级
+            for (int i = 0; i < children.Count; i++)
             {
                 // 只有当前优先级大于插入位置时才需要调整
                 // （要确保后续节点的优先级不小于插入位置）

@@ -132,12 +132,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             // 首先查找当前直接包含对象
             if (allObjects.Count > 0)
             {
-                nearest = allObjects[0];
-                // When any objects exist, this line replaces the maxDistance limit with the first
-                // object's distance, so maxDistance has no effect then.
-                minDistanceSquared = (target - GetObjectCenter(allObjects[0])).sqrMagnitude;
-
-                for (int i = 1; i < allObjects.Count; i++)
+                for (int i = 0; i < allObjects.Count; i++)
                 {
                     // Every stored object is checked here, so the result is already the overall
                     // nearest before the tree walk; the walk can only find an equal or nearer one.
@@ -147,9 +142,9 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                     {
                         nearest = allObjects[i];
                         minDistanceSquared = distSq;
+                        found = true;
                     }
                 }
-                found = true;
             }
             
             // 然后查找树中的对象

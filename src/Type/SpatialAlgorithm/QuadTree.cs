@@ -80,7 +80,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                 Rect itemRect = getRectFunc(item);
                 // Returns false for items outside this node's bounds, so the caller learns whether
                 // any node accepted the item.
-                if (!IsOverlapping(boundary, itemRect)) return false;
+                if (!IsOverlapping(boundary, itemRect) && !boundary.Contains(itemRect.position)) return false;
 
                 // A null objects set marks a node that has already split; at maxDepth a leaf keeps
                 // accepting items past the per-node limit.
@@ -268,8 +268,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
     public static class QuadTreeExtensions
     {
         /// <summary>
-        /// Points become zero-size rects, so they are stored in a leaf only if they lie strictly
-        /// inside its boundary.
+        /// Points become zero-size rects, stored in the leaf whose boundary contains them (lower
+        /// edges included, so a point on a split line goes to the upper or right side).
         /// </summary>
         public static Rect ToQuadTreeRect(this Vector2 vector) => new(vector, Vector2.zero);
         public static Rect ToQuadTreeRect(this Vector3 vector) => new(vector.x, vector.y, 0, 0);

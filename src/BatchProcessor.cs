@@ -62,8 +62,8 @@ namespace DranoBex.Runtime
             while (--ProcessorCount >= 0 && 0 <= --lastProcessorIndex)
             {
                 var attribution = ProcessorList[lastProcessorIndex];
-                // An entry with no owner is queued for removal but still runs this frame.
-                if (attribution.TargetScript is null) needRemove.Add(attribution);
+                // An entry whose owner is null or destroyed is queued for removal but still runs this frame.
+                if (attribution.TargetScript == null) needRemove.Add(attribution);
                 attribution.EventAction();
             }
             // 如果到达边界，则清空待处理序列，并将死亡事件源移除

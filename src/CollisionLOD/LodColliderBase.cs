@@ -60,12 +60,12 @@ namespace DranoBex.Runtime.CollisionLOD
         }
         public int CompareTo(object obj)
         {
-            // A non-collider argument calls CompareTo again with the same object and recurses
-            // until the stack overflows.
+            // Any other argument goes to int.CompareTo: null sorts first, an int is compared with
+            // the level, anything else throws.
             if (obj is LodColliderBase other)
                 return SeqLevels.CompareTo(other.SeqLevels);
             else
-                return CompareTo(obj);
+                return SeqLevels.CompareTo(obj);
         }
     }
 

@@ -16,12 +16,11 @@ namespace DranoBex.Runtime.CollisionLOD
         }
         static bool CheckCollision(LodSphereCollider sphere, LodBoxCollider box)
         {
-            // The offset from the box centre is clamped to the box's world min/max, not to half
-            // extents, before being shifted back by the centre; the point is correct only when the
-            // box centre is at the origin.
+            // The offset from the box centre is clamped to the half extents and shifted back by
+            // the centre, giving the box's point nearest the sphere centre.
             return (
                 (sphere.BoundSize.center - box.BoundSize.center)
-                .Clamp(box.BoundSize.min, box.BoundSize.max)
+                .Clamp(-box.BoundSize.extents, box.BoundSize.extents)
                 .Add(box.BoundSize.center))
                 .Distance(sphere.BoundSize.center) <= sphere.radius;
         }

@@ -24,13 +24,12 @@ namespace DranoBex.Runtime.CustomEditor
 
         /// <summary>
         /// Every construction registers this instance under its tag, and reflection builds
-        /// attribute instances each time they are read, so a repeated tag makes Dictionary.Add
-        /// throw ArgumentException.
+        /// attribute instances each time they are read, so the latest read holds the tag.
         /// </summary>
         public CanFindPropertyAttribute(string propertyTag)
         {
             PropertyTag = propertyTag;
-            GlobalAttributeTagPair.Add(propertyTag, this);
+            GlobalAttributeTagPair[propertyTag] = this;
         }
 
         /// <summary>

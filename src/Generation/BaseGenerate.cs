@@ -106,7 +106,9 @@ namespace DranoBex.Runtime.Generation
             var parentTarget = CreatOrGetGameNode(name, transform);
             DieSonless(parentTarget);
             int i = 0;
-            foreach (var item in transform.GetComponentsInRecursionChildren<COMPONENT>(MaxStackDepth))
+            // Components under the holder (earlier or new clones) are skipped, so the clones added
+            // during the walk are not extracted again.
+            foreach (var item in transform.GetComponentsInRecursionChildren<COMPONENT>(MaxStackDepth).Where(a => !a.transform.IsChildOf(parentTarget.transform)))
             {
                 // The numbered node and the clone are separate children of the holder; the clone
                 // is not placed inside the numbered node.

@@ -48,13 +48,18 @@ namespace DranoBex.Runtime.MachineID
         }
 
 
+        /// <summary>
+        /// The address the socket look-up connects to; runs and tests point it at 127.0.0.1.
+        /// </summary>
+        public static string SocketProbeAddress = "8.8.8.8";
+
         public static IPAddress GetLocalHostIpWithSocket()
         {
             IPAddress localIP = null;
             using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP))
             {
                 // 假设8.8.8.8 端口65530 这个是google的DNS服务器，不一定存在
-                socket.Connect("8.8.8.8", 65530);
+                socket.Connect(SocketProbeAddress, 65530);
                 IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                 localIP = endPoint.Address;
             }

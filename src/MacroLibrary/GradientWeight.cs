@@ -68,7 +68,7 @@ namespace DranoBex.Runtime.MacroLibrary
             gradientList.Clear();
             // A single default point (x = 0, default value, weights 1) is kept so Get always has
             // an entry to read.
-            gradientList.Add(new GradientPoint<T>());
+            gradientList.Add(new GradientPoint<T>(0));
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace DranoBex.Runtime.MacroLibrary
             bool suc = gradientList.Remove(item);
             // The last point is never left out: removing it puts a default point back.
             if (suc && gradientList.Count <= 0)
-                gradientList.Add(new GradientPoint<T>());
+                gradientList.Add(new GradientPoint<T>(0));
             return suc;
         }
 

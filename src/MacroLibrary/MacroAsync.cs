@@ -20,7 +20,7 @@ namespace DranoBex.Runtime.MacroLibrary
                 // Task.Yield lets other work run between checks, so the condition is tested about
                 // once per scheduling turn.
                 await Task.Yield();
-                elapsed += (stamp - DateTime.Now).TimeSpan.Seconds;
+                elapsed += (float)(DateTime.Now - stamp.Datetime).TotalSeconds;
                 stamp = new TimingStamp(DateTime.Now);
             }
 

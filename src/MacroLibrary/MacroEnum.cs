@@ -32,7 +32,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// <summary>
         /// 枚举值的<整数值,索引>字典
         /// </summary>
-        private static Dictionary<int, int> enumValueDictionary = null;
+        private static Dictionary<long, int> enumValueDictionary = null;
 
         
         //不能直接用T来运算,所以只能扔到缓存里面去自动析构
@@ -81,7 +81,7 @@ namespace DranoBex.Runtime.MacroLibrary {
             valueArray = new T[nameArray.Length];
 
             //初始化缓存字典
-            enumValueDictionary = new Dictionary<int, int>();
+            enumValueDictionary = new Dictionary<long, int>();
 
             // With an empty enumeration the loop never runs and both bounds stay default(T), which
             // is zero.
@@ -92,15 +92,14 @@ namespace DranoBex.Runtime.MacroLibrary {
             //遍历初始化所有
             {
                 int i = 0;
-                // Each value is keyed by its Int32 form; two names with the same value make
-                // Dictionary.Add throw, and a value outside Int32 range makes Convert.ToInt32
-                // throw.
+                // Each value is keyed by its Int64 form; two names with the same value make
+                // Dictionary.Add throw.
                 foreach (var value in typeof(T).GetEnumValues()) {
                     T v = (T)value;
                     //缓存对应的枚举
                     valueArray[i] = v;
                     //创建缓存字典
-                    enumValueDictionary.Add(System.Convert.ToInt32(v), i);
+                    enumValueDictionary.Add(System.Convert.ToInt64(v), i);
                     i++;
 
                     if (isFirst) {
@@ -125,8 +124,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 全部枚举值(不可变,请不要用于修改内容)
         /// </summary>
         public static IEnumerable<T> Values() {
-            // Values, Names, Enums and OrderIndex do not call Init; used before any Init call they
-            // see null arrays.
+            Init();
             foreach (var value in valueArray) yield return value;
         }
 
@@ -134,6 +132,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 全部枚举名(不可变,请不要用于修改内容)
         /// </summary>
         public static IEnumerable<string> Names() {
+            Init();
             foreach (var value in nameArray) yield return value;
         }
 
@@ -142,6 +141,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         public static IEnumerable<(string name, T value)> Enums() {
             // Pairs by position, relying on the shared order of nameArray and valueArray.
+            Init();
             return nameArray.Zip(valueArray, (name, value) => (name, value));
         }
 
@@ -149,7 +149,8 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 返回指定枚举在缓存中的顺序索引,如果没有在缓存中,那么返回-1
         /// </summary>
         public static int OrderIndex(T order) {
-            int iorder = System.Convert.ToInt32(order);
+            Init();
+            long iorder = System.Convert.ToInt64(order);
             if (enumValueDictionary.TryGetValue(iorder, out var index)) {
                 return index;
             }

@@ -40,8 +40,7 @@ namespace DranoBex.Runtime.MacroLibrary {
             if (invokedEvent is null) return false;
 
             var myname = invokedEvent.GetDelegateFullName();
-            // Nested calls pass true so they bypass the flag check that their caller has just set
-            // for the same Action type.
+            // A caller passing true bypasses the flag check for the Action type.
             if (!fromReturnZero)
             {
                 if (DelegateFlagSet.TryGetValue(myname, out var flag))
@@ -52,11 +51,11 @@ namespace DranoBex.Runtime.MacroLibrary {
                 else DelegateFlagSet.Add(myname, true);
             }
 
-            // Each Action entry re-enters here as a single-target call; other delegates go through
-            // DynamicInvoke with no arguments.
+            // Each Action entry is invoked directly; other delegates go through DynamicInvoke with
+            // no arguments.
             foreach (var item in invokedEvent.GetInvocationList()) {
                 if (item is Action casttest) {
-                    casttest.InvokeConservative(true);
+                    casttest();
                     continue;
                 }
 

@@ -494,6 +494,8 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             public static WindowsHandle handle = new WindowsHandle();
 
+            public WindowsHandle() : base(RuntimePlatform.WindowsPlayer, RuntimePlatform.WindowsEditor, RuntimePlatform.OSXPlayer, RuntimePlatform.OSXEditor, RuntimePlatform.LinuxPlayer, RuntimePlatform.LinuxEditor) { }
+
             public override bool ReadTextFromFile(string absolutePathname, out string content)
             {
                 if (!File.Exists(absolutePathname)) { content = string.Empty; return false; }

@@ -292,9 +292,9 @@ namespace DranoBex.Runtime.MacroLibrary
             internal KeyStatestamp LastKeyStatestamp => keySheet[keySheet.Count - 1];//获取最后状态结构
             internal KeyStatestamp FristKeyStatestamp => keySheet[0];//获取最先状态结构
             /// <summary>
-            /// Returns the second-to-last stamp. With fewer than two stamps it returns a zero-time
-            /// stamp, whose age is the whole current time in ticks, so it always reads as older
-            /// than any threshold.
+            /// Returns the second-to-last stamp, or the only stamp while the history holds one. An
+            /// empty history gives a zero-time stamp, whose age is the whole current time in ticks,
+            /// so it always reads as older than any threshold.
             /// </summary>
             private KeyStatestamp LastSameKeyStatestamp//获取最后一个与当前按键状态相同的结构
             {
@@ -635,11 +635,12 @@ namespace DranoBex.Runtime.MacroLibrary
             /// <returns></returns>
             private bool GetLastSameKeyState(out KeyStatestamp lastState)
             {
-                if (keySheet.Count >= 2)
+                if (keySheet.Count >= 1)
                 {
                     // The entry just before the last one, i.e. the previous stamp of the same
-                    // press or release kind, since entries alternate between the two.
-                    lastState = keySheet[keySheet.Count - 2];
+                    // press or release kind, since entries alternate between the two; a lone
+                    // first press is its own reference, so its age is the hold time.
+                    lastState = keySheet[Math.Max(0, keySheet.Count - 2)];
                     return true;
                 }
                 lastState = default;

@@ -179,7 +179,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
             if (getComponent == null) throw new System.ArgumentNullException("当前对象池并未指定如何获取组件，流程执行失败，请修复后重试！");
 
-            if (getComponent == null) throw new System.ArgumentNullException("当前对象池并未指定如何获取游戏对象，流程执行失败，请修复后重试！");
+            if (getGameobject == null) throw new System.ArgumentNullException("当前对象池并未指定如何获取游戏对象，流程执行失败，请修复后重试！");
 
             // maxSize is also used as the starting size of the set that tracks which objects are
             // out and which are back in the pool.
@@ -617,7 +617,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
             private void ThrowPostponeException()
             {
-                new System.Exception("无法在推迟作用域外获取正在推迟的池化组件");
+                throw new System.Exception("无法在推迟作用域外获取正在推迟的池化组件");
             }
             /// <summary>
             /// 结束一个推迟获取资源

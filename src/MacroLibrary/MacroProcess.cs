@@ -101,7 +101,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
             DateTime startTime = DateTime.Now;
             // The Disposed handler fires when this using block ends.
-            using (Process process = new Process() { StartInfo = customInfo })
+            using (Process process = new Process() { StartInfo = customInfo, EnableRaisingEvents = true })
             {
                 // 注册事件处理程序
                 if (outputReceived != null)
@@ -134,7 +134,9 @@ namespace DranoBex.Runtime.MacroLibrary
                     else//冻结至指定时间后
                     {
                         //若未执行完成 关闭程序
-                        if (!process.WaitForExit(waitForExitTime)) process.Kill();
+                        // After a timed wait the redirected output may still be in flight; the
+                        // untimed wait drains it.
+                        if (!process.WaitForExit(waitForExitTime)) process.Kill(); else process.WaitForExit();
                     }
 
                     ProcessDictionary.TryRemove(exePath, out _);

@@ -123,7 +123,7 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // The check runs before the call so that a mismatch returns false rather than letting
             // Invoke throw.
-            if (OverridingMethodCheck(type, methodName, parameters, default(T)))
+            if (OverridingMethodCheck(type, methodName, parameters))
             {
                 result = OverridingInvoke<T>(type, methodName, obj, parameters);
                 return true;
@@ -611,7 +611,8 @@ namespace DranoBex.Runtime.MacroLibrary
             var type = target.GetType();
             foreach (var item in type.GetRuntimeProperties())
             {
-                // An indexed property or a getter that throws fails here during enumeration.
+                // Indexers have no single value and are skipped; a getter that throws fails here.
+                if (item.GetIndexParameters().Length > 0) continue;
                 yield return new KeyValuePair<string, object>(item.Name, item.GetValue(target));
             }
         }
@@ -970,18 +971,18 @@ namespace DranoBex.Runtime.MacroLibrary
                 object sourceValue = null;
                 if (memberMatch != null && memberMatch.Length >0)
                 {
-                    if (targetMember is FieldInfo fieldInfo)
+                    if (memberMatch[0] is FieldInfo fieldInfo)
                     {
                         sourceValue = fieldInfo.GetValue(source);
                     }
-                    else if (targetMember is PropertyInfo propertyInfo)
+                    else if (memberMatch[0] is PropertyInfo propertyInfo)
                     {
                         sourceValue = propertyInfo.GetValue(source);
                     }
                 }
 
                 // 获取当前成员在目标对象的类型
-                var targetMemberType = sourceMatchMember.ReflectedType;
+                var targetMemberType = sourceMatchMember is FieldInfo matchField ? matchField.FieldType : ((PropertyInfo)sourceMatchMember).PropertyType;
 
                 // 使用类型转换器将源对象的值转换为目标成员的类型
                 var convertedValue = ConvertUsingReflection(targetMemberType, sourceValue);

@@ -284,7 +284,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         {
             if (k < 0.5)
                 return BounceIn(k * 2) * 0.5;
-            return BounceIn(k * 2 - 1) * 0.5 + 0.5;
+            return BounceOut(k * 2 - 1) * 0.5 + 0.5;
         }
 
         #endregion

@@ -105,9 +105,9 @@ namespace DranoBex.Runtime.MacroLibrary
 
         public void Reset()
         {
-            // prevLastError and lastDerivative are not cleared, so the first derivative after a
-            // reset still reflects older history.
             lastError = 0;
+            prevLastError = 0;
+            lastDerivative = 0;
             integral = 0;
         }
     }

@@ -78,10 +78,10 @@ namespace DranoBex.Runtime.MacroLibrary
                 var center_y = boundary.y + half_height;
                 var cur_dee = deep + 1;
 
-                childs[0] = new Node(new Rect(boundary.x, boundary.y, half_width, half_height), cur_dee);
-                childs[1] = new Node(new Rect(boundary.x, center_y, half_width, half_height), cur_dee);
-                childs[2] = new Node(new Rect(center_x, boundary.y, half_width, half_height), cur_dee);
-                childs[3] = new Node(new Rect(center_x, center_y, half_width, half_height), cur_dee);
+                childs[0] = new Node(new Rect(boundary.x, center_y, half_width, half_height), cur_dee);
+                childs[1] = new Node(new Rect(boundary.x, boundary.y, half_width, half_height), cur_dee);
+                childs[2] = new Node(new Rect(center_x, center_y, half_width, half_height), cur_dee);
+                childs[3] = new Node(new Rect(center_x, boundary.y, half_width, half_height), cur_dee);
 
                 var objs = objectSet;
                 // objectSet is cleared before re-inserting, so Insert routes each object down to a

@@ -95,7 +95,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
         public static Vector3Int Floor2Int(this Vector3 value)
         {
-            return new Vector3Int((int)value.x, (int)value.y, (int)value.z);
+            return new Vector3Int(Mathf.FloorToInt(value.x), Mathf.FloorToInt(value.y), Mathf.FloorToInt(value.z));
         }
 
         public static Vector3Int Ceil2Int(this Vector3 value)

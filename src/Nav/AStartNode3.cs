@@ -17,6 +17,7 @@ namespace DranoBex.Runtime.Nav
         public UnityEngine.Vector3 Position;
 
         public AStartNode3(UnityEngine.Vector3 pos, AStartNode3 parent = null) : base(parent) { this.Position = pos; }
+        public AStartNode3(IAstartNavNeighborNode target, AStartNode3 parent = null) : this(target.AstartNavNodePosition3, parent) { Homologous = target; IsHomoValid = true; }
 
         #region 距离算法
 
@@ -86,9 +87,9 @@ namespace DranoBex.Runtime.Nav
             switch (Homologous.DistanceType)
             {
                 case AStartDistanceType.Custom: return Homologous.GetDistance(other);
-                case AStartDistanceType.Manhattan: return ManhattanDistance(other.AstartNavNodePosition2, other.Price);
-                case AStartDistanceType.OppositeAngle: return OppositeAngleDistance(other.AstartNavNodePosition2, other.Price, other.Price3);
-                case AStartDistanceType.Euclidean: return EuclideanDistance(other.AstartNavNodePosition2, other.Price);
+                case AStartDistanceType.Manhattan: return ManhattanDistance(other.AstartNavNodePosition3, other.Price);
+                case AStartDistanceType.OppositeAngle: return OppositeAngleDistance(other.AstartNavNodePosition3, other.Price, other.Price3);
+                case AStartDistanceType.Euclidean: return EuclideanDistance(other.AstartNavNodePosition3, other.Price);
                 default:
                     // Unhandled types log an error and cost zero, which makes those moves look
                     // free.

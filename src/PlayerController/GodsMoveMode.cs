@@ -68,10 +68,9 @@ namespace DranoBex.Runtime.PlayerController
         protected virtual float MoveRight => Input.GetAxis("Horizontal");
 
         /// <summary>
-        /// Space and left Control both add +1, so Control does not move down here; it also selects
-        /// crouch speed.
+        /// Space adds +1 and left Control -1; Control also selects crouch speed.
         /// </summary>
-        protected virtual float MoveUp => (Input.GetKey(KeyCode.Space) ? 1 : 0) + (Input.GetKey(KeyCode.LeftControl) ? 1 : 0);
+        protected virtual float MoveUp => (Input.GetKey(KeyCode.Space) ? 1 : 0) + (Input.GetKey(KeyCode.LeftControl) ? -1 : 0);
         protected virtual bool IsCrouch => Input.GetKey(KeyCode.LeftControl);
 
         protected virtual float RollClockwise => (Input.GetKey(KeyCode.E) ? 1 : 0) + (Input.GetKey(KeyCode.Q) ? -1 : 0);
@@ -181,10 +180,10 @@ namespace DranoBex.Runtime.PlayerController
             MoveForce = new Vector3(MoveRight, 0, MoveForward);
             // The input is normalized before speed is applied, so diagonal movement is not faster.
             MoveForce = AutoSelectRotation * MoveForce.normalized;
-            // Horizontal input is flattened against gravity; vertical input is then added along
+            // Horizontal input is flattened against gravity; vertical input then moves against
             // GravityDir.
             MoveForce = Vector3.ProjectOnPlane(MoveForce, GravityDir);
-            MoveForce += GravityDir * MoveUp;
+            MoveForce -= GravityDir * MoveUp;
 
             ExpectSpeed = IsCrouch ? CrouchSpeed : MoveRun ? RunSpeed : NormalSpeed;
             MoveForce *= ExpectSpeed;

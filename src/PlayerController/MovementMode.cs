@@ -128,8 +128,9 @@ namespace DranoBex.Runtime.PlayerController
         #region Unity Life
 
         /// <summary>
-        /// These hooks are called by the owning controller; they are internal and are not Unity
-        /// messages on this asset.
+        /// Unity calls these by name on the asset (Awake and OnEnable when it is created or loaded,
+        /// OnDisable when it is unloaded); the owning controller also calls them when it switches
+        /// modes, guarded by alreadyAwake and enable.
         /// </summary>
         internal virtual void Awake()
         {

@@ -128,7 +128,7 @@ namespace DranoBex.Runtime.PlayerController
             // With ClampFallByGravityDir set, only motion heading the same way as gravity is
             // clamped, so upward motion along the axis can exceed LimitFallSpeed.
             if (noGravityMoveForce.magnitude > LimitFallSpeed && (!ClampFallByGravityDir || Vector3.Dot(noGravityMoveForce.normalized, GravityDir.normalized) > 0))
-                MoveForce -= (MoveForce - extracMove) - (extracMove.normalized * LimitFallSpeed);
+                MoveForce -= extracMove - (extracMove.normalized * LimitFallSpeed);
 
             //计算整体速度并钳制
             extracMove = MoveForce.Mul(GravityDir.Abs().normalized); //提取重力影响

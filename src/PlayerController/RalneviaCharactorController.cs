@@ -101,13 +101,15 @@ namespace DranoBex.Runtime.PlayerController
         /// <summary>执行行动模式下的成员函数</summary>
         private void ExcuteAction(float dt)
         {
+            if (LastCharactorMoveMode != CharactorMoveMode) { LastCharactorMoveMode = CharactorMoveMode; OnMoveModeChange?.Invoke(this); }
             // A null or empty mode name skips both the reflected method and the registered action
             // for this frame.
             if (string.IsNullOrEmpty(CharactorMoveMode)) return;//操作权重模式空直接return
 
-            // The mode name is used as a method name on this object, so renaming NormalWalk breaks
-            // the default mode.
-            MacroReflection.OverridingInvoke(CharactorMoveMode, this, dt);//尝试投手操作权
+            // The mode name is used as a method name on this object when one exists, so renaming
+            // NormalWalk breaks the default mode; a name with no method runs only its action.
+            if (Array.Exists(GetType().GetMethods(MacroReflection.RuntimeFlags), m => m.Name == CharactorMoveMode))
+                MacroReflection.OverridingInvoke(CharactorMoveMode, this, dt);//尝试投手操作权
 
             //尝试获取并执行成员方法
             if (GetMoveModeAction(CharactorMoveMode, out var t_action))
@@ -123,7 +125,7 @@ namespace DranoBex.Runtime.PlayerController
         protected string LastCharactorMoveMode = string.Empty;
 
         private CharacterController _characterController;
-        private CapsuleCollider _collider;
+        private Collider _collider;
         /// <summary>
         /// Throws if Awake has not run, because _characterController is assigned there.
         /// </summary>
@@ -134,8 +136,7 @@ namespace DranoBex.Runtime.PlayerController
         protected virtual Transform RigidbodyTransform => transform;
 
         /// <summary>
-        /// _collider is never assigned in the shown code, so OriginPoint depends on it being set
-        /// elsewhere before IsTouchingGround is called.
+        /// The centre of the body's CharacterController, assigned in Awake.
         /// </summary>
         protected virtual Vector3 OriginPoint => _collider.bounds.center;
 
@@ -190,6 +191,7 @@ namespace DranoBex.Runtime.PlayerController
         {
             base.Awake();
             _characterController = transform.GetComponent<CharacterController>();
+            _collider = _characterController;
             // Hides the required CharacterController from the inspector and keeps it out of saved
             // scene data.
             _characterController.hideFlags = HideFlags.HideAndDontSave;
@@ -288,9 +290,9 @@ namespace DranoBex.Runtime.PlayerController
             // Horizontal input is flattened onto the plane normal to gravity before MoveUp adds
             // motion along gravity.
             MoveForce = Vector3.ProjectOnPlane(MoveForce, GravityDirection); //矢量平面投影 
-            // MoveUp is positive for Space, and GravityDirection points down, so Space pushes
-            // downward and LeftControl pushes upward.
-            MoveForce += GravityDirection * MoveUp;
+            // MoveUp is positive for Space and moves against gravity, so Space rises and
+            // LeftControl sinks.
+            MoveForce -= GravityDirection * MoveUp;
 
             ExpectSpeed = IsCrouch ? CrouchSpeed : (MoveRun ? RunSpeed : NormalSpeed);
             MoveForce *= ExpectSpeed; //计算速度
@@ -304,7 +306,7 @@ namespace DranoBex.Runtime.PlayerController
             Vector3 extracMove = MoveForce.Mul(GravityDirection.Abs().normalized); //提取重力影响
             Vector3 noGravityMoveForce = MoveForce - (MoveForce - extracMove); //非重力化移动力量
             if (noGravityMoveForce.magnitude > LimitFallSpeed && (!ClampFallByGravityDir || Vector3.Dot(noGravityMoveForce.normalized, GravityDirection.normalized) > 0))
-                MoveForce -= (MoveForce - extracMove) - (extracMove.normalized * LimitFallSpeed);
+                MoveForce -= extracMove - (extracMove.normalized * LimitFallSpeed);
 
             //计算整体速度并钳制
             extracMove = MoveForce.Mul(GravityDirection.Abs().normalized); //提取重力影响

@@ -124,6 +124,7 @@ namespace DranoBex.Runtime.PlayerController
             if (!newMovement.enable) newMovement.OnEnable();
 
             movement = newMovement;
+            movement.parent = this;
 
             //二次安全性检查
             if (!movement.enable) movement.OnEnable();

@@ -225,7 +225,7 @@ namespace DranoBex.Runtime.PlayerController
             // movement.
             MoveForce = GetRotateTarget.rotation * MoveForce.normalized;
             MoveForce = Vector3.ProjectOnPlane(MoveForce, GravityDirection);
-            MoveForce += GravityDirection * MoveUp;
+            MoveForce -= GravityDirection * MoveUp;
 
             ExpectSpeed = IsCrouch ? CrouchSpeed : (MoveRun ? RunSpeed : NormalSpeed);
             MoveForce *= ExpectSpeed;

@@ -12,7 +12,7 @@ namespace DranoBex.Runtime.Type
         /// <summary>
         /// Bit 0 holds x; higher bits of axis are kept but not read by x.
         /// </summary>
-        public bool x { get { return XMath.GetEnumIndex(axis, 0); } set {XMath.SetEnumIndex(ref axis, 0);} }
+        public bool x { get { return XMath.GetEnumIndex(axis, 0); } set {XMath.SetEnumIndex(ref axis, 0, value);} }
 
         #region 构造
         public Bool1(int axis)

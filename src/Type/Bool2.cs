@@ -10,8 +10,8 @@ namespace DranoBex.Runtime.Type
     {
         [SerializeField]
         private int axis;
-        public bool x { get { return XMath.GetEnumIndex(axis, 0); } set {XMath.SetEnumIndex(ref axis, 0);} }
-        public bool y { get { return XMath.GetEnumIndex(axis, 1); } set {XMath.SetEnumIndex(ref axis, 1);} }
+        public bool x { get { return XMath.GetEnumIndex(axis, 0); } set {XMath.SetEnumIndex(ref axis, 0, value);} }
+        public bool y { get { return XMath.GetEnumIndex(axis, 1); } set {XMath.SetEnumIndex(ref axis, 1, value);} }
 
 
         public static readonly Bool2 SelectX = new Bool2(true, false);

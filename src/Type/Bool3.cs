@@ -98,17 +98,17 @@ namespace DranoBex.Runtime.Type
         /// <summary>
         /// 返回x轴是否被标识
         /// </summary>
-        public bool x { get => MacroMath.GetEnumIndex(axis, 0); set => MacroMath.SetEnumIndex(ref axis, 0); }
+        public bool x { get => MacroMath.GetEnumIndex(axis, 0); set => MacroMath.SetEnumIndex(ref axis, 0, value); }
 
         /// <summary>
         /// 返回y轴是否被标识
         /// </summary>
-        public bool y { get => MacroMath.GetEnumIndex(axis, 1); set => MacroMath.SetEnumIndex(ref axis, 1); }
+        public bool y { get => MacroMath.GetEnumIndex(axis, 1); set => MacroMath.SetEnumIndex(ref axis, 1, value); }
 
         /// <summary>
         /// 返回z轴是否被标识
         /// </summary>
-        public bool z { get => MacroMath.GetEnumIndex(axis, 2); set => MacroMath.SetEnumIndex(ref axis, 2); }
+        public bool z { get => MacroMath.GetEnumIndex(axis, 2); set => MacroMath.SetEnumIndex(ref axis, 2, value); }
 
         /// <summary>
         /// 三轴标识的构造函数

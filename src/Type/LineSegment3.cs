@@ -66,6 +66,7 @@ namespace DranoBex.Runtime.Type
                 pointB = pointA + Dirtection * value;
                 length = value;
                 dirtyLength = false;
+                dirtyVector = true;
             }
         }
 
@@ -110,6 +111,7 @@ namespace DranoBex.Runtime.Type
                 pointB = pointA + dir * Length;
                 direction = dir;
                 dirtyDriection = false;
+                dirtyVector = true;
             }
         }
 

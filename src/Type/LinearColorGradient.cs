@@ -35,8 +35,8 @@ namespace DranoBex.Runtime.Type
 
         /// <summary>
         /// Expects colors sorted by x. Below the first stop it returns that stop's colour, and
-        /// above the last stop it returns a default Color with every channel at zero. An empty
-        /// sequence also returns that default.
+        /// above the last stop the last stop's colour. An empty sequence returns a default Color
+        /// with every channel at zero.
         /// </summary>
         public static Color GetColor(IEnumerable<ColorPair> colors, float x)
         {
@@ -59,6 +59,7 @@ namespace DranoBex.Runtime.Type
                 }
                 left =                      value;
                 enter =                     true;
+                color =                     value.color;
             }
             return color;
         }

@@ -44,8 +44,8 @@ namespace DranoBex.Runtime.Type
                 return lhs is null;
 
 
-            // Only reached with a non-null rhs; it goes through the virtual Equals.
-            return lhs.Equals(rhs);
+            // Only reached with a non-null rhs; a non-null lhs goes through the virtual Equals.
+            return lhs is not null && lhs.Equals(rhs);
         }
         // 两个运算符必须成对实现
         public static bool operator !=(WeaklyObject lhs, WeaklyObject rhs) => !(lhs == rhs);

@@ -101,7 +101,7 @@ namespace DranoBex.Runtime.Type
             foreach (var child in GetWeaklyTransform().GetChildren())
             {
                 var weaklyMono = child.GetComponent<WeaklyMonoBase>();
-                if (!weaklyMono)
+                if (weaklyMono is null)
                     continue;
                 yield return weaklyMono;
             }

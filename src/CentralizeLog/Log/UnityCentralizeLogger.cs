@@ -22,9 +22,11 @@ namespace CentralizeLog.Log
     {
         private static CentralizeLoggerManager instance;
         public static CentralizeLoggerManager Instance => instance;
-        public CentralizeLogger Logger;
+        public CentralizeLogger Logger => logger;
         CentralizeLogger logger = new();
         public bool AutoSendMessage = true;
+
+        void Awake() => instance = this;
 
         void Update()
         {
@@ -74,7 +76,7 @@ namespace CentralizeLog.Log
 
         public async Task AsyncSendUnityLogs(bool thenClean = false)
         {
-            foreach (var log in uCLogs)
+            foreach (var log in uCLogs.ToArray())
                 await AsyncSendUnityLog(log);
             if (thenClean) ClearMessages();
         }

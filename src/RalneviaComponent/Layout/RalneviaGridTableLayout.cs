@@ -23,11 +23,14 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
         public static Vector2 CrossProportion(SigleProportion horizontal, SigleProportion vertical) => new Vector2(horizontal.NormalProportion, vertical.NormalProportion);
 
         /// <summary>
-        /// Layout is applied only when this object itself is a RectTransform.
+        /// Layout is applied only when this object itself is a RectTransform; the proportions are
+        /// baked first.
         /// </summary>
         private void OnValidate()
         {
             if (!IamRectTransform) return;
+            HorizontalLayout.BakeData();
+            VerticalLayout.BakeData();
             CelebrateTypography(transform);
         }
 

@@ -45,10 +45,6 @@ namespace DranoBex.Runtime.Type.Base
     {
         UnityWebRequest
     }
-    /// <summary>
-    /// Only TimeInterval is accepted by the polling loop; endlessLoop reaches the zero-delay path
-    /// only if the mode is changed while the loop runs.
-    /// </summary>
     public enum dataUpdateIntervalType
     {
         [Rename("手动调用")]

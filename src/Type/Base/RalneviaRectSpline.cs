@@ -207,15 +207,15 @@ namespace DranoBex.Runtime.Type.Base
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
-        /// With both inputs first brought into [360,720), the result lies in (-360,360) and is a
-        /// minus b. For a = 10 and b = 350 it is -340, not the short +20 turn, and EvaluateRotation
+        /// With both inputs first brought into [360,720), the result lies in (-360,360) and is b
+        /// minus a. For a = 10 and b = 350 it is 340, not the short -20 turn, and EvaluateRotation
         /// adds this difference to a.
         /// </summary>
         internal static float me(float eulerA, float eulerB)
         {
             float leftAngle = eulerA % 360 + 360;
             float rightAngle = eulerB % 360 + 360;
-            return (leftAngle - rightAngle) % 360;
+            return (rightAngle - leftAngle) % 360;
         }
     }
 }

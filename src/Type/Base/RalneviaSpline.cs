@@ -260,11 +260,12 @@ namespace DranoBex.Runtime.Type.Base
             for (int i = 0; i < count; i++)
             {
                 cacheGetPoint = GetPoint(i);
-                for (int j = 1; j < stepMultiplier; j++)
+                for (int j = 1; j <= stepMultiplier; j++)
                 {
                     var t = (float)(i * stepMultiplier + j) / (acuracy);
                     var nextPos = EvaluatePosition(t);
                     length += Vector3.Distance(nextPos, cacheGetPoint);
+                    cacheGetPoint = nextPos;
                 }
             }
 
@@ -291,18 +292,19 @@ namespace DranoBex.Runtime.Type.Base
             for (int i = 0; i < count; i++)
             {
                 cacheGetPoint = GetPoint(i);
-                for (int j = 1; j < stepMultiplier; j++)
+                for (int j = 1; j <= stepMultiplier; j++)
                 {
                     var innerT = (float)(i * stepMultiplier + j) / (acuracy);
                     var nextPos = EvaluatePosition(innerT);
 
                     if (innerT > t)
                     {
-                        length -= Vector3.Distance(nextPos, EvaluatePosition(t));
+                        length += Vector3.Distance(EvaluatePosition(t), cacheGetPoint);
                         return length;
                     }
 
                     length += Vector3.Distance(nextPos, cacheGetPoint);
+                    cacheGetPoint = nextPos;
                 }
             }
 

@@ -30,7 +30,7 @@ namespace DranoBex.Runtime.Type.Base
         /// <summary>
         /// 获取当前的快照
         /// </summary>
-        public static TimingStamp Now = new TimingStamp(DateTime.Now);
+        public static TimingStamp Now => new TimingStamp(DateTime.Now);
 
 
         /// <summary>

@@ -60,9 +60,8 @@ namespace DranoBex.Runtime.Type.Base
         public Coroutine dataLogicLoopCoroutine;
 
         /// <summary>
-        /// Calling LoopGetDataLogic here logs an error whenever the mode is not TimeInterval,
-        /// including Manual and OnEnable; an OnEnable fetch started just above is stopped only when
-        /// the mode is TimeInterval.
+        /// Calling LoopGetDataLogic here logs an error whenever the mode is not a looping one,
+        /// including Manual and OnEnable.
         /// </summary>
         public virtual void OnEnable()
         {
@@ -130,9 +129,7 @@ namespace DranoBex.Runtime.Type.Base
         }
 
         /// <summary>
-        /// Only TimeInterval and endlessLoop restart a loop; LoopGetDataLogic accepts only
-        /// TimeInterval, so endlessLoop stops the current work and logs an error. newInterval is
-        /// ignored for other modes.
+        /// Only TimeInterval and endlessLoop restart a loop. newInterval is ignored for other modes.
         /// </summary>
         public virtual void SetDataUpdateInterval(dataUpdateIntervalType newUpdateType, int newInterval = 5)
         {
@@ -164,9 +161,9 @@ namespace DranoBex.Runtime.Type.Base
 
         public void LoopGetDataLogic()
         {
-            // Runs only in TimeInterval mode; other modes just log an error and leave running
+            // Runs only in the looping modes; other modes just log an error and leave running
             // coroutines alone.
-            if(m_dataUpdateType == dataUpdateIntervalType.TimeInterval)
+            if(m_dataUpdateType == dataUpdateIntervalType.TimeInterval || m_dataUpdateType == dataUpdateIntervalType.endlessLoop)
             {
                 StopDataLogic();
                 dataLogicLoopCoroutine = StartCoroutine(DataLogicLoop());
@@ -292,9 +289,7 @@ namespace DranoBex.Runtime.Type.Base
                         Debug.Log("GET请求不支持长字符串参数，如果是简单的JSON参数，建议去填写表单参数");
                         Debug.Log("目前只考虑到了GET-JSON的情况，如果有特殊请求，进行反馈后添加");
                         string data = UnityWebRequest.EscapeURL((string)uploadParamater);
-                        // This adds a second "?" when form parameters were appended earlier, e.g.
-                        // url?a=1?json=...
-                        GetUrl = GetUrl + "?json=" + data;
+                        GetUrl = GetUrl + (GetUrl.Contains("?") ? "&" : "?") + "json=" + data;
                     }
                     #endregion
                     else if (httpUploadDataType != HTTP_UploadDataType.None)

@@ -348,6 +348,7 @@ namespace DranoBex.Runtime.Type.DataSource
                 m_HTTPRequestType != HTTP_RequestType.GET ?
                 UnityWebRequest.Post(url, _struct.form) :
                 UnityWebRequest.Get(_struct.GetUrl);
+            request.method = m_HTTPRequestType.ToString();
 
             // Header entries with an empty key or value are skipped rather than sent as empty
             // headers.
@@ -483,7 +484,7 @@ namespace DranoBex.Runtime.Type.DataSource
                 // The string body is URL-escaped and sent as a single "json" query parameter,
                 // because a GET here has no body.
                 string escapedData = UnityWebRequest.EscapeURL(postData);
-                source.GetUrl += "?json=" + escapedData;
+                source.GetUrl += (source.GetUrl.Contains("?") ? "&" : "?") + "json=" + escapedData;
             }
             else if (httpUploadDataType != HTTP_UploadDataType.None)
             {

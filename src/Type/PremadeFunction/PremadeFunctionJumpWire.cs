@@ -36,7 +36,7 @@ namespace DranoBex.Runtime.Type.PremadeFunction
         }
         public static bool MatchMethodByTypes(MethodInfo info, params System.Type[] types)
         {
-            return info.GetParameters().Zip(types, (a, b) => (a.ParameterType, b)).Any(l => l.Item1 == l.Item2);
+            return info.GetParameters().Length == types.Length && info.GetParameters().Zip(types, (a, b) => (a.ParameterType, b)).All(l => l.Item1 == l.Item2);
         }
         bool IsStaticFunction => instance == null;
         bool IsInstanceFunction => instance != null;

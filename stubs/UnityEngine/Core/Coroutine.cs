@@ -104,6 +104,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e, m_Owner); Stop(); break; }
+                if (m_Done) break; // stopped from inside its own step
                 if (!more)
                 {
                     m_Stack.Pop();

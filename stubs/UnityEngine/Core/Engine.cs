@@ -45,7 +45,7 @@ namespace UnityEngine
     public static partial class Application
     {
         static string Dir(params string[] parts) { var d = Path.Combine(new[] { AppContext.BaseDirectory }.Concat(parts).ToArray()); Directory.CreateDirectory(d); return d; }
-        public static bool isEditor => false;
+        public static bool isEditor { get; internal set; }
         public static bool isPlaying { get; internal set; }
         public static RuntimePlatform platform =>
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :

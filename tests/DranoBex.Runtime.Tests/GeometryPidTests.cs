@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using DranoBex.Runtime.MacroLibrary;
+using Xunit;
+
+namespace DranoBex.Runtime.Tests
+{
+    public class GeometryPidTests
+    {
+        // kp 0.2, ki 0.5, kd 0.001, steps of 0.1 s toward 1 from 0:
+        // error 1, integral 0.1, derivative 0.1 * (1 / 0.01) = 10: 0.2 + 0.05 + 0.01 = 0.26.
+        // Then from 0.5: error 0.5, integral 0.15, derivative 0.1 * ((0.5 - 2) / 0.01) + 0.9 * 10 = -6: 0.1 + 0.075 - 0.006 = 0.169.
+        [Fact]
+        public void CalculateSumsTheThreeTermsAndResetStartsAfresh()
+        {
+            var pid = new PIDController(0.2, 0.5, 0.001);
+            Assert.Equal(0.26, pid.Calculate(1, 0, 0.1), 9);
+            Assert.Equal(0.169, pid.Calculate(1, 0.5, 0.1), 9);
+            pid.Reset();
+            Assert.Equal(0.26, pid.Calculate(1, 0, 0.1), 9);
+
+            pid.SetTunings(0.4, 0, 0);
+            Assert.Equal(0.2, pid.Calculate(1, 0.5, 0.1), 9);
+        }
+
+        [Fact]
+        public void OutputAndIntegralAreClampedAndTheStepIsKeptPositive()
+        {
+            Assert.Equal(1, new PIDController(10, 0, 0).Calculate(1, 0, 0.1), 9);
+            Assert.Equal(-1, new PIDController(10, 0, 0).Calculate(0, 1, 0.1), 9);
+
+            var windup = new PIDController(0, 1, 0) { integralClamp = 0.05 };
+            Assert.Equal(0.05, windup.Calculate(1, 0, 0.1), 9);
+            Assert.Equal(0.05, windup.Calculate(1, 0, 0.1), 9);
+            Assert.Equal(-0.05, windup.Calculate(-1, 0, 1), 9);
+
+            Assert.Equal(1e-6, new PIDController(0, 1, 0).Calculate(1, 0, 0), 12);
+            Assert.Equal(1e-6, new PIDController(0, 1, 0).Calculate(1, 0, -5), 12);
+        }
+
+        [Fact]
+        public void NaNIsZeroedOnlyWhenKeptSafe()
+        {
+            Assert.Equal(0, new PIDController(1, 1, 1).Calculate(1, double.NaN, 0.1), 9);
+            Assert.True(double.IsNaN(new PIDController(1, 1, 1).Calculate(1, double.NaN, 0.1, false)));
+
+            // After a safe NaN step the integral is 0 again, so the next step is plain.
+            var pid = new PIDController(0, 1, 0);
+            pid.Calculate(1, double.NaN, 0.1);
+            Assert.Equal(0.1, pid.Calculate(1, 0, 0.1), 9);
+        }
+
+        [Fact]
+        public void SelfFedLoopUsesEachOutputAsTheNextActualAndCanLog()
+        {
+            var pid = new PIDController(0.5, 0, 0) { EnableDiagnostics = true };
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(0.5, pid.Calculate(1, 0.1), 9);
+                Assert.Equal(0.25, pid.Calculate(1, 0.1), 9);
+                Assert.Equal(0.375, pid.Calculate(1, 0.1), 9);
+            }
+            finally { Console.SetOut(previous); }
+            Assert.Contains("[Log] P:", output.ToString());
+            Assert.Equal(3, output.ToString().Split("[Log] P:").Length - 1);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using DranoBex.Runtime.MacroLibrary;
+using Xunit;
+
+namespace DranoBex.Runtime.Tests
+{
+    public class MacroUtilityAsyncTests
+    {
+        static async Task<(string log, double seconds)> Wait(Func<bool> condition, float timeout)
+        {
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            var clock = Stopwatch.StartNew();
+            try { await MacroAsync.WaitUntil(condition, () => "ctx", timeout); }
+            finally { Console.SetOut(previous); }
+            return (output.ToString(), clock.Elapsed.TotalSeconds);
+        }
+
+        [Fact]
+        public async Task WaitUntilReturnsOnceTheConditionHolds()
+        {
+            bool done = false;
+            _ = Task.Delay(300).ContinueWith(_ => done = true);
+
+            var (log, seconds) = await Wait(() => done, 5f);
+
+            Assert.True(done);
+            Assert.InRange(seconds, 0.1, 4);
+            Assert.DoesNotContain("[Warning]", log);
+        }
+
+        [Fact]
+        public async Task WaitUntilWarnsWhenTheTimeOutPasses()
+        {
+            var (log, seconds) = await Wait(() => false, 0.4f);
+
+            Assert.InRange(seconds, 0.35, 3);
+            Assert.Contains("[Warning] 文件操作等待超时 ctx", log);
+        }
+    }
+}

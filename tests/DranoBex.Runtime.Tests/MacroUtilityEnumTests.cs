@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using DranoBex.Runtime.MacroLibrary;
+using Xunit;
+
+namespace DranoBex.Runtime.Tests
+{
+    public enum UtilityGlyph { Beta = 4, Alpha = 1, Gamma = 16, Minus = -2 }
+
+    [Flags]
+    public enum UtilityPerm { None = 0, Read = 1, Write = 2, ReadWrite = 3, Exec = 4 }
+
+    public class MacroUtilityEnumTests
+    {
+        [Fact]
+        public void CacheListsNamesValuesOrderAndBoundsOfAnEnum()
+        {
+            // Values() is the first touch of this enum's cache: it must fill the cache itself.
+            Assert.Equal(new[] { UtilityGlyph.Alpha, UtilityGlyph.Beta, UtilityGlyph.Gamma, UtilityGlyph.Minus }, MacroEnum<UtilityGlyph>.Values());
+            Assert.Equal(new[] { "Alpha", "Beta", "Gamma", "Minus" }, MacroEnum<UtilityGlyph>.Names());
+            Assert.Equal(("Gamma", UtilityGlyph.Gamma), MacroEnum<UtilityGlyph>.Enums().ElementAt(2));
+            Assert.Equal(2, MacroEnum<UtilityGlyph>.OrderIndex(UtilityGlyph.Gamma));
+            Assert.Equal(-1, MacroEnum<UtilityGlyph>.OrderIndex((UtilityGlyph)7));
+            Assert.Equal("Beta", MacroEnum<UtilityGlyph>.NameOf(UtilityGlyph.Beta));
+            Assert.Throws<IndexOutOfRangeException>(() => MacroEnum<UtilityGlyph>.NameOf((UtilityGlyph)7));
+            Assert.Equal(UtilityGlyph.Minus, MacroEnum<UtilityGlyph>.minEnum);
+            Assert.Equal(UtilityGlyph.Gamma, MacroEnum<UtilityGlyph>.maxEnum);
+            Assert.Equal(4, MacroEnum<UtilityGlyph>.EnumCount);
+        }
+
+        [Fact]
+        public void FlagsAreDeconstructedAndCheckedAgainstAFilter()
+        {
+            Assert.Equal(new[] { UtilityPerm.Read, UtilityPerm.Exec }, MacroEnum<UtilityPerm>.DeconstructionEnum(UtilityPerm.Read | UtilityPerm.Exec));
+            Assert.Equal(new[] { UtilityPerm.Read, UtilityPerm.Write, UtilityPerm.ReadWrite }, MacroEnum<UtilityPerm>.DeconstructionEnum(UtilityPerm.ReadWrite));
+
+            var all = UtilityPerm.ReadWrite | UtilityPerm.Exec;
+            Assert.True(MacroEnum<UtilityPerm>.CheckEnum(all, UtilityPerm.Read | UtilityPerm.Exec));
+            Assert.False(MacroEnum<UtilityPerm>.CheckEnum(UtilityPerm.Exec, UtilityPerm.Read | UtilityPerm.Exec));
+            Assert.False(MacroEnum<UtilityPerm>.CheckEnum(all, UtilityPerm.None));
+            Assert.True(MacroEnum.CheckEnum(all, UtilityPerm.Write));
+            Assert.False(MacroEnum.CheckEnum(UtilityPerm.Read, UtilityPerm.ReadWrite));
+        }
+
+        [Fact]
+        public void FlagsAreSetResetAndFlippedInAnInt()
+        {
+            int t = 0;
+            MacroEnum<UtilityPerm>.SetEnum(ref t, UtilityPerm.Read, UtilityPerm.Exec);
+            Assert.Equal(5, t);
+            MacroEnum<UtilityPerm>.SetEnum(ref t, UtilityPerm.Write);
+            Assert.Equal(7, t);
+            MacroEnum<UtilityPerm>.ResetEnum(ref t, UtilityPerm.Read, UtilityPerm.Write);
+            Assert.Equal(4, t);
+            MacroEnum<UtilityPerm>.ResetEnum(ref t, UtilityPerm.Exec);
+            Assert.Equal(0, t);
+            MacroEnum<UtilityPerm>.FlipEnum(ref t, UtilityPerm.ReadWrite, UtilityPerm.Write);
+            Assert.Equal(3, t);
+            MacroEnum<UtilityPerm>.FlipEnum(ref t, UtilityPerm.Read);
+            Assert.Equal(2, t);
+        }
+
+        [Fact]
+        public void FlagsAreSetResetSwitchedAndFlippedInAnEnum()
+        {
+            var p = UtilityPerm.Read;
+            MacroEnum.SetEnum(ref p, UtilityPerm.Exec);
+            Assert.Equal(UtilityPerm.Read | UtilityPerm.Exec, p);
+            MacroEnum.ResetEnum(ref p, UtilityPerm.ReadWrite);
+            Assert.Equal(UtilityPerm.Exec, p);
+            MacroEnum.SwitchEnum(ref p, true, UtilityPerm.Write);
+            Assert.Equal(UtilityPerm.Write | UtilityPerm.Exec, p);
+            MacroEnum.SwitchEnum(ref p, false, UtilityPerm.Exec);
+            Assert.Equal(UtilityPerm.Write, p);
+            MacroEnum.FlipEnum(ref p, UtilityPerm.ReadWrite);
+            Assert.Equal(UtilityPerm.Read, p);
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DranoBex.Runtime.MacroLibrary;
+using Xunit;
+
+namespace DranoBex.Runtime.Tests
+{
+    public class MacroUtilityProcessTests
+    {
+        static Task Run(string exe, ConcurrentQueue<string> output, ConcurrentQueue<string> errors, int waitMs, params string[] args) =>
+            MacroProcess.RunConsoleApplicationAsync(exe, null,
+                (_, e) => { if (e.Data != null) output?.Enqueue(e.Data); },
+                (_, e) => { if (e.Data != null) errors?.Enqueue(e.Data); },
+                null, null, null, waitMs, args);
+
+        [Fact]
+        public async Task RunsAProgramWithArgumentsAndCapturesBothStreams()
+        {
+            var output = new ConcurrentQueue<string>();
+            var errors = new ConcurrentQueue<string>();
+            int exited = 0;
+            await MacroProcess.RunConsoleApplicationAsync("/bin/sh", null,
+                (_, e) => { if (e.Data != null) output.Enqueue(e.Data); },
+                (_, e) => { if (e.Data != null) errors.Enqueue(e.Data); },
+                (_, _) => Interlocked.Increment(ref exited), null, null, 2000,
+                "-c", "echo out; echo err 1>&2");
+
+            Assert.Equal(new[] { "out" }, output);
+            Assert.Equal(new[] { "err" }, errors);
+            Assert.Equal(1, exited);
+            Assert.False(MacroProcess.IsProcessRunning("/bin/sh"));
+        }
+
+        [Fact]
+        public async Task ArgumentsWithSpacesAreQuotedAndEmptyOnesVanish()
+        {
+            var output = new ConcurrentQueue<string>();
+            await Run("/usr/bin/printf", output, null, 2000, "[%s]", "a b", "", "c");
+            Assert.Equal(new[] { "[a b][c]" }, output);
+        }
+
+        [Fact]
+        public async Task AProgramIsKilledAfterTheTimeOutOrOnRequest()
+        {
+            var clock = Stopwatch.StartNew();
+            await Run("/bin/sleep", null, null, 300, "5");
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0.25, 3);
+            Assert.False(MacroProcess.IsProcessRunning("/bin/sleep"));
+
+            clock.Restart();
+            var waiting = Run("/bin/sleep", null, null, 0, "5");
+            while (!MacroProcess.IsProcessRunning("/bin/sleep") && clock.Elapsed.TotalSeconds < 2) Thread.Sleep(10);
+            Assert.True(MacroProcess.IsProcessRunning("/bin/sleep"));
+            Assert.False(waiting.IsCompleted);
+            MacroProcess.KillProcess("/bin/sleep");
+            Assert.False(MacroProcess.IsProcessRunning("/bin/sleep"));
+            await waiting;
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0, 3);
+        }
+
+        [Fact]
+        public async Task AMissingProgramThrowsBeforeStarting()
+        {
+            var ex = await Assert.ThrowsAsync<Exception>(() => Run("/no/such/program", null, null, 1000));
+            Assert.Equal("外部控制台程序路径为空", ex.Message);
+        }
+    }
+}

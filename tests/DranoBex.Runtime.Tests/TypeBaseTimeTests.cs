@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DranoBex.Runtime.Type.Base;
+using Xunit;
+
+namespace DranoBex.Runtime.Tests
+{
+    public class TypeBaseTimeTests
+    {
+        [Fact]
+        public void NowMovesOnAndADateMinusADateTimeIsASpan()
+        {
+            var start = TimingStamp.Now;
+            Thread.Sleep(30);
+            var end = TimingStamp.Now;
+            Assert.True(end.Datetime > start.Datetime);
+            var waited = end - start.Datetime;
+            Assert.True(waited.IsTimeSpan);
+            Assert.InRange(waited.TimeSpan.TotalMilliseconds, 20, 5000);
+        }
+
+        [Fact]
+        public void ArithmeticComparisonsFormatsAndTheZeroDate()
+        {
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                var ten = new TimingStamp(new DateTime(2024, 1, 1, 10, 0, 0));
+                var minute = ten - new DateTime(2024, 1, 1, 9, 59, 0);
+                Assert.Equal(TimeSpan.FromMinutes(1), minute.TimeSpan);
+                var hour = ten - new TimingStamp(new DateTime(2024, 1, 1, 9, 0, 0));
+                Assert.True(hour.IsDatetime);
+                Assert.Equal(TimeSpan.FromHours(1).Ticks, (long)hour);
+                Assert.Equal(new DateTime(2024, 1, 1, 12, 0, 0), (ten + TimeSpan.FromHours(2)).Datetime);
+                Assert.True((ten + minute).IsDatetime);
+                Assert.Equal(DateTime.MaxValue, (new DateTime(2024, 1, 1) - ten).Datetime);
+
+                TimingStamp seconds = 90.5;
+                Assert.Equal(TimeSpan.FromSeconds(90.5), seconds.TimeSpan);
+                Assert.Equal(90.5, (double)seconds);
+                Assert.True(seconds > 90.0 && seconds < 91.0 && 91.0 > seconds);
+                Assert.True(seconds > TimeSpan.FromSeconds(90) && seconds < TimeSpan.FromSeconds(91));
+                Assert.True(ten > 63839700000.0 - 1 && ten < 63839700000.0 + 1);
+                Assert.Equal(TimeSpan.FromMinutes(1), ((TimingStamp)600000000L).TimeSpan);
+
+                var span = new TimingStamp(new TimeSpan(1, 3, 5, 9, 120));
+                Assert.Equal("27:05:09", span.span_hhhhmmss);
+                Assert.Equal("1625:09", span.span_mmmmss);
+                Assert.Equal("97509", span.span_ssss);
+                Assert.Equal("03:05:09:120", span.span_hhmmssfff);
+                Assert.Equal("05:09.120", span.span_mmssfff);
+                Assert.Equal("03:05:09", span.auto_yyyyMMddhhmmss);
+                var date = new TimingStamp(new DateTime(2024, 3, 5, 9, 7, 9));
+                Assert.Equal("2024-03-05 09:07:09", date.auto_yyyyMMddhhmmss);
+                Assert.Equal("03-05 09:07:09", date.date_MMddhhmmss);
+                Assert.Equal("07:09", date.auto_mmss);
+
+                Assert.True(TimingStamp.TryParse("2024-03-05 09:07:09", out var parsed));
+                Assert.Equal(date.Datetime, parsed.Datetime);
+                Assert.False(TimingStamp.TryParse("not a time", out var none));
+                Assert.Equal(0L, (long)none);
+
+                Assert.Equal(DateTime.MinValue, TimingStamp.ZeroDatetime.Datetime);
+                Assert.Equal(DateTime.MaxValue, TimingStamp.EndDatetime.Datetime);
+            }
+            finally { CultureInfo.CurrentCulture = previous; }
+        }
+
+        [Fact]
+        public void TimeStampNamesAreHexSecondsFollowedByAHexIndex()
+        {
+            var type = typeof(TimingStamp).Assembly.GetType("DranoBex.Runtime.Type.Base.TimeStamp");
+            Assert.Equal("65f1a2b300000000001a", type.GetMethod("GetTimeFlagsName").Invoke(null, new object[] { 0x65f1a2b3L, 26 }));
+            var unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Assert.InRange((long)type.GetProperty("Timestamp").GetValue(null), unix - 2, unix + 2);
+
+            var list = type.GetMethod("GetUniversalTimeFlagsNameList", BindingFlags.NonPublic | BindingFlags.Static);
+            var names = ((IEnumerable<string>)list.Invoke(null, new object[] { 3 })).ToList();
+            Assert.Equal(new[] { "0000", "0001", "0002" }, names.Select(n => n.Substring(16)));
+            Assert.Single(names.Select(n => n.Substring(0, 16)).Distinct());
+            var capped = 0;
+            var log = TbLog.Capture(() => capped = ((IEnumerable<string>)list.Invoke(null, new object[] { 70000 })).Count());
+            Assert.Equal(65535, capped);
+            Assert.Contains("[Error]", log);
+        }
+    }
+}

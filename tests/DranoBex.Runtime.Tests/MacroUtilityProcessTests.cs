@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DranoBex.Runtime.MacroLibrary;
@@ -52,12 +51,13 @@ namespace DranoBex.Runtime.Tests
             Assert.False(MacroProcess.IsProcessRunning("/bin/sleep"));
 
             clock.Restart();
-            var waiting = Run("/bin/sleep", null, null, 0, "5");
-            while (!MacroProcess.IsProcessRunning("/bin/sleep") && clock.Elapsed.TotalSeconds < 2) Thread.Sleep(10);
-            Assert.True(MacroProcess.IsProcessRunning("/bin/sleep"));
+            var output = new ConcurrentQueue<string>();
+            var waiting = Run("/bin/sh", output, null, 0, "-c", "echo up; exec sleep 5");
+            while (output.IsEmpty && clock.Elapsed.TotalSeconds < 2) Thread.Sleep(10);
+            Assert.True(MacroProcess.IsProcessRunning("/bin/sh"));
             Assert.False(waiting.IsCompleted);
-            MacroProcess.KillProcess("/bin/sleep");
-            Assert.False(MacroProcess.IsProcessRunning("/bin/sleep"));
+            MacroProcess.KillProcess("/bin/sh");
+            Assert.False(MacroProcess.IsProcessRunning("/bin/sh"));
             await waiting;
             Assert.InRange(clock.Elapsed.TotalSeconds, 0, 3);
         }

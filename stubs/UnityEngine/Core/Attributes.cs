@@ -13,10 +13,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute
     {
-        public System.Type m_Type0, m_Type1, m_Type2;
+        public System.Type m_Type0;
         public RequireComponent(System.Type requiredComponent) => m_Type0 = requiredComponent;
-        public RequireComponent(System.Type a, System.Type b) : this(a) => m_Type1 = b;
-        public RequireComponent(System.Type a, System.Type b, System.Type c) : this(a, b) => m_Type2 = c;
     }
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
     [AttributeUsage(AttributeTargets.Method)]
@@ -48,10 +46,6 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Assertions
 {
-    public static partial class Assert
-    {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Assertion failed", message); }
-        public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message);
-    }
-    public partial class AssertionException : System.Exception { public AssertionException(string message, string userMessage) : base(userMessage ?? message) { } }
+    /// <summary>The files import this namespace and call nothing in it.</summary>
+    public static partial class Assert { }
 }

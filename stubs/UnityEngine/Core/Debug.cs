@@ -15,14 +15,12 @@ namespace UnityEngine
     public partial class Logger
     {
         public ILogHandler logHandler { get; set; }
-        public bool logEnabled { get; set; } = true;
         public Logger(ILogHandler logHandler) => this.logHandler = logHandler;
         public void Log(LogType logType, object message, Object context = null)
         {
-            if (logEnabled) logHandler.LogFormat(logType, context, "{0}", message is null ? "Null" : message.ToString());
+            logHandler.LogFormat(logType, context, "{0}", message is null ? "Null" : message.ToString());
         }
-        public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (logEnabled) logHandler.LogFormat(logType, context, format, args); }
-        public void LogException(Exception exception, Object context = null) { if (logEnabled) logHandler.LogException(exception, context); }
+        public void LogException(Exception exception, Object context = null) => logHandler.LogException(exception, context);
     }
 
     /// <summary>The engine's own handler: writes each message to the console.</summary>
@@ -46,12 +44,9 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
-        public static void LogAssertion(object message, Object context = null) => unityLogger.Log(LogType.Assert, message, context);
         public static void LogException(Exception exception, Object context = null) => unityLogger.LogException(exception, context);
-        public static void LogFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Log, null, format, args);
         /// <summary>No renderer here: lines are not drawn.</summary>
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
     }
 }

@@ -22,9 +22,7 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - s_LevelLoadTime;
         public static int frameCount { get; internal set; }
-        internal static float s_LevelLoadTime;
         internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt;
@@ -33,7 +31,7 @@ namespace UnityEngine
             unscaledTime += dt;
             frameCount++;
         }
-        internal static void Reset() { time = fixedTime = unscaledTime = s_DeltaTime = unscaledDeltaTime = s_LevelLoadTime = 0; frameCount = 0; timeScale = 1; s_FixedDeltaTime = 0.02f; }
+        internal static void Reset() { time = fixedTime = unscaledTime = s_DeltaTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1; s_FixedDeltaTime = 0.02f; }
     }
 
     public enum RuntimePlatform
@@ -88,10 +86,7 @@ namespace UnityEngine
 
         /// <summary>Replaces the loaded scenes with a new one, as SceneManager.LoadScene does.</summary>
         public static Scene LoadScene(string sceneName, Action populateScene = null, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            Time.s_LevelLoadTime = Time.time;
-            return SceneManager.Load(sceneName, populateScene, mode);
-        }
+            => SceneManager.Load(sceneName, populateScene, mode);
 
         static List<(RuntimeInitializeLoadType stage, MethodInfo method)> FindHooks(Assembly caller)
         {

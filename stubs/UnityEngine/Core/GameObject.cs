@@ -40,8 +40,7 @@ namespace UnityEngine
         public Component AddComponent(System.Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) is null) AddComponent(t);
+                if (GetComponent(req.m_Type0) is null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             if (c is Transform t2)
             {
@@ -193,7 +192,6 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public override string name { get => m_GameObject?.name; set { if (m_GameObject != null) m_GameObject.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(System.Type type) => gameObject.GetComponent(type);
@@ -203,10 +201,7 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public Component GetComponentInChildren(System.Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(System.Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
 
         internal virtual void ResetCopy() { }
         internal virtual void Activate() { }
@@ -274,19 +269,9 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Messages.Find(GetType(), methodName).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine == null) return; routine.Stop(); m_Coroutines.Remove(routine); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.Where(c => c.m_Root == routine).ToList()) StopCoroutine(c); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToList()) StopCoroutine(c); }
-
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => StartCoroutine(InvokeLater(methodName, time, repeatRate));
-        IEnumerator InvokeLater(string methodName, float time, float repeat)
-        {
-            yield return new WaitForSeconds(time);
-            do { Messages.Send(this, methodName); if (repeat >= 0) yield return new WaitForSeconds(repeat); } while (repeat >= 0);
-        }
-        public static void print(object message) => Debug.Log(message);
 
         internal override void SendDisable()
         {

@@ -57,8 +57,6 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyOnLoadScene);
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(System.Type type, bool includeInactive = false) => AllLive.Where(o => type.IsInstanceOfType(o) && IsInScene(o, includeInactive)).ToArray();
@@ -71,21 +69,12 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
         public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             var clone = Instantiate(original);
             var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
             t?.SetParent(parent, instantiateInWorldSpace);
-            return clone;
-        }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent = null)
-        {
-            var clone = Instantiate(original, parent);
-            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
             return clone;
         }
         public static Object Instantiate(Object original)

@@ -9,13 +9,10 @@ namespace UnityEngine.SceneManagement
 
     internal sealed partial class SceneData
     {
-        static int s_NextHandle;
         internal readonly List<GameObject> roots = new List<GameObject>();
         internal readonly string name;
-        internal readonly int handle = ++s_NextHandle;
-        internal readonly int buildIndex;
         internal bool loaded;
-        internal SceneData(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
+        internal SceneData(string name) => this.name = name;
     }
 
     public partial struct Scene
@@ -23,18 +20,13 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData m_Data;
         internal Scene(SceneData data) => m_Data = data;
         public string name => m_Data?.name;
-        public string path => m_Data == null ? "" : $"Assets/Scenes/{m_Data.name}.unity";
-        public int handle => m_Data?.handle ?? 0;
-        public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.loaded;
-        public int rootCount => m_Data?.roots.Count ?? 0;
-        public bool IsValid() => m_Data != null;
         public GameObject[] GetRootGameObjects() => m_Data?.roots.ToArray() ?? new GameObject[0];
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Data == rhs.m_Data;
         public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Data != rhs.m_Data;
         public override bool Equals(object other) => other is Scene s && s == this;
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => m_Data?.GetHashCode() ?? 0;
     }
 
     public static partial class SceneManager
@@ -44,31 +36,27 @@ namespace UnityEngine.SceneManagement
         static SceneData s_DontDestroy;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         internal static SceneData ActiveSceneData
         {
             get
             {
-                if (s_Active == null) { s_Active = new SceneData("SampleScene", 0) { loaded = true }; s_Scenes.Add(s_Active); }
+                if (s_Active == null) { s_Active = new SceneData("SampleScene") { loaded = true }; s_Scenes.Add(s_Active); }
                 return s_Active;
             }
         }
-        internal static SceneData DontDestroyOnLoadScene => s_DontDestroy ??= new SceneData("DontDestroyOnLoad", -1) { loaded = true };
+        internal static SceneData DontDestroyOnLoadScene => s_DontDestroy ??= new SceneData("DontDestroyOnLoad") { loaded = true };
         internal static IEnumerable<SceneData> LoadedScenes => s_Scenes.Where(s => s.loaded).Concat(s_DontDestroy == null ? new SceneData[0] : new[] { s_DontDestroy });
 
-        public static int sceneCount => s_Scenes.Count;
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
-        public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index]);
         public static Scene[] GetAllScenes() => s_Scenes.Select(s => new Scene(s)).ToArray();
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_Active = scene.m_Data; return true; }
 
         /// <summary>Loads a new empty scene; <paramref name="populate"/> builds its objects before sceneLoaded is raised.</summary>
         internal static Scene Load(string name, System.Action populate, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
                 foreach (var old in s_Scenes.ToList()) Unload(old);
-            var data = new SceneData(name, s_Scenes.Count) { loaded = true };
+            var data = new SceneData(name) { loaded = true };
             s_Scenes.Add(data);
             s_Active = data;
             populate?.Invoke();
@@ -82,7 +70,6 @@ namespace UnityEngine.SceneManagement
             data.loaded = false;
             s_Scenes.Remove(data);
             if (s_Active == data) s_Active = null;
-            sceneUnloaded?.Invoke(new Scene(data));
         }
         internal static void ResetAll()
         {
@@ -90,7 +77,6 @@ namespace UnityEngine.SceneManagement
             if (s_DontDestroy != null) foreach (var go in s_DontDestroy.roots.ToArray()) go.DestroyNow();
             s_DontDestroy = null;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }

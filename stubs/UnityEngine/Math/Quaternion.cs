@@ -52,17 +52,6 @@ namespace UnityEngine
             return f >= 360f ? 0f : f;
         }
 
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            Vector3 a = from.normalized, b = to.normalized, axis = Vector3.Cross(a, b);
-            if (axis.sqrMagnitude < 1e-12f)
-            {
-                if (Vector3.Dot(a, b) >= 0f) return identity;
-                axis = Vector3.Cross(Math.Abs(a.x) < 0.9f ? Vector3.right : Vector3.up, a);
-            }
-            return AngleAxis(Vector3.Angle(a, b), axis);
-        }
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Deconstruction.Type.Peculiarity;
 using DranoBex.Runtime.CustomEditor;
 using DranoBex.Runtime.CustomEditor.MenuAttribute;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -36,16 +36,6 @@ namespace DranoBex.Runtime.Tests
 
     public class AttributesTests
     {
-        static string Capture(Action action)
-        {
-            var old = Console.Out;
-            var sw = new StringWriter();
-            Console.SetOut(sw);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return sw.ToString();
-        }
-
         [Fact]
         public void RenamedFieldsShowTheirNewName()
         {

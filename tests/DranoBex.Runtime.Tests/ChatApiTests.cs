@@ -74,18 +74,14 @@ namespace DranoBex.Runtime.Tests
         public async Task CallChatStreamLogsAFailingUpdateAndReadsOn()
         {
             using var server = ChatStandIn.StartOnFreePort();
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
             int calls = 0;
-            ResponseStreamingBody body;
-            try { body = await Api(server).CallChatStream(Ask("go on"), b => { if (++calls == 2) throw new InvalidOperationException("update broke"); }); }
-            finally { Console.SetOut(previous); }
+            ResponseStreamingBody body = null;
+            var log = await TestLog.CaptureAsync(async () => body = await Api(server).CallChatStream(Ask("go on"), b => { if (++calls == 2) throw new InvalidOperationException("update broke"); }));
 
             Assert.Equal(5, calls);
             Assert.Equal("[user] go on", body.GetMessageContent());
-            Assert.Contains("[Error]", output.ToString());
-            Assert.Contains("update broke", output.ToString());
+            Assert.Contains("[Error]", log);
+            Assert.Contains("update broke", log);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DranoBex.Runtime.Nav;
 using DranoBex.Runtime.Nav.Interface;
@@ -116,16 +115,12 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(2f * MathF.Sqrt(14), D3(AStartDistanceType.Euclidean), 4);
             Assert.Equal(20f, D3(AStartDistanceType.Custom));
 
-            var old = Console.Out;
-            var sw = new StringWriter();
-            Console.SetOut(sw);
-            try
+            var log = TestLog.Capture(() =>
             {
                 Assert.Equal(0f, D2((AStartDistanceType)99));
                 Assert.Equal(0f, D3((AStartDistanceType)99));
-            }
-            finally { Console.SetOut(old); }
-            Assert.Equal(2, sw.ToString().Split('\n').Count(l => l.StartsWith("[Error] ")));
+            });
+            Assert.Equal(2, log.Split('\n').Count(l => l.StartsWith("[Error] ")));
 
             Assert.Throws<ArgumentNullException>(() => new AStartNode2(null));
         }

@@ -1,12 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DranoBex;
 using DranoBex.Runtime.Security;
 using UnityEngine;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -17,16 +17,6 @@ namespace DranoBex.Runtime.Tests
 
     public class FlowControlTests
     {
-        static string Capture(Action action)
-        {
-            var old = Console.Out;
-            var sw = new StringWriter();
-            Console.SetOut(sw);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return sw.ToString();
-        }
-
         [Fact]
         public void FlowFlagsLetASiteStartOnceUntilFinishedOrReset()
         {

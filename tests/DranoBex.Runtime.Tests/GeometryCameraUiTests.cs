@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using DranoBex.Runtime.MacroLibrary;
 using UnityEngine;
 using Xunit;
@@ -136,12 +135,7 @@ namespace DranoBex.Runtime.Tests
             var exr = panel.SaveAsImage(canvas, "exr");
             Assert.Equal(new byte[] { 0x76, 0x2F, 0x31, 0x01 }, exr[..4]);
 
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { Assert.Null(panel.SaveAsImage(canvas, "PNG")); }
-            finally { Console.SetOut(previous); }
-            Assert.Contains("SaveAsImage ERROR: not support image type:PNG", output.ToString());
+            Assert.Contains("SaveAsImage ERROR: not support image type:PNG", TestLog.Capture(() => Assert.Null(panel.SaveAsImage(canvas, "PNG"))));
         }
     }
 }

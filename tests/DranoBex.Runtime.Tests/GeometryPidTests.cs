@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using DranoBex.Runtime.MacroLibrary;
 using Xunit;
 
@@ -54,18 +52,14 @@ namespace DranoBex.Runtime.Tests
         public void SelfFedLoopUsesEachOutputAsTheNextActualAndCanLog()
         {
             var pid = new PIDController(0.5, 0, 0) { EnableDiagnostics = true };
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try
+            var log = TestLog.Capture(() =>
             {
                 Assert.Equal(0.5, pid.Calculate(1, 0.1), 9);
                 Assert.Equal(0.25, pid.Calculate(1, 0.1), 9);
                 Assert.Equal(0.375, pid.Calculate(1, 0.1), 9);
-            }
-            finally { Console.SetOut(previous); }
-            Assert.Contains("[Log] P:", output.ToString());
-            Assert.Equal(3, output.ToString().Split("[Log] P:").Length - 1);
+            });
+            Assert.Contains("[Log] P:", log);
+            Assert.Equal(3, log.Split("[Log] P:").Length - 1);
         }
     }
 }

@@ -1,26 +1,16 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using DranoBex.Runtime.MachineID;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
     public class MachineIdentityTests
     {
-        static string Capture(Action action)
-        {
-            var old = Console.Out;
-            var sw = new StringWriter();
-            Console.SetOut(sw);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return sw.ToString();
-        }
-
         [Fact]
         public void TheMachineIsNamedAndItsAddressesFound()
         {

@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using DranoBex.Runtime.MachineID;
 using DranoBex.Runtime.MachineID.Restrictedly;
 using DranoBex.Runtime.Type;
 using SerializerHelper;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -16,16 +16,6 @@ namespace DranoBex.Runtime.Tests
     public class MachineLicenceTests
     {
         const string Key = "licence-test-key";
-
-        static string Capture(Action action)
-        {
-            var old = Console.Out;
-            var sw = new StringWriter();
-            Console.SetOut(sw);
-            try { action(); }
-            finally { Console.SetOut(old); }
-            return sw.ToString();
-        }
 
         [Fact]
         public void AnEmptyCodeIsRefusedWithItsWarning()

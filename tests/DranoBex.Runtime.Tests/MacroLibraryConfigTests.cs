@@ -80,18 +80,14 @@ namespace DranoBex.Runtime.Tests
             var original = uriConfig;
             var file = Path.Combine(Application.streamingAssetsPath, uriConfigFile);
             if (File.Exists(file)) File.Delete(file);
-            var log = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(log);
-            try
+            var log = await TestLog.CaptureAsync(async () =>
             {
                 bool? read = null;
                 Assert.False(await ReadUriConfigFile(ok => read = ok));
                 Assert.False(read);
                 Assert.Same(original, uriConfig);
-            }
-            finally { Console.SetOut(previous); }
-            Assert.Contains("[Error]", log.ToString());
+            });
+            Assert.Contains("[Error]", log);
         }
 
         [Fact]

@@ -1,22 +1,13 @@
 using System;
-using System.IO;
 using DranoBex.Runtime.MacroLibrary;
 using UnityEngine;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
     public class MacroLibraryDebugTests
     {
-        static string Capture(Action run)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { run(); } finally { Console.SetOut(previous); }
-            return output.ToString().Replace("\r", "");
-        }
-
         [Fact]
         public void EditorSwapsInTheColouredHandlerWhichForwardsToTheEngineAndSwapsBack()
         {
@@ -36,7 +27,7 @@ namespace DranoBex.Runtime.Tests
                     Debug.LogWarning("careful", crate);
                     RalneviaLogger.CCWarning("amber");
                     Debug.LogException(new InvalidOperationException("bad"));
-                });
+                }).Replace("\r", "");
                 Assert.Equal("[Log] hello\n[Warning] careful (Crate)\n[Log] <color=#FFC107>amber</color>\n[Exception] InvalidOperationException: bad\n", log);
 
                 RalneviaLogger.EndRalneviaDebug();
@@ -71,7 +62,7 @@ namespace DranoBex.Runtime.Tests
                 RalneviaLogger.CCError("red");
                 RalneviaLogger.CCAssertion("grey");
                 RalneviaLogger.CCException(new FormatException("oops") { Source = "Parser" });
-            });
+            }).Replace("\r", "");
             Assert.Equal("[Log] <color=#F0F0F0>plain</color>\n[Log] <color=#FF534A>red</color>\n[Log] <color=#C4C4C4>grey</color>\n"
                 + "[Log] <color=#FF534A>oops\n<color=white>Parser</color></color>\n", log);
         }

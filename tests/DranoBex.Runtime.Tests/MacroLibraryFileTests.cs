@@ -7,6 +7,7 @@ using DranoBex.Runtime.MacroLibrary;
 using UnityEngine;
 using Xunit;
 using static DranoBex.Runtime.MacroLibrary.MacroFile;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -26,15 +27,6 @@ namespace DranoBex.Runtime.Tests
             var dir = Path.Combine(Application.persistentDataPath, "i4a-file-" + name);
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             return dir;
-        }
-
-        static string Capture(Action run)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { run(); } finally { Console.SetOut(previous); }
-            return output.ToString();
         }
 
         [Fact]

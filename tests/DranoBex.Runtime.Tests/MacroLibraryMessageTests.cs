@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DranoBex.Runtime.MacroLibrary;
 using Xunit;
 using static DranoBex.Runtime.MacroLibrary.MacroMessage;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -20,15 +20,6 @@ namespace DranoBex.Runtime.Tests
 
     public class MacroLibraryMessageTests
     {
-        static string Capture(Action run)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { run(); } finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
-
         [Fact]
         public void SentEntryIsQueuedAndDispatchedToItsReceiverOnTheMainThread()
         {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DranoBex.Runtime.MacroLibrary;
 using UnityEngine;
 using Xunit;
+using static DranoBex.Runtime.Tests.TestLog;
 
 namespace DranoBex.Runtime.Tests
 {
@@ -39,15 +39,6 @@ namespace DranoBex.Runtime.Tests
 
     public class MacroLibraryReflectionTests
     {
-        static string Capture(Action run)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { run(); } finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
-
         [Fact]
         public void ReflectionReadsTagsInvokesByNameAndCopiesMembers()
         {

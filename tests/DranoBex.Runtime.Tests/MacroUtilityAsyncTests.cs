@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Threading.Tasks;
 using DranoBex.Runtime.MacroLibrary;
 using Xunit;
@@ -11,13 +10,9 @@ namespace DranoBex.Runtime.Tests
     {
         static async Task<(string log, double seconds)> Wait(Func<bool> condition, float timeout)
         {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
             var clock = Stopwatch.StartNew();
-            try { await MacroAsync.WaitUntil(condition, () => "ctx", timeout); }
-            finally { Console.SetOut(previous); }
-            return (output.ToString(), clock.Elapsed.TotalSeconds);
+            var log = await TestLog.CaptureAsync(() => MacroAsync.WaitUntil(condition, () => "ctx", timeout));
+            return (log, clock.Elapsed.TotalSeconds);
         }
 
         [Fact]

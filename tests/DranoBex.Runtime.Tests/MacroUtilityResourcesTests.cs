@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using DranoBex.Runtime.MacroLibrary;
 using UnityEngine;
 using Xunit;
@@ -84,13 +83,9 @@ namespace DranoBex.Runtime.Tests
             Assert.True(MacroResources.GetFileRootPath<Texture2D>(out path));
             Assert.Equal("Sprite", path);
 
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { Assert.False(MacroResources.GetFileRootPath(typeof(UtilityCard), out path)); }
-            finally { Console.SetOut(previous); }
+            var log = TestLog.Capture(() => Assert.False(MacroResources.GetFileRootPath(typeof(UtilityCard), out path)));
             Assert.Null(path);
-            Assert.Contains("[Error] 在Resources中加载UtilityCard时并未找到一个有效的根路径", output.ToString());
+            Assert.Contains("[Error] 在Resources中加载UtilityCard时并未找到一个有效的根路径", log);
         }
     }
 }

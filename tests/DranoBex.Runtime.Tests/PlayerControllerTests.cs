@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using DranoBex.Runtime.PlayerController;
 using DranoBex.Runtime.Type;
 using UnityEngine;
@@ -37,15 +36,6 @@ namespace DranoBex.Runtime.Tests
             var box = go.AddComponent<BoxCollider>();
             box.size = new Vector3(100, 1, 100);
             return box;
-        }
-
-        protected static string Captured(Action run)
-        {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { run(); } finally { Console.SetOut(previous); }
-            return output.ToString();
         }
     }
 
@@ -216,7 +206,7 @@ namespace DranoBex.Runtime.Tests
             Input.SetAxis("Vertical", 1);
 
             player.EnterModeMode("Hover");
-            var log = Captured(() => EngineHost.Frames(2, 0.5f));
+            var log = TestLog.Capture(() => EngineHost.Frames(2, 0.5f));
             Assert.Equal(1, changes);
             Assert.Equal(2, hovers);
             Assert.Equal(1, walkActions);

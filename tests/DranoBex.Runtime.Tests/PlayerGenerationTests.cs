@@ -62,7 +62,7 @@ namespace DranoBex.Runtime.Tests
             Assert.True(target.isTrigger);
 
             BoxCollider missing = null;
-            var log = Captured(() => Assert.Null(BaseGenerate<StairsGeneration>.CopyComponentToAnother(source, missing)));
+            var log = TestLog.Capture(() => Assert.Null(BaseGenerate<StairsGeneration>.CopyComponentToAnother(source, missing)));
             Assert.Contains("[Warning] Source or target component is null", log);
         }
 

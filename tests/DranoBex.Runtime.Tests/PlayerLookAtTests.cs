@@ -65,7 +65,7 @@ namespace DranoBex.Runtime.Tests
             cleared.LookAtTarget.position = new Vector3(10, 0, 0);
             cleared.LookAtTarget = null;
 
-            var log = Captured(() => EngineHost.Frame(0.25f));
+            var log = TestLog.Capture(() => EngineHost.Frame(0.25f));
             Assert.Equal(Quaternion.identity, lost.transform.rotation);
             Assert.Equal(Quaternion.identity, cleared.transform.rotation);
             Assert.DoesNotContain("[Exception]", log);

@@ -39,7 +39,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Same(gods, controller.Movement);
             controller.Movement = null;
             Assert.False(Running(gods));
-            Assert.Contains("[Error] 不存在一个有效的移动组件", Captured(() => EngineHost.Frame(0.5f)));
+            Assert.Contains("[Error] 不存在一个有效的移动组件", TestLog.Capture(() => EngineHost.Frame(0.5f)));
             Near(new Vector3(0, 1, 5), controller.transform.position);
 
             controller.Movement = gods;

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -12,16 +10,6 @@ namespace DranoBex.Runtime.Tests
 {
     public class SpatialBenchTests
     {
-        static string RunLogged(BenchMarker marker)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { marker.RunTest(); }
-            finally { Console.SetOut(previous); }
-            return output.ToString().Trim();
-        }
-
         [Fact]
         public void RunTestInvokesTheSnippetTheSetNumberOfTimesAndLogsTheAverage()
         {
@@ -33,7 +21,7 @@ namespace DranoBex.Runtime.Tests
             marker.CodeSnippet = new UnityEvent();
             marker.CodeSnippet.AddListener(() => { calls++; Thread.Sleep(2); });
 
-            var m = Regex.Match(RunLogged(marker), @"^\[Log\] 本次测试执行5次，共耗时(\d+)ms，平均耗时(\d+)ms$");
+            var m = Regex.Match(TestLog.Capture(marker.RunTest).Trim(), @"^\[Log\] 本次测试执行5次，共耗时(\d+)ms，平均耗时(\d+)ms$");
             Assert.True(m.Success);
             Assert.Equal(5, calls);
             long total = long.Parse(m.Groups[1].Value);
@@ -42,7 +30,7 @@ namespace DranoBex.Runtime.Tests
 
             // With no snippet and the default count the loop still runs once.
             var bare = new GameObject("bare").AddComponent<BenchMarker>();
-            Assert.Matches(@"^\[Log\] 本次测试执行1次，共耗时\d+ms，平均耗时\d+ms$", RunLogged(bare));
+            Assert.Matches(@"^\[Log\] 本次测试执行1次，共耗时\d+ms，平均耗时\d+ms$", TestLog.Capture(bare.RunTest).Trim());
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using DranoBex.Runtime.Type;
 using UnityEngine;
@@ -18,15 +17,11 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void BootRunsTheHooksInUnityOrderAndGuidesTheSceneOnLoad()
         {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
             GuidedManager manager = null;
-            try { EngineHost.Boot(() => manager = new GameObject("Manager").AddComponent<GuidedManager>()); }
-            finally { Console.SetOut(previous); }
+            var output = TestLog.Capture(() => EngineHost.Boot(() => manager = new GameObject("Manager").AddComponent<GuidedManager>()));
 
             var stages = new[] { "SubsystemRegistration", "AfterAssembliesLoaded", "BeforeSplashScreen", "BeforeSceneLoad", "AfterSceneLoad" };
-            var lines = output.ToString().Split('\n');
+            var lines = output.Split('\n');
             var at = stages.Select(s => Array.FindIndex(lines, l => l.Contains($">>>>>>> {s} <<<<<<<"))).ToArray();
             Assert.All(at, i => Assert.True(i >= 0));
             Assert.Equal(at.OrderBy(i => i), at);

@@ -83,10 +83,10 @@ namespace DranoBex.Runtime.Tests
             var bad = Make("bad");
             batch.Add(good);
             batch.Add(bad);
-            Assert.Contains("[Error]", TbLog.Capture(() => batch.Add(good)));
+            Assert.Contains("[Error]", TestLog.Capture(() => batch.Add(good)));
             Assert.False(batch.UnsafeContains(good));
 
-            var log = TbLog.Capture(() => batch.BatchAsyncUpdate().Wait());
+            var log = TestLog.Capture(() => batch.BatchAsyncUpdate().Wait());
             Assert.Contains("EmbeddedBP+bad异步批处理更新错误", log);
             Assert.Equal(new[] { "good", "bad" }, before);
             Assert.Equal(new[] { "good", "bad" }, after);
@@ -100,10 +100,10 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { "bad" }, removed);
             Assert.Equal(new[] { "good", "bad" }, before);
             Assert.Equal(new[] { "good", "bad", "good" }, after);
-            Assert.Contains("[Error]", TbLog.Capture(() => Assert.False(new EmbeddedBP<string>("loose").ShutDown())));
+            Assert.Contains("[Error]", TestLog.Capture(() => Assert.False(new EmbeddedBP<string>("loose").ShutDown())));
 
             batch.Clear();
-            Assert.Contains("[Error]", TbLog.Capture(() => batch.Clear()));
+            Assert.Contains("[Error]", TestLog.Capture(() => batch.Clear()));
             batch.BatchAsyncUpdate().Wait();
             Assert.Equal(1, cleaned);
             Assert.False(batch.UnsafeContains(good));

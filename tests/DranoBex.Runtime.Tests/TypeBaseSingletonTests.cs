@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -9,19 +8,6 @@ using Xunit;
 
 namespace DranoBex.Runtime.Tests
 {
-    public static class TbLog
-    {
-        public static string Capture(Action action)
-        {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try { action(); }
-            finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
-    }
-
     public class TbAudio : SingleMonoBase<TbAudio> { }
     public class TbSave : SingleMonoBase<TbSave> { }
     public class TbMixer : SingleMonoBase<TbMixer>
@@ -69,7 +55,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Null(GameObject.Find("[SingleInstance]"));
 
             TbMixer second = null;
-            var log = TbLog.Capture(() => second = new GameObject("Mixer2").AddComponent<TbMixer>());
+            var log = TestLog.Capture(() => second = new GameObject("Mixer2").AddComponent<TbMixer>());
             Assert.Equal(2, Regex.Matches(log, "单例冲突").Count);
             Assert.Same(first, TbMixer.Inst);
             Assert.Same(first, TbMixer.InstSelf);
@@ -101,7 +87,7 @@ namespace DranoBex.Runtime.Tests
         {
             EngineHost.Boot();
             TbPlainHolder holder = null;
-            var log = TbLog.Capture(() => holder = new GameObject("Holder").AddComponent<TbPlainHolder>());
+            var log = TestLog.Capture(() => holder = new GameObject("Holder").AddComponent<TbPlainHolder>());
             Assert.Contains("单例空警告", log);
             var plain = SingleMonoBase<TbPlain>.Inst;
             Assert.Equal("[TbPlain-I]", plain.name);
@@ -118,7 +104,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Same(config, SingleBase<TbConfig>.InstanceSelf);
             var twice = Assert.Throws<TargetInvocationException>(() => Activator.CreateInstance(typeof(TbConfig), true));
             Assert.Contains("已被实例化", twice.InnerException.Message);
-            Assert.Contains("[Error]", TbLog.Capture(() => new TbMisnamed()));
+            Assert.Contains("[Error]", TestLog.Capture(() => new TbMisnamed()));
 
             EngineHost.Boot();
             var units = Enumerable.Range(0, 3).Select(i => new GameObject("Unit" + i).AddComponent<TbUnit>()).ToArray();
@@ -126,9 +112,9 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(units.ToHashSet(), Enumerable.Range(0, 3).Select(TbUnit.GetInst).ToHashSet());
             Assert.Same(TbUnit.GetInst(2), TbUnit.GetInst(-1));
             TbUnit missing = units[0];
-            Assert.Contains("超出范围", TbLog.Capture(() => missing = TbUnit.GetInst(3)));
+            Assert.Contains("超出范围", TestLog.Capture(() => missing = TbUnit.GetInst(3)));
             Assert.Null(missing);
-            Assert.Contains("多例系统成员类型错误", TbLog.Capture(() => new GameObject("Stray").AddComponent<TbStray>()));
+            Assert.Contains("多例系统成员类型错误", TestLog.Capture(() => new GameObject("Stray").AddComponent<TbStray>()));
             Assert.Equal(3, TbUnit.Count);
         }
     }

@@ -71,12 +71,12 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { 1 }, asset.items);
 
             List<TbBox> boxes = null;
-            TbLog.Capture(() => boxes = Empty<TbBox>.DefaultList(2));
+            TestLog.Capture(() => boxes = Empty<TbBox>.DefaultList(2));
             Assert.Equal(2, boxes.Count);
             Assert.NotSame(boxes[0], boxes[1]);
             Assert.All(boxes, b => { Assert.Empty(b.items); Assert.Equal(0, b.count); });
             Assert.Same(boxes, Empty<TbBox>.DefaultList(2));
-            TbLog.Capture(() => Assert.Single(Empty<TbBox>.DefaultList(1)));
+            TestLog.Capture(() => Assert.Single(Empty<TbBox>.DefaultList(1)));
         }
 
         [Fact]

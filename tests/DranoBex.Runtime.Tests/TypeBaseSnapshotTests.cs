@@ -64,7 +64,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(9, managed.level);
             Assert.Throws<KeyNotFoundException>(() => managed["missing"]);
 
-            var log = TbLog.Capture(() =>
+            var log = TestLog.Capture(() =>
             {
                 managed.DebugLog("fine");
                 managed.DebugLogWarning("careful");
@@ -90,7 +90,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Same(hero, RalneviaJumpWire<TbJumpTarget>.Instance);
             Assert.Equal(new[] { "Hero", "hero" }, RalneviaJumpWire<TbJumpTarget>.namePair.Keys);
             TbJumpTarget villain = hero;
-            Assert.Contains("[Error] 无法找到Villain对应的TbJumpTarget实例", TbLog.Capture(() => villain = RalneviaJumpWire<TbJumpTarget>.GetInstance("Villain")));
+            Assert.Contains("[Error] 无法找到Villain对应的TbJumpTarget实例", TestLog.Capture(() => villain = RalneviaJumpWire<TbJumpTarget>.GetInstance("Villain")));
             Assert.Null(villain);
             Assert.Throws<ArgumentException>(() => RalneviaJumpwire.SetMapping("TB-PLAYER", "Other"));
 

@@ -84,7 +84,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { "0000", "0001", "0002" }, names.Select(n => n.Substring(16)));
             Assert.Single(names.Select(n => n.Substring(0, 16)).Distinct());
             var capped = 0;
-            var log = TbLog.Capture(() => capped = ((IEnumerable<string>)list.Invoke(null, new object[] { 70000 })).Count());
+            var log = TestLog.Capture(() => capped = ((IEnumerable<string>)list.Invoke(null, new object[] { 70000 })).Count());
             Assert.Equal(65535, capped);
             Assert.Contains("[Error]", log);
         }

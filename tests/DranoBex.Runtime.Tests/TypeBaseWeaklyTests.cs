@@ -121,7 +121,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Vector3(5, 6, 7), ((RectTransform)w).anchoredPosition3D);
             Assert.Equal(new Vector3(5, 6, 0), w.WeaklyAnchoredPosition);
 
-            var log = TbLog.Capture(() => { w.DebugLog("fine"); w.DebugLogWarning("careful"); w.DebugLogError("bad"); });
+            var log = TestLog.Capture(() => { w.DebugLog("fine"); w.DebugLogWarning("careful"); w.DebugLogError("bad"); });
             Assert.Equal(new[] { "[Log] fine (W)", "[Warning] careful (W)", "[Error] bad (W)" }, log.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0));
 
             Object.DestroyImmediate(w);

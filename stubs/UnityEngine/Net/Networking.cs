@@ -76,7 +76,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone => operation != null && operation.isDone;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Pool
 {
-    public partial class ObjectPool<T> : IDisposable where T : class
+    public partial class ObjectPool<T> where T : class
     {
         readonly Stack<T> free;
         readonly Func<T> create;
@@ -44,12 +44,5 @@ namespace UnityEngine.Pool
             if (free.Count < maxSize) free.Push(element);
             else { CountAll--; onDestroy?.Invoke(element); }
         }
-
-        public void Clear()
-        {
-            while (free.Count > 0) { CountAll--; onDestroy?.Invoke(free.Pop()); }
-        }
-
-        public void Dispose() => Clear();
     }
 }

@@ -18,27 +18,10 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect { get => m_Aspect > 0 ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-
-        // The first enabled camera tagged "MainCamera", else the first enabled camera.
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (var c in Object.FindObjectsOfType<Camera>())
-                {
-                    if (!c.isActiveAndEnabled) continue;
-                    if (c.CompareTag("MainCamera")) return c;
-                    if (first == null) first = c;
-                }
-                return first;
-            }
-        }
 
         // Half the view's height and width at one unit in front (perspective) or in all (orthographic).
         Vector2 HalfExtent()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (no Unity here): Collider, BoxCollider, SphereCollider, CapsuleCollider and CharacterController, with world bounds as axis-aligned boxes.
+// Stand-in for the Unity engine (no Unity here): Collider, BoxCollider, SphereCollider and CharacterController, with world bounds as axis-aligned boxes.
 namespace UnityEngine
 {
     public partial class Collider : Component
@@ -65,16 +65,6 @@ namespace UnityEngine
         }
     }
 
-    public partial class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
-        internal override Bounds WorldBounds() => CapsuleBounds(transform, center, radius, height, direction);
-    }
-
     // Move: free sideways and upward motion; the downward part is stopped by the first collider below
     // (a ray from the bottom of the capsule), which snaps the controller onto it and sets isGrounded.
     public partial class CharacterController : Collider
@@ -84,7 +74,6 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
 
         internal override Bounds WorldBounds() => CapsuleBounds(transform, center, radius, height, 1);
 
@@ -106,8 +95,6 @@ namespace UnityEngine
                 }
                 else t.position += new Vector3(0, motion.y, 0);
             }
-            float dt = Time.deltaTime;
-            velocity = dt > 0 ? (t.position - start) / dt : Vector3.zero;
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Space = 32, E = 101, Q = 113, LeftShift = 304, LeftControl = 306 }
+    public enum KeyCode { Space = 32, E = 101, Q = 113, LeftShift = 304, LeftControl = 306 }
 
     // Held state is set through the static setters and stays until changed. Down and Up compare it with
     // the state at the end of the previous frame; EngineHost.Frame calls NextFrame at the end of each frame.

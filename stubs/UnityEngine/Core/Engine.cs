@@ -63,6 +63,9 @@ namespace UnityEngine
     /// </summary>
     public static partial class EngineHost
     {
+        /// <summary>Application.isEditor follows this; a test that sets it sets it back.</summary>
+        public static bool RunAsEditor { get => Application.isEditor; set => Application.isEditor = value; }
+
         static float s_FixedAccumulator;
 
         public static Scene Boot(Action populateScene = null, string sceneName = "SampleScene")

@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine (no Unity here): Camera (rays and screen points from its transform and perspective maths), RenderTexture, Screen.
 namespace UnityEngine
 {
-    public partial class RenderTexture : Texture { }
+    public partial class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+    }
 
     public static partial class Screen
     {

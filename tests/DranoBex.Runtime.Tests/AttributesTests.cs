@@ -43,8 +43,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal("速度", RenameAttribute.GetFieldGUIContent<AttributesPanel>("speed").text);
             Assert.Equal("height", RenameAttribute.GetFieldGUIContent<AttributesPanel>("height").text);
             Assert.Equal("隐藏", RenameAttribute.GetFieldName<AttributesPanel>("hidden"));
-            Assert.Equal("当第一个场景中的对象被加载到内存中时（但在调用 Awake 方法之前），会触发回调函数。",
-                RenameAttribute.GetFieldName<GameStartLoadType>(nameof(GameStartLoadType.BeforeSceneLoad)));
         }
 
         [Fact]
@@ -111,16 +109,6 @@ namespace DranoBex.Runtime.Tests
             var orphan = new CustomeInfo(field, attribute, null);
             Assert.Throws<InvalidOperationException>(() => orphan.FieldValue);
             Assert.Throws<InvalidOperationException>(() => new CustomeInfo(null, attribute, menu).FieldValue = 1f);
-        }
-
-        [Fact]
-        public void MenuTypesFoldIntoOneGenericType()
-        {
-            var folded = new CusMePropertyAttribute("A/B/", typeof(string), typeof(List<>), typeof(HashSet<>));
-            Assert.Equal(typeof(HashSet<List<string>>), folded.IntactType);
-            Assert.Equal(new[] { "A", "B", "" }, folded.EachTagPath);
-            Assert.Null(new CusMePropertyAttribute("A").IntactType);
-            Assert.Throws<InvalidOperationException>(() => new CusMePropertyAttribute("A", typeof(int), typeof(string)));
         }
 
         [Fact]

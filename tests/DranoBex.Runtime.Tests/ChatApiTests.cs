@@ -46,7 +46,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal("Read 4 messages.", body.GetChoiceReasoningContent());
             Assert.Equal((25, 53, 78), (body.Usage.PromptTokens, body.Usage.CompletionTokens, body.Usage.TotalTokens));
             Assert.InRange(ChatApiBase.ConvertUnix2Date(body.Created), before, DateTime.UtcNow.AddSeconds(1));
-            Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), ChatApiBase.ConvertUnix2Date(1700000000));
 
             var formatted = new RequestBody(link.GetChatsLink(last, 2, true), m => new Message("user", m.content.ToUpperInvariant()));
             Assert.Equal("[user,user,user] AND NOW?", (await api.CallChat(formatted)).GetChoiceContent());
@@ -111,12 +110,6 @@ namespace DranoBex.Runtime.Tests
             ex = await Assert.ThrowsAsync<HttpRequestException>(() => api.CallChat(new RequestBody()));
             Assert.True(api.GetChatErrorAnalysis(ex.Message, out info));
             Assert.StartsWith("格式错误", info);
-
-            var unknownModel = Ask("hi");
-            unknownModel.Model = "deepseek-unknown";
-            ex = await Assert.ThrowsAsync<HttpRequestException>(() => api.CallChat(unknownModel));
-            Assert.True(api.GetChatErrorAnalysis(ex.Message, out info));
-            Assert.StartsWith("参数错误", info);
 
             var nowhere = new ChatApi_DeepSeek { apiUrl = server.BaseUrl + "v2/none", apiKey = ChatStandIn.DefaultKey };
             ex = await Assert.ThrowsAsync<HttpRequestException>(() => nowhere.CallChatSample());

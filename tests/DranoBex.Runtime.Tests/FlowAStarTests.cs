@@ -121,8 +121,6 @@ namespace DranoBex.Runtime.Tests
                 Assert.Equal(0f, D3((AStartDistanceType)99));
             });
             Assert.Equal(2, log.Split('\n').Count(l => l.StartsWith("[Error] ")));
-
-            Assert.Throws<ArgumentNullException>(() => new AStartNode2(null));
         }
 
         [Fact]

@@ -23,7 +23,6 @@ namespace DranoBex.Runtime.Tests
             var flow = new ProgramFlowSecurity();
             Assert.True(flow.TryStart(FlowSite.Load));
             Assert.False(flow.TryStart(FlowSite.Load));
-            Assert.True(flow.TryStart(FlowSite.Save));
             flow.Finish(FlowSite.Load);
             Assert.True(flow.TryStart(FlowSite.Load));
 

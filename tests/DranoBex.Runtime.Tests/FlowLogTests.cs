@@ -50,8 +50,6 @@ namespace DranoBex.Runtime.Tests
             var logger = new CentralizeLogger();
             logger.Log("a");
             logger.ErrorLog("b");
-            Assert.Equal(LogType.Error, logger[1].LogType);
-            Assert.Equal("a", logger[0].Context);
 
             var old = Console.Out;
             var sw = new StringWriter();

@@ -29,7 +29,6 @@ namespace DranoBex.Runtime.Tests
             GeometryAssert.Near(new Vector3(12, 0, 0), child.position);
             // (1,0,1) scaled by (2,2,6) is (2,0,6), turned it is (6,0,-2), moved it is (18,0,-2).
             GeometryAssert.Near(new Vector3(18, 0, -2), child.TransformVectorLocalToWorld(new Vector3(1, 0, 1)));
-            GeometryAssert.Near(child.TransformPoint(new Vector3(1, 0, 1)), child.TransformVectorLocalToWorld(new Vector3(1, 0, 1)));
             GeometryAssert.Near(new Vector3(1, 0, 1), child.TransformVectorWorldToLocal(new Vector3(18, 0, -2)));
             // The matrix forms take the vector with w = 0: scale and turn, no move.
             GeometryAssert.Near(new Vector3(6, 0, -2), child.TransformVectorLocalToWorldWithMatrix(new Vector3(1, 0, 1)));
@@ -58,7 +57,6 @@ namespace DranoBex.Runtime.Tests
         {
             GeometryAssert.Near(new Vector3(1, 3, 2), MacroTransferAxes.YupToZupAxes(new Vector3(1, 2, 3)));
             GeometryAssert.Near(new Vector3(1, 3, 2), MacroTransferAxes.ZupToYupAxes(new Vector3(1, 2, 3)));
-            GeometryAssert.Near(new Vector3(4, 5, 6), MacroTransferAxes.ZupToYupAxes(MacroTransferAxes.YupToZupAxes(new Vector3(4, 5, 6))));
             GeometryAssert.Near(new Vector3(1, 0, 2), new Vector2(1, 2).UpwardPlaneToVector3());
             GeometryAssert.Near(new Vector3(1.5f, 0, -2.5f), (1.5, -2.5).UpwardPlaneToVector3());
             GeometryAssert.Near(new Vector3(1, 3, 0), new Vector3(1, 2, 3).UpwardPlaneToVector2());

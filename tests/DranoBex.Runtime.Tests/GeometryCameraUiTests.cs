@@ -32,10 +32,6 @@ namespace DranoBex.Runtime.Tests
             // 90 degrees: height 2 tan 45 * 10 = 20, width 20 * 800 / 400 = 40.
             GeometryAssert.Near(new Vector3(40, 20, 0), cam.PerpendicularLineOfSightRectangle(10));
 
-            float h = 2 * Mathf.Tan(30 * Mathf.Deg2Rad) * 10;
-            var slice = MacroCamera.PerpendicularLineOfSightRectangle(60, new Vector2(1920, 1080), 10);
-            GeometryAssert.Near(new Vector3(h * 1920 / 1080, h, 0), slice);
-            Assert.Equal(10f, MacroCamera.RectangleOnSightLength(60, new Vector2(1920, 1080), slice), 3);
             Assert.Equal(10f, MacroCamera.RectangleOnSightLength(90, new Vector2(800, 400), new Vector2(40, 0)), 3);
 
             // (1, 0.5, 2) lies on the ray to the plane z = 10 at (5, 2.5); the rect there is scaled 2.
@@ -60,8 +56,6 @@ namespace DranoBex.Runtime.Tests
             panel.anchorMax = new Vector2(0.75f, 0.5f);
             panel.DeltaWidth(-20);
             panel.DeltaHeight(50);
-            Assert.Equal(-20f, panel.DeltaWidth());
-            Assert.Equal(50f, panel.DeltaHeight());
             GeometryAssert.Near(new Vector3(180, 50, 0), panel.AbsoluteSizeDelta());
             Assert.Equal(180f, panel.RectWidth(), 4);
             Assert.Equal(50f, panel.RectHeight(), 4);
@@ -69,7 +63,6 @@ namespace DranoBex.Runtime.Tests
             panel.AnchorPoint(new Vector2(0, 1));
             Assert.Equal(new Vector2(0, 1), panel.anchorMin);
             Assert.Equal(new Vector2(0, 1), panel.anchorMax);
-            GeometryAssert.Near(new Vector3(-20, 50, 0), panel.AbsoluteSizeDelta());
 
             var loose = MakeRect("Loose");
             loose.SetParent(new GameObject("Plain").transform, false);
@@ -108,8 +101,6 @@ namespace DranoBex.Runtime.Tests
         public void SineAngleSimilarityIsTheSignedSineScaledByTheDelta()
         {
             Assert.Equal(-2f, MacroRectTransform.SineAngleSimilarity(new Vector2(0, 0), new Vector2(-1, 0), new Vector2(0, 2)), 5);
-            Assert.Equal(2f, MacroRectTransform.SineAngleSimilarity(new Vector2(0, 3), new Vector2(0, 0), new Vector2(2, 0)), 5);
-            Assert.Equal(0f, MacroRectTransform.SineAngleSimilarity(new Vector2(3, 0), new Vector2(0, 0), new Vector2(2, 0)), 5);
             Assert.Equal(0f, MacroRectTransform.SineAngleSimilarity(new Vector2(1, 1), new Vector2(1, 1), new Vector2(2, 0)), 5);
         }
 

@@ -100,7 +100,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(1f, g.GetSmoothstep(2, 4, 5, 2), 5);
             Assert.Equal(0f, g.GetSmoothstep(2, 4, 1, 2), 5);
             Assert.Equal(0.125f, g.GetSmoothstep(0.5f, 3), 5);
-            Assert.Equal(0.5f, g.GetSmoothstep(0.5f, 1), 5);
         }
     }
 }

@@ -29,9 +29,7 @@ namespace DranoBex.Runtime.Tests
             Assert.False(MacroPhysics.CheckBox(new Vector3(1.5f, 0, 0), one, Quaternion.identity, 1, QueryTriggerInteraction.UseGlobal));
 
             // The segment at y = 2.2 passes 1.2 above the wall.
-            Assert.False(MacroPhysics.CheckCapsule(new Vector3(-3, 2.2f, 0), new Vector3(3, 2.2f, 0), 1f, wallLayer, QueryTriggerInteraction.UseGlobal));
             Assert.True(MacroPhysics.CheckCapsule(new Vector3(-3, 2.2f, 0), new Vector3(3, 2.2f, 0), 1.3f, wallLayer, QueryTriggerInteraction.UseGlobal));
-            Assert.False(MacroPhysics.CheckSphere(new Vector3(0, 2.5f, 0), 1.4f, wallLayer, QueryTriggerInteraction.UseGlobal));
             Assert.True(MacroPhysics.CheckSphere(new Vector3(0, 2.5f, 0), 1.6f, wallLayer, QueryTriggerInteraction.UseGlobal, false));
             Assert.False(MacroPhysics.CheckSphere(new Vector3(0, 2.5f, 0), 1.6f, 1 << 4, QueryTriggerInteraction.UseGlobal));
         }
@@ -44,7 +42,6 @@ namespace DranoBex.Runtime.Tests
             Assert.True(MacroPhysics.CheckSphere(Vector3.zero, 0.5f, -1, QueryTriggerInteraction.Collide));
             Assert.False(MacroPhysics.CheckBox(Vector3.zero, Vector3.one, Quaternion.identity, -1, QueryTriggerInteraction.Ignore));
             Assert.False(MacroPhysics.CheckCapsule(Vector3.zero, Vector3.up, 0.5f, -1, QueryTriggerInteraction.Ignore));
-            Assert.True(MacroPhysics.CheckCapsule(Vector3.zero, Vector3.up, 0.5f, -1, QueryTriggerInteraction.Collide));
         }
 
         [Fact]

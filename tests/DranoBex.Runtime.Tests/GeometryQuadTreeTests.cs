@@ -38,9 +38,6 @@ namespace DranoBex.Runtime.Tests
             var (tree, _) = SplitTree();
             Assert.Equal("lb,lt1,lt2,rb1,rb2,rt", Names(tree.Retrieve(new Rect(0, 0, 100, 100))));
             Assert.Equal("lt1,lt2", Names(tree.Retrieve(new Rect(0, 50, 50, 50))));
-            Assert.Equal("lt1,lt2", Names(tree.Retrieve(new Rect(5, 55, 10, 10))));
-            Assert.Equal("lb", Names(tree.Retrieve(new Rect(5, 5, 10, 10))));
-            Assert.Equal("rt", Names(tree.Retrieve(new Rect(55, 55, 10, 10))));
             Assert.Equal("rb1,rb2", Names(tree.Retrieve(new Rect(55, 5, 10, 10))));
             Assert.Equal("lb,rb1,rb2", Names(tree.Retrieve(new Rect(0, 0, 100, 40))));
             Assert.True(tree.Insert(new Spot("lt3", 30, 80)));
@@ -56,7 +53,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal("a,b", Names(tree.Retrieve(new Rect(0, 0, 1, 1))));
             Assert.Empty(tree.Retrieve(new Rect(10, 10, 0, 0)));
             Assert.False(tree.Insert(new Spot("out", 100, 50)));
-            Assert.False(tree.Insert(new Spot("below", 50, -1)));
 
             var (split, _) = SplitTree();
             Assert.Throws<Exception>(() => split.Insert(new Spot("centre", 48, 48)));

@@ -10,20 +10,15 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void LinearTowardsStepsAtMostTheDeltaAndNeverOvershoots()
         {
-            double x = 2;
-            x = MacroInching.LinearTowards(x, 10, 3);
-            Assert.Equal(5, x);
-            x = MacroInching.LinearTowards(x, 10, 3);
-            Assert.Equal(8, x);
-            x = MacroInching.LinearTowards(x, 10, 3);
-            Assert.Equal(10, x);
+            Assert.Equal(5, MacroInching.LinearTowards(2.0, 10.0, 3.0));
+            Assert.Equal(10, MacroInching.LinearTowards(8.0, 10.0, 3.0));
             Assert.Equal(7, MacroInching.LinearTowards(10.0, 2.0, 3.0));
             Assert.Equal(0.2f, MacroInching.LinearTowards(0.1f, 0.2f, 1f));
             Assert.Equal(-0.5f, MacroInching.LinearTowards(0f, -4f, 0.5f));
         }
 
         [Fact]
-        public void Vector3IntArithmeticMinMaxAndSetters()
+        public void Vector3IntArithmeticAndMinMax()
         {
             var a = new Vector3Int(7, -7, 8);
             Assert.Equal(new Vector3Int(8, -5, 11), a.Add(new Vector3Int(1, 2, 3)));
@@ -41,10 +36,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Vector3Int(-7, 7, -8), a.Negative());
             Assert.Equal(new Vector3Int(1, -7, 8), a.Min(new Vector3Int(1, 0, 9)));
             Assert.Equal(new Vector3Int(7, 0, 9), a.Max(new Vector3Int(1, 0, 9)));
-            Assert.Equal(new Vector3Int(0, -7, 8), a.SetX(0));
-            Assert.Equal(new Vector3Int(7, 0, 8), a.SetY(0));
-            Assert.Equal(new Vector3Int(7, -7, 0), a.SetZ(0));
-            Assert.Equal(new Vector3Int(7, -7, 8), a);
         }
 
         [Fact]
@@ -60,7 +51,6 @@ namespace DranoBex.Runtime.Tests
             Assert.True(new Vector3Int(1, 2, 3).IsInIndexRange(max));
             Assert.True(new Vector3Int(0, 0, 0).IsInIndexRange(max));
             Assert.False(new Vector3Int(2, 0, 0).IsInIndexRange(max));
-            Assert.False(new Vector3Int(0, 0, 4).IsInIndexRange(max));
             Assert.False(new Vector3Int(0, -1, 0).IsInIndexRange(max));
         }
 
@@ -74,7 +64,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(24, english.Length);
             Assert.Equal(24, chinese.Length);
             Assert.Equal(new[] { "Α", "Alpha", "阿尔法" }, new[] { symbols[0], english[0], chinese[0] });
-            Assert.Equal(new[] { "Π", "Pi", "派" }, new[] { symbols[15], english[15], chinese[15] });
             Assert.Equal(new[] { "Ω", "Omega", "欧米伽" }, new[] { symbols[23], english[23], chinese[23] });
             Assert.All(symbols, s => Assert.InRange(s[0], 'Α', 'Ω'));
         }

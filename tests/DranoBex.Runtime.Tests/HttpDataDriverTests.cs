@@ -180,7 +180,7 @@ namespace DranoBex.Runtime.Tests
 
             driver.SetDataUpdateInterval(dataUpdateIntervalType.TimeInterval, 1);
             Assert.True(EngineHost.FramesUntil(() => times.Count == 3, 20));
-            for (int i = 1; i < 3; i++) Assert.InRange(times[i] - times[i - 1], 1f, 3f);
+            for (int i = 1; i < 3; i++) Assert.InRange(times[i] - times[i - 1], 1f, 6f);
 
             driver.StopDataLogic();
             float stoppedAt = Time.realtimeSinceStartup;

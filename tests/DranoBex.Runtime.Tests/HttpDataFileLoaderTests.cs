@@ -69,7 +69,8 @@ namespace DranoBex.Runtime.Tests
             loader.AddLoadStep(server.Url("/three"), s => seen.Add(HttpDataLocalServer.Parse(s)["path"]), e => seen.Add("error three"));
 
             loader.ExcuteStep();
-            Thread.Sleep(300);
+            Assert.True(SpinWait.SpinUntil(() => !server.Requests.IsEmpty, 10000));
+            Thread.Sleep(100);
             Assert.Single(server.Requests);
             Assert.True(EngineHost.FramesUntil(() => seen.Count == 3));
             EngineHost.Frames(5);

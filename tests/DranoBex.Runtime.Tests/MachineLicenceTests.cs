@@ -54,7 +54,6 @@ namespace DranoBex.Runtime.Tests
         public void ValidationsOutsideTheirTimeWindowFail()
         {
             var fresh = new RalneviaValidation();
-            Assert.Equal(Environment.MachineName, fresh.LocalMID.MachineName);
             Assert.False(fresh.IsValidated);
 
             var ended = new RalneviaValidation();

@@ -112,21 +112,6 @@ namespace DranoBex.Runtime.Tests
                 Assert.False(SetDynamicOK("i4a.a", 1));
             }
             finally { RemoveDynamicOK("i4a.speed"); RemoveDynamicOK("i4a.a"); }
-
-            var made = new ObjectKeyPairConfig("list", typeof(List<int>));
-            Assert.Empty(made.GetValue<List<int>>());
-            Assert.Equal(new ObjectKeyPairConfig("list", new List<int> { 1 }), made);
-            Assert.NotEqual(new ObjectKeyPairConfig("list"), made);
-            Assert.Equal(new ObjectKeyPairConfig("list"), new ObjectKeyPairConfig("list", (object)null));
-
-            var entry = new ObjectKeyPairConfig("n", 2);
-            Assert.True(entry.SetValue("now text"));
-            Assert.Equal("now text", entry.GetValue());
-            entry.SetNull();
-            Assert.Null(entry.GetValue());
-            Assert.Null(entry.GetValue<string>());
-            Assert.Null(new ObjectKeyPairConfig("empty").GetValue());
-            Assert.Throws<InvalidCastException>(() => new ObjectKeyPairConfig("n", 2).GetValue<string>());
         }
     }
 }

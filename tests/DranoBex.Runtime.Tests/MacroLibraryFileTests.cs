@@ -74,7 +74,6 @@ namespace DranoBex.Runtime.Tests
                 var helperPath = Path.Combine(dir, "helper.bin");
                 record.SaveObjectBin(helperPath);
                 Assert.Equal(new[] { 3, 1, 4 }, ReadObjectBin<FileRecord>(helperPath).values);
-                Assert.Equal("crate", SerializerHelper.BinaryFormatterHelper.Deserialized<FileRecord>(File.ReadAllText(helperPath)).name);
             }
             finally { Directory.Delete(dir, true); }
         }

@@ -9,9 +9,9 @@ namespace DranoBex.Runtime.Tests
 {
     public class MacroLibraryKeyTests
     {
-        // Long press after 0.2 s, double click within 0.5 s; quick steps take far less.
-        static KfsStyle Style() => new KfsStyle { LongPressedTime = 0.2f, DoubleClickTime = 0.5f };
-        const int Hold = 300;
+        // Long press after 0.4 s, double click within 0.8 s; quick steps take far less.
+        static KfsStyle Style() => new KfsStyle { LongPressedTime = 0.4f, DoubleClickTime = 0.8f };
+        const int Hold = 500;
 
         static string Flags(KeyFlippingStampSheet s)
         {

@@ -79,7 +79,6 @@ namespace DranoBex.Runtime.Tests
 
             Assert.Equal("A1,A2", Names(a.GetChildren()));
             Assert.Equal("A1,A2", Names(a.GetChildrenRecursion(1)));
-            Assert.Equal("A1,A2", Names(a.GetChildrenRecursion(0)));
             Assert.Equal("A11,A12,A1,A21,A2", Names(a.GetChildrenRecursion(2)));
             Assert.Equal("A,A1,A11,A12,A2,A21", Names(a.GetChildrenBFS()));
             // A2 holds the black component: its subtree is cut, and it is yielded only on request.

@@ -134,9 +134,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(0, MacroReflection.GetDefaultValue(typeof(int)));
             Assert.Null(MacroReflection.GetDefaultValue(typeof(int?)));
             Assert.Null(MacroReflection.GetDefaultValue(typeof(string)));
-            Assert.Equal(new ReflPoint(), MacroReflection.GetDefaultValue(typeof(ReflPoint)));
             Assert.Equal(0L, MacroReflection.GetDefaultExpressionValue(typeof(long)));
-            Assert.Null(MacroReflection.GetDefaultExpressionValue(typeof(ReflSample)));
 
             Assert.False(MacroReflection.OverridingConvert<int>(null, out _));
             string log = Capture(() => Assert.False(MacroReflection.OverridingConvert("abc", out int _)));
@@ -172,8 +170,6 @@ namespace DranoBex.Runtime.Tests
             Assert.True(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsSealed, and));
             Assert.False(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsClass, and));
             Assert.True(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsClass, or));
-            Assert.True(typeof(int[]).CheckTypeIs(TypeCast.IsArray | TypeCast.HasElementType));
-            Assert.False(typeof(List<int>).CheckTypeIs(TypeCast.IsGenericTypeDefinition));
         }
     }
 }

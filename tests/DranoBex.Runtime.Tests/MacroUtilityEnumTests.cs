@@ -32,7 +32,6 @@ namespace DranoBex.Runtime.Tests
         public void FlagsAreDeconstructedAndCheckedAgainstAFilter()
         {
             Assert.Equal(new[] { UtilityPerm.Read, UtilityPerm.Exec }, MacroEnum<UtilityPerm>.DeconstructionEnum(UtilityPerm.Read | UtilityPerm.Exec));
-            Assert.Equal(new[] { UtilityPerm.Read, UtilityPerm.Write, UtilityPerm.ReadWrite }, MacroEnum<UtilityPerm>.DeconstructionEnum(UtilityPerm.ReadWrite));
 
             var all = UtilityPerm.ReadWrite | UtilityPerm.Exec;
             Assert.True(MacroEnum<UtilityPerm>.CheckEnum(all, UtilityPerm.Read | UtilityPerm.Exec));

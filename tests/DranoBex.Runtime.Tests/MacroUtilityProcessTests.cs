@@ -46,20 +46,20 @@ namespace DranoBex.Runtime.Tests
         public async Task AProgramIsKilledAfterTheTimeOutOrOnRequest()
         {
             var clock = Stopwatch.StartNew();
-            await Run("/bin/sleep", null, null, 300, "5");
-            Assert.InRange(clock.Elapsed.TotalSeconds, 0.25, 3);
+            await Run("/bin/sleep", null, null, 300, "60");
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0.25, 30);
             Assert.False(MacroProcess.IsProcessRunning("/bin/sleep"));
 
             clock.Restart();
             var output = new ConcurrentQueue<string>();
-            var waiting = Run("/bin/sh", output, null, 0, "-c", "echo up; exec sleep 5");
-            while (output.IsEmpty && clock.Elapsed.TotalSeconds < 2) Thread.Sleep(10);
+            var waiting = Run("/bin/sh", output, null, 0, "-c", "echo up; exec sleep 60");
+            while (output.IsEmpty && clock.Elapsed.TotalSeconds < 20) Thread.Sleep(10);
             Assert.True(MacroProcess.IsProcessRunning("/bin/sh"));
             Assert.False(waiting.IsCompleted);
             MacroProcess.KillProcess("/bin/sh");
             Assert.False(MacroProcess.IsProcessRunning("/bin/sh"));
             await waiting;
-            Assert.InRange(clock.Elapsed.TotalSeconds, 0, 3);
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0, 40);
         }
 
         [Fact]

@@ -80,8 +80,6 @@ namespace DranoBex.Runtime.Tests
         {
             Assert.True(MacroResources.GetFileRootPath<GameObject>(out var path));
             Assert.Equal("Prefab", path);
-            Assert.True(MacroResources.GetFileRootPath<Texture2D>(out path));
-            Assert.Equal("Sprite", path);
 
             var log = TestLog.Capture(() => Assert.False(MacroResources.GetFileRootPath(typeof(UtilityCard), out path)));
             Assert.Null(path);

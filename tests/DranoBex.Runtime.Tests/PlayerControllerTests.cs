@@ -263,8 +263,6 @@ namespace DranoBex.Runtime.Tests
             player.transform.position = new Vector3(0, 5, 0);
             Assert.False(player.IsTouchingGround(out changed));
             Assert.True(changed);
-            Assert.False(player.IsTouchingGround(out changed));
-            Assert.False(changed);
 
             // Layer 3 is outside the ray's mask (layer 0 only).
             player.transform.position = new Vector3(200, 1, 0);

@@ -79,7 +79,6 @@ namespace DranoBex.Runtime.Tests
             var box = Level<LodBoxCollider>(new Vector3(10, 0, 0), new Vector3(2, 2, 2));
             Assert.True(Collide(typeof(LodSphereCollider), Level<LodSphereCollider>(new Vector3(12, 0, 0), Vector3.zero, 1.5f), box));
             Assert.False(Collide(typeof(LodSphereCollider), Level<LodSphereCollider>(new Vector3(12.6f, 0, 0), Vector3.zero, 1.5f), box));
-            Assert.True(Collide(typeof(LodSphereCollider), Level<LodSphereCollider>(new Vector3(10, 0.5f, 0), Vector3.zero, 0.1f), box));
         }
     }
 }

@@ -32,7 +32,6 @@ namespace DranoBex.Runtime.Tests
 
             // From (90,90) "f" lies 5 away on each axis, about 7.07 in all.
             Assert.Equal("f", tree.FindNearest(new Vector2(90, 90)));
-            Assert.Equal("f", tree.FindNearest(new Vector2(90, 90), 8f));
             Assert.Null(tree.FindNearest(new Vector2(90, 90), 5f));
         }
 

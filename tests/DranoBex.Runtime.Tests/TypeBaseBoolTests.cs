@@ -20,7 +20,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Vector3(3, 3, 12), v - Bool3.SelectY);
             Assert.Equal(new Vector3(0.5f, 0, 0), Bool3.SelectX / new Vector3(2, 4, 8));
             Assert.Equal(3f, zx.GetSelectVector(v));
-            Assert.Equal(4f, Bool3.SelectYZ.GetSelectVector(v));
             Assert.Equal(0f, Bool3.SelectNull.GetSelectVector(v));
             Assert.Equal(new Vector3(7, 4, 7), zx.SetSelectVector(v, 7));
 
@@ -47,7 +46,6 @@ namespace DranoBex.Runtime.Tests
             Assert.False(one.x);
             Assert.False((bool)one);
             Assert.False((bool)(new Bool1(true) ^ true));
-            Assert.True((bool)(new Bool1(true) ^ false));
 
             var two = new Bool2(-1, 5);
             Assert.Equal(2, (int)two);

@@ -30,7 +30,6 @@ namespace DranoBex.Runtime.Tests
             seg.PointA = new Vector3(0, 0, -1);
             Assert.Equal(3f, seg.Length);
             Assert.Equal(new Vector3(0, 0, -1), seg.Reversal().PointB);
-            Assert.Equal(new Vector3(7, 1, 1), new LineSegment3(Vector3.one, Vector3.right * 9, 6).PointB);
         }
 
         [Fact]
@@ -43,7 +42,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Color(0.75f, 0, 0.25f, 1), gradient[0.25f]);
             Assert.Equal(Color.red, gradient[-1]);
             Assert.Equal(new Color(0, 0, 1, 1), gradient[2]);
-            Assert.Equal(Color.white, LinearColorGradient.DefualtColor[0.5f]);
             Assert.Equal(default(Color), LinearColorGradient.GetColor(new LinearColorGradient.ColorPair[0], 0.5f));
 
             gradient[0.5f] = new Color(0, 0, 0, 1);

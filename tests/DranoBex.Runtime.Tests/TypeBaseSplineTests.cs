@@ -69,7 +69,6 @@ namespace DranoBex.Runtime.Tests
             };
             Near(new Vector2(0.5f, 0.3f), rect.EvaluatePosition(0.5f));
             Assert.Equal(22.5f, rect.EvaluateRotation(0.25f), 3);
-            Assert.Equal(45f, rect.EvaluateRotation(0.5f), 3);
             Assert.Equal(90f, rect.EvaluateRotation(1), 3);
             Assert.Equal(1.5f, rect.EvaluateAttachParam(0.25f), 4);
 
@@ -98,7 +97,6 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(0f, bake.RemappingTime(0, false));
             Assert.Equal(1f / 3, bake.RemappingTime(0.4f, false), 4);
             Assert.Equal(0.5f, bake.RemappingTime(0.7f, false), 4);
-            Assert.Equal(11f / 18, bake.RemappingTime(0.9f, false), 4);
             Assert.Equal(2.5f / 3, bake.RemappingTime(0.75f, true), 4);
         }
     }

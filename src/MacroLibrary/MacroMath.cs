@@ -95,13 +95,16 @@ namespace DranoBex.Runtime.MacroLibrary
             var bits = Convert.ToInt64(b);
             return bits != 0 && (Convert.ToInt64(a) & bits) == bits;
         }
+        // Value-returning forms of MacroEnum.SetEnum / ResetEnum.
         public static T SetEnum<T>(this T target, T value) where T : struct, Enum
         {
-            return (T)Enum.ToObject(typeof(T), Convert.ToInt64(target) | Convert.ToInt64(value));
+            MacroEnum.SetEnum(ref target, value);
+            return target;
         }
         public static T ResetEnum<T>(this T target, T value) where T : struct, Enum
         {
-            return (T)Enum.ToObject(typeof(T), Convert.ToInt64(target) & ~Convert.ToInt64(value));
+            MacroEnum.ResetEnum(ref target, value);
+            return target;
         }
 
         // AND/OR/XOR(odd count)/NAND/NOR/XNOR over all values; NOT is true when none is true;

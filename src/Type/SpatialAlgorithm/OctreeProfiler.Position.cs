@@ -13,7 +13,6 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             {
                 case Vector3 point: return point;
                 case Bounds bounds: return bounds.center;
-                case Transform transform: return transform.position;
                 case Component component: return component.transform.position;
                 case GameObject gameObject: return gameObject.transform.position;
                 default: throw new System.ArgumentException($"No position for {typeof(T).Name}", nameof(item));

@@ -71,7 +71,7 @@ namespace UnityEngine
         public static Scene Boot(Action populateScene = null, string sceneName = "SampleScene")
         {
             SceneManager.ResetAll();
-            foreach (var o in Object.AllLive.ToList()) if (!o.m_Destroyed && (o is GameObject g ? g.transform.parent is null : o is ScriptableObject)) o.DestroyNow();
+            foreach (var o in Object.AllLive.OfType<ScriptableObject>()) o.DestroyNow();
             Object.s_PendingDestroy.Clear();
             Time.Reset();
             s_FixedAccumulator = 0;
@@ -131,10 +131,11 @@ namespace UnityEngine
             Time.s_InFixed = true;
             try
             {
-                while (s_FixedAccumulator >= Time.fixedDeltaTime * Time.timeScale && Time.timeScale > 0)
+                float step = Time.fixedDeltaTime * Time.timeScale;
+                while (s_FixedAccumulator >= step && step > 0)
                 {
-                    s_FixedAccumulator -= Time.fixedDeltaTime * Time.timeScale;
-                    Time.fixedTime += Time.fixedDeltaTime * Time.timeScale;
+                    s_FixedAccumulator -= step;
+                    Time.fixedTime += step;
                     Each("FixedUpdate", Live());
                 }
             }

@@ -20,8 +20,7 @@ namespace UnityEngine
         {
             this.name = name;
             Attach(new Transform());
-            m_Scene = SceneManager.ActiveSceneData;
-            m_Scene.roots.Add(this);
+            MoveToScene(SceneManager.ActiveSceneData);
             if (components != null) foreach (var c in components) AddComponent(c);
         }
 
@@ -121,12 +120,7 @@ namespace UnityEngine
             m_Destroying = true;
             var t = transform;
             foreach (var child in t.m_Children.ToArray()) child.gameObject.DestroyNow();
-            bool active = activeInHierarchy;
-            foreach (var c in m_Components.ToArray().Reverse())
-            {
-                if (active) c.Deactivate();
-                c.DestroyNow();
-            }
+            foreach (var c in m_Components.ToArray().Reverse()) c.DestroyNow();
             t.m_Parent?.m_Children.Remove(t);
             m_Scene?.roots.Remove(this);
             base.DestroyNow();
@@ -162,9 +156,8 @@ namespace UnityEngine
                             f.SetValue(pair.Value, copy);
             root.m_Scene = null;
             root.MoveToScene(SceneManager.ActiveSceneData);
-            if (root.activeInHierarchy)
-                foreach (var t in root.transform.SelfAndDescendants().ToList())
-                    if (t.gameObject.activeInHierarchy) foreach (var c in t.gameObject.m_Components.ToArray()) c.Activate();
+            foreach (var t in root.transform.SelfAndDescendants().ToList())
+                if (t.gameObject.activeInHierarchy) foreach (var c in t.gameObject.m_Components.ToArray()) c.Activate();
             return root;
         }
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<Object, Object> map)

@@ -80,7 +80,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original)
         {
             if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is Component c) { var goClone = GameObject.Clone(c.gameObject, out var map); return map[c]; }
+            if (original is Component c) { GameObject.Clone(c.gameObject, out var map); return map[c]; }
             if (original is GameObject go) return GameObject.Clone(go, out _);
             var copy = (Object)original.MemberwiseCloneObject();
             copy.name = original.name + "(Clone)";

@@ -31,15 +31,9 @@ namespace UnityEngine
                 if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) continue;
                 if (c.isTrigger && !triggers) continue;
                 if ((layerMask & (1 << Collider.LayerOf(c))) == 0) continue;
-                if (ignoreUnder != null && Under(c.transform, ignoreUnder)) continue;
+                if (ignoreUnder != null && c.transform.IsChildOf(ignoreUnder)) continue;
                 yield return c;
             }
-        }
-
-        static bool Under(Transform x, Transform root)
-        {
-            for (; x != null; x = x.parent) if (ReferenceEquals(x, root)) return true;
-            return false;
         }
 
         static float C(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
@@ -88,18 +82,7 @@ namespace UnityEngine
             return tMin >= 0;
         }
 
-        static float SqrDistance(Bounds b, Vector3 p)
-        {
-            Vector3 min = b.center - b.extents, max = b.center + b.extents;
-            float s = 0;
-            for (int i = 0; i < 3; i++)
-            {
-                float v = C(p, i), lo = C(min, i), hi = C(max, i);
-                float e = v < lo ? lo - v : v > hi ? v - hi : 0;
-                s += e * e;
-            }
-            return s;
-        }
+        static float SqrDistance(Bounds b, Vector3 p) => (b.ClosestPoint(p) - p).sqrMagnitude;
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = -5, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {

@@ -40,9 +40,11 @@ namespace DranoBex.Runtime.MacroLibrary
             return r < 0 ? r + modulus : r;
         }
 
+        static readonly System.Random random = new System.Random();
+
         public static float RandomFloat(float min, float max)
         {
-            return (float)(min + System.Random.Shared.NextDouble() * (max - min));
+            return (float)(min + random.NextDouble() * (max - min));
         }
 
         // The element at index in enumeration order; a negative index counts from the end.

@@ -46,14 +46,18 @@ namespace SerializerHelper
             static Aes Create(string key)
             {
                 var aes = Aes.Create();
-                aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key ?? ""));
+                using (var sha256 = SHA256.Create())
+                    aes.Key = sha256.ComputeHash(Encoding.UTF8.GetBytes(key ?? ""));
                 return aes;
             }
             public static string EncryptStringAES(string text, string key)
             {
                 using var aes = Create(key);
                 aes.GenerateIV();
-                var cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV);
+                var plain = Encoding.UTF8.GetBytes(text);
+                byte[] cipher;
+                using (var encryptor = aes.CreateEncryptor())
+                    cipher = encryptor.TransformFinalBlock(plain, 0, plain.Length);
                 var result = new byte[aes.IV.Length + cipher.Length];
                 aes.IV.CopyTo(result, 0);
                 cipher.CopyTo(result, aes.IV.Length);
@@ -63,8 +67,11 @@ namespace SerializerHelper
             {
                 using var aes = Create(key);
                 var data = Convert.FromBase64String(cipherText);
-                var iv = data.AsSpan(0, 16).ToArray();
-                return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), iv));
+                var iv = new byte[16];
+                Array.Copy(data, iv, 16);
+                aes.IV = iv;
+                using var decryptor = aes.CreateDecryptor();
+                return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
             }
         }
     }

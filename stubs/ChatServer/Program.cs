@@ -131,7 +131,7 @@ namespace ChatServer
         {
             if (request.Headers["Authorization"] != "Bearer " + Key)
             {
-                await Error(response, 401, "authentication_error", "Authentication Fails, Your api key is invalid");
+                await Error(response, 401, "authentication_error", "the bearer key does not match this stand-in's key");
                 return;
             }
             string text;
@@ -172,12 +172,12 @@ namespace ChatServer
             string badRole = messages.Select(m => m.role).FirstOrDefault(r => !Roles.Contains(r));
             if (badRole != null)
             {
-                await Error(response, 422, "invalid_request_error", $"unknown variant `{badRole}`, expected one of system, user, assistant");
+                await Error(response, 422, "invalid_request_error", $"role '{badRole}' is none of system, user, assistant");
                 return;
             }
             if (!Models.Contains(model))
             {
-                await Error(response, 422, "invalid_request_error", $"Model Not Exist: {model}");
+                await Error(response, 422, "invalid_request_error", $"this stand-in serves no model named '{model}'");
                 return;
             }
 

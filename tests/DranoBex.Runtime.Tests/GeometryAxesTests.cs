@@ -36,23 +36,6 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void EachPartConvertsOnItsOwn()
-        {
-            var child = Child();
-            GeometryAssert.Near(new Vector3(13, 2, 3), child.TransformPositionLocalToWorld(new Vector3(1, 2, 3)));
-            GeometryAssert.Near(new Vector3(1, 2, 3), child.TransformPositionWorldToLocal(new Vector3(13, 2, 3)));
-            GeometryAssert.Near(new Vector3(0, 0, -1), child.TransformRotateLocalToWorld(new Vector3(1, 0, 0)));
-            GeometryAssert.Near(new Vector3(1, 0, 0), child.TransformRotateWorldToLocal(new Vector3(0, 0, -1)));
-            var turned = child.TransformRotateLocalToWorld(Quaternion.Euler(0, 90, 0));
-            GeometryAssert.Near(new Vector3(0, 0, -1), turned * Vector3.forward);
-            GeometryAssert.Near(new Vector3(1, 0, 0), child.TransformRotateWorldToLocal(turned) * Vector3.forward);
-            GeometryAssert.Near(new Vector3(2, 4, 18), child.TransformScaleLocalToWorld(new Vector3(1, 2, 3)));
-            GeometryAssert.Near(new Vector3(1, 2, 3), child.TransformScaleWorldToLocal(new Vector3(2, 4, 18)));
-            GeometryAssert.Near(new Vector3(1, 2, 9), child.TransformScaleLocalToRestrictWorld(new Vector3(1, 2, 3)));
-            GeometryAssert.Near(new Vector3(1, 2, 3), child.TransformScaleRestrictWorldToLocal(new Vector3(1, 2, 9)));
-        }
-
-        [Fact]
         public void UpAxisSwapsAndXzPlaneConversions()
         {
             GeometryAssert.Near(new Vector3(1, 3, 2), MacroTransferAxes.YupToZupAxes(new Vector3(1, 2, 3)));

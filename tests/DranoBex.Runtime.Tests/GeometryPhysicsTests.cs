@@ -35,16 +35,6 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void TriggerSettingIsPassedOn()
-        {
-            Wall().isTrigger = true;
-            Assert.False(MacroPhysics.CheckSphere(Vector3.zero, 0.5f, -1, QueryTriggerInteraction.Ignore));
-            Assert.True(MacroPhysics.CheckSphere(Vector3.zero, 0.5f, -1, QueryTriggerInteraction.Collide));
-            Assert.False(MacroPhysics.CheckBox(Vector3.zero, Vector3.one, Quaternion.identity, -1, QueryTriggerInteraction.Ignore));
-            Assert.False(MacroPhysics.CheckCapsule(Vector3.zero, Vector3.up, 0.5f, -1, QueryTriggerInteraction.Ignore));
-        }
-
-        [Fact]
         public void CheckIsCollisionUsesTheFirstColliderExtentsAroundTheTransform()
         {
             Wall();

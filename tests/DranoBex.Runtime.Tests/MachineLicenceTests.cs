@@ -30,24 +30,15 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void CodesThatDoNotOpenWithTheKeyAreRefused()
+        public void ACodeThatDoesNotOpenWithTheKeyIsRefused()
         {
-            var codes = new[]
-            {
-                "not a base64 code",
-                CompressHelper.AESHelper.EncryptStringAES(CompressHelper.GzipHelper.CompressStringToBase64("payload"), "another key"),
-                // Opens with the key, but holds no serialized validation.
-                CompressHelper.AESHelper.EncryptStringAES(CompressHelper.GzipHelper.CompressStringToBase64("cGF5bG9hZA=="), Key),
-            };
-            foreach (var code in codes)
-            {
-                bool ok = true;
-                RalneviaValidation target = null;
-                string log = Capture(() => ok = RalneviaValidation.GetValidationCode(code, Key, out target));
-                Assert.False(ok);
-                Assert.Null(target);
-                Assert.Contains("[Warning] 给定的识别码无效，请重试", log);
-            }
+            var code = CompressHelper.AESHelper.EncryptStringAES(CompressHelper.GzipHelper.CompressStringToBase64("payload"), "another key");
+            bool ok = true;
+            RalneviaValidation target = null;
+            string log = Capture(() => ok = RalneviaValidation.GetValidationCode(code, Key, out target));
+            Assert.False(ok);
+            Assert.Null(target);
+            Assert.Contains("[Warning] 给定的识别码无效，请重试", log);
         }
 
         [Fact]

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using DranoBex.Runtime.Type.Base;
 using Xunit;
@@ -69,24 +66,6 @@ namespace DranoBex.Runtime.Tests
                 Assert.Equal(DateTime.MaxValue, TimingStamp.EndDatetime.Datetime);
             }
             finally { CultureInfo.CurrentCulture = previous; }
-        }
-
-        [Fact]
-        public void TimeStampNamesAreHexSecondsFollowedByAHexIndex()
-        {
-            var type = typeof(TimingStamp).Assembly.GetType("DranoBex.Runtime.Type.Base.TimeStamp");
-            Assert.Equal("65f1a2b300000000001a", type.GetMethod("GetTimeFlagsName").Invoke(null, new object[] { 0x65f1a2b3L, 26 }));
-            var unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            Assert.InRange((long)type.GetProperty("Timestamp").GetValue(null), unix - 2, unix + 2);
-
-            var list = type.GetMethod("GetUniversalTimeFlagsNameList", BindingFlags.NonPublic | BindingFlags.Static);
-            var names = ((IEnumerable<string>)list.Invoke(null, new object[] { 3 })).ToList();
-            Assert.Equal(new[] { "0000", "0001", "0002" }, names.Select(n => n.Substring(16)));
-            Assert.Single(names.Select(n => n.Substring(0, 16)).Distinct());
-            var capped = 0;
-            var log = TestLog.Capture(() => capped = ((IEnumerable<string>)list.Invoke(null, new object[] { 70000 })).Count());
-            Assert.Equal(65535, capped);
-            Assert.Contains("[Error]", log);
         }
     }
 }

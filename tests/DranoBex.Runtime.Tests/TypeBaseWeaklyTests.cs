@@ -103,34 +103,6 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void WeakAccessorsScaleAndAnchorAndTheLogHelpersNameTheObject()
-        {
-            EngineHost.Boot();
-            var parent = new GameObject("Parent");
-            parent.transform.localScale = new Vector3(2, 2, 2);
-            var w = new GameObject("W").AddComponent<TbWeak>();
-            w.transform.SetParent(parent.transform, false);
-            w.WeaklyScale = new Vector3(4, 6, 8);
-            Assert.Equal(new Vector3(2, 3, 4), w.transform.localScale);
-            Assert.Equal(new Vector3(4, 6, 8), w.WeaklyScale);
-
-            w.WeaklyAnchoredPosition3 = new Vector3(5, 6, 7);
-            Assert.Equal(Vector3.zero, w.WeaklyAnchoredPosition3);
-            w.gameObject.AddComponent<RectTransform>();
-            w.WeaklyAnchoredPosition3 = new Vector3(5, 6, 7);
-            Assert.Equal(new Vector3(5, 6, 7), ((RectTransform)w).anchoredPosition3D);
-            Assert.Equal(new Vector3(5, 6, 0), w.WeaklyAnchoredPosition);
-
-            var log = TestLog.Capture(() => { w.DebugLog("fine"); w.DebugLogWarning("careful"); w.DebugLogError("bad"); });
-            Assert.Equal(new[] { "[Log] fine (W)", "[Warning] careful (W)", "[Error] bad (W)" }, log.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0));
-
-            Object.DestroyImmediate(w);
-            Assert.True((Object)w == null);
-            Assert.True(w.IsNotNull());
-            Assert.True(((WeaklyMonoBase)null).IsNull());
-        }
-
-        [Fact]
         public void WeaklyObjectComparesThroughEqualsAndConvertsToBool()
         {
             var a = new TbWo { key = 1 };

@@ -95,23 +95,33 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { "assets", "audio" }, tree.ToList());
             Assert.False(tree.RemoveNode(textures));
             Assert.False(tree.RemoveNode(tree.Root));
-            Assert.Throws<IndexOutOfRangeException>(() => tree.InsertNode(tree.Root, "x", 2));
+            tree.InsertNode(tree.Root, "x", 40);
+            Assert.Equal(new[] { "assets", "audio", "x" }, tree.ToList());
+        }
+
+        [Fact]
+        public void RemoveNodeClearsTheEmptiedPathUpToAnAddedText()
+        {
+            var tree = new CataloguesTree();
+            tree.AddText("a", '.');
+            Assert.True(tree.RemoveNode(tree.AddText("a.b.c.d", '.')));
+            Assert.Equal(new[] { "a" }, tree.ToList());
         }
 
         [Fact]
         public void InsertKeepsEarlierSiblingsAheadAndMaintainSortsByPriority()
         {
             var tree = new CataloguesTree();
-            var parent = tree.AddText("p", '/');
-            foreach (var name in new[] { "a", "b", "c" }) tree.InsertNode(parent, name);
-            tree.InsertNode(parent, "x", 1);
+            var parent = tree.AddText("tools", '/');
+            foreach (var name in new[] { "saw", "drill" }) tree.InsertNode(parent, name);
+            foreach (var (name, at) in new[] { ("hammer", 1), ("axe", 0), ("file", 2), ("vise", 3) }) tree.InsertNode(parent, name, at);
             tree.MaintainTree();
-            Assert.Equal(new[] { "a", "x", "b", "c" }, parent.Children.Select(c => c.Text));
+            Assert.Equal(new[] { "axe", "saw", "file", "vise", "hammer", "drill" }, parent.Children.Select(c => c.Text));
 
             parent.Children[3].Priority = -1;
-            tree.AddText("p/d", '/');
+            tree.AddText("tools/pliers", '/');
             tree.MaintainTree();
-            Assert.Equal(new[] { "c", "a", "x", "b", "d" }, parent.Children.Select(c => c.Text));
+            Assert.Equal(new[] { "vise", "axe", "saw", "file", "hammer", "drill", "pliers" }, parent.Children.Select(c => c.Text));
         }
 
         [Fact]
@@ -159,7 +169,8 @@ namespace DranoBex.Runtime.Tests
             Assert.DoesNotContain("button", dict.Tree);
             Assert.False(dict.Remove(new KeyValuePair<CataloguesTreeNode, int>(label, 99)));
             Assert.True(dict.Remove(new KeyValuePair<CataloguesTreeNode, int>(label, 2)));
-            Assert.Equal(new[] { "ui" }, dict.Tree.ToList());
+            // "ui" only held a value, not an added text, so it goes with its last child.
+            Assert.Empty(dict.Tree);
 
             dict.Clear();
             Assert.Equal(0, dict.Count);

@@ -51,6 +51,21 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
+        public void FlatRectsOnOrAcrossASplitLineStayInTheTree()
+        {
+            var tree = new QuadTree<Rect>(new Rect(0, 0, 100, 100), r => r, 1);
+            var across = new Rect(-10, 25, 30, 0);
+            var onLine = new Rect(40, 50, 20, 0);
+            Assert.True(tree.Insert(across));
+            Assert.True(tree.Insert(onLine));
+            // This one splits the quadrant holding "across" along y 25, the line it lies on.
+            Assert.True(tree.Insert(new Rect(10, 10, 1, 1)));
+
+            Assert.Contains(across, tree.Retrieve(new Rect(0, 0, 100, 100)));
+            Assert.Equal(new[] { onLine }, tree.Retrieve(new Rect(55, 45, 10, 10)));
+        }
+
+        [Fact]
         public void LeavesAtMaxDepthKeepItemsPastTheLimit()
         {
             var tree = new QuadTree<Vector2>(new Rect(0, 0, 100, 100), p => p.ToQuadTreeRect(), 1, 1);

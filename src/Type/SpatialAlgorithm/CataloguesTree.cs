@@ -93,10 +93,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
 
             // 创建新节点并插入
             var newNode = new CataloguesTreeNode(text);
-            if (index.HasValue)
+            if (index.HasValue && index.Value >= 0 && index.Value <= parentNode.Children.Count)
             {
-                // InsertChild throws IndexOutOfRangeException for an index outside 0..Count,
-                // despite the parameter description.
                 parentNode.InsertChild(index.Value, newNode);
             }
             else
@@ -216,14 +214,15 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             if (node == null || node == Root) return false;
 
             // A node already detached has no parent and is reported as not removed.
-            if (node.parent != null)
+            var parent = node.parent;
+            if (parent != null)
             {
-                bool removed = node.parent.RemoveChild(node);
+                bool removed = parent.RemoveChild(node);
                 if (removed)
                 {
                     isDirty = true;
                     // 清理可能出现的空路径
-                    CleanupUnusedNodes(node.parent);
+                    CleanupUnusedNodes(parent);
                 }
                 return removed;
             }
@@ -237,8 +236,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         {
             if (node == null || node == Root) return;
 
-            // 如果节点不是叶子节点但没有子节点，移除它
-            if (!node.IsLeaf && node.Children.Count == 0)
+            // 如果节点没有子节点且没有文本以它结尾（无分隔符记录），移除它
+            if (node.IsLeaf && node.Separators.Count == 0)
             {
                 var parent = node.parent;
                 parent.RemoveChild(node);
@@ -537,12 +536,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             // 从第一个节点开始调整，插入位置之前的节点也按位置设定优先级
             for (int i = 0; i < children.Count; i++)
             {
-                // 只有当前优先级大于插入位置时才需要调整
-                // （要确保后续节点的优先级不小于插入位置）
-                if (children[i].Priority > index)
-                {
-                    children[i].Priority = i;
-                }
+                children[i].Priority = i;
             }
             // 设置插入节点自身优先级
             child.Priority = index;

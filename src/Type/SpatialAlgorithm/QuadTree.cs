@@ -79,8 +79,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             {
                 Rect itemRect = getRectFunc(item);
                 // Returns false for items outside this node's bounds, so the caller learns whether
-                // any node accepted the item.
-                if (!IsOverlapping(boundary, itemRect) && !boundary.Contains(itemRect.position)) return false;
+                // any node accepted the item; an item touching the boundary belongs to the node.
+                if (itemRect.xMax < boundary.x || itemRect.x > boundary.xMax || itemRect.yMax < boundary.y || itemRect.y > boundary.yMax) return false;
 
                 // A null objects set marks a node that has already split; at maxDepth a leaf keeps
                 // accepting items past the per-node limit.
@@ -268,8 +268,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
     public static class QuadTreeExtensions
     {
         /// <summary>
-        /// Points become zero-size rects, stored in the leaf whose boundary contains them (lower
-        /// edges included, so a point on a split line goes to the upper or right side).
+        /// Points become zero-size rects, stored in every leaf whose boundary contains them (edges
+        /// included, so a point on a split line goes to both sides).
         /// </summary>
         public static Rect ToQuadTreeRect(this Vector2 vector) => new(vector, Vector2.zero);
         public static Rect ToQuadTreeRect(this Vector3 vector) => new(vector.x, vector.y, 0, 0);

@@ -13,7 +13,7 @@ namespace DranoBex
 
         public bool ReversLookVector = false;
 
-        public Vector3 LookAtVector = Vector3.forward;
+        public Vector3 LookAtVector = Vector3.up;
 
         public Vector3 UseableRotateVector = Vector3.one;
         public Vector3 AppedRotateAngle = Vector3.zero;

@@ -45,6 +45,7 @@ namespace DranoBex.Runtime.Nav
 					// An empty open list ends the search; EndNode is then yielded without a parent
 					// chain.
 					if (!GetBestFScoreNodeFormOpenList(out AStartNode2 node)) { break; }
+					if (NodeIndexOfClosedList(node.Homologous, out _)) continue;
 
 					if (!node.IsHomoValid)
 						throw new Exception("导航规划失败，原因是路径中存在一个无效的节点");
@@ -67,8 +68,8 @@ namespace DranoBex.Runtime.Nav
 						IAstartNavNeighborNode neighbor = node.Homologous.GetAstartNavNeighbor(i);
 
 						// Only closed positions are skipped. The same position can go into the
-						// open list more than once, and the copy with the lower score is taken
-						// first.
+						// open list more than once; the copy with the lower score is taken first
+						// and the later copies are skipped.
 						if (NodeIndexOfClosedList(neighbor, out int indexof))
 						{
 							continue;

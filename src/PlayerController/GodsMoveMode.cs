@@ -235,7 +235,7 @@ namespace DranoBex.Runtime.PlayerController
 
             // When the scaled step is small, scrolling uses a fixed minimum speed toward the hit
             // instead, so zoom does not stall near the target.
-            if (targetHitRelative.sqrMagnitude * dt < MinFlySpeed)
+            if (targetHitRelative.magnitude < MinFlySpeed)
                 MoveForce += (MouseMiddileScroll * scrollScaleRate) * targetHitRelativeRaw.normalized * MinFlySpeed;
             else
                 MoveForce += (MouseMiddileScroll * scrollScaleRate) * targetHitRelative;

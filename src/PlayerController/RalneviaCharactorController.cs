@@ -71,17 +71,15 @@ namespace DranoBex.Runtime.PlayerController
         /// <summary>切换行动模式</summary>
         public void EnterModeMode(string modeName) => CharactorMoveMode = modeName;
         /// <summary>添加成员函数委托</summary>
-        public UnityAction AddMoveModeAction(string modeName)
+        public UnityAction AddMoveModeAction(string modeName, UnityAction action)
         {
             if (!unityActions.ContainsKey(modeName))
             {
-                // An empty delegate is stored so callers can append handlers to the returned
-                // action; an existing key returns the stored delegate instead of replacing it.
-                UnityAction t_action = new UnityAction(() => { });
-                unityActions.Add(modeName, t_action);
-                return t_action;
+                // A new mode stores the action; an existing mode appends it to the stored delegate.
+                unityActions.Add(modeName, action);
+                return action;
             }
-            else return unityActions[modeName];
+            else return unityActions[modeName] += action;
         }
         /// <summary>读取行动模式下的成员函数委托</summary>
         public bool GetMoveModeAction(string modeName, out UnityAction action)
@@ -101,7 +99,11 @@ namespace DranoBex.Runtime.PlayerController
         /// <summary>执行行动模式下的成员函数</summary>
         private void ExcuteAction(float dt)
         {
-            if (LastCharactorMoveMode != CharactorMoveMode) { LastCharactorMoveMode = CharactorMoveMode; OnMoveModeChange?.Invoke(this); }
+            if (LastCharactorMoveMode != CharactorMoveMode)
+            {
+                LastCharactorMoveMode = CharactorMoveMode;
+                OnMoveModeChange?.Invoke(this);
+            }
             // A null or empty mode name skips both the reflected method and the registered action
             // for this frame.
             if (string.IsNullOrEmpty(CharactorMoveMode)) return;//操作权重模式空直接return

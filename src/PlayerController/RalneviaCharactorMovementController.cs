@@ -98,9 +98,7 @@ namespace DranoBex.Runtime.PlayerController
                 // In the editor the mode is only assigned and parented, so Awake, OnEnable and
                 // OnDisable are never called there.
                 movement = newMovement;
-                // A null newMovement makes this line throw, because the null check comes after the
-                // editor branch.
-                movement.parent = this;
+                if (movement != null) movement.parent = this;
 
                 return;
             }

@@ -288,7 +288,7 @@ namespace DranoBex.Runtime.PlayerController
                     Mathf.Clamp(targetPointWithCameraDistRatio.magnitude, cursorDistMinMax.x, cursorDistMinMax.y);
             // Near the target the scaled step would get too slow, so a fixed MinFlySpeed step
             // along the same direction is used instead.
-            if (targetPointWithCameraDistRatio.sqrMagnitude * dt < MinFlySpeed)
+            if (targetPointWithCameraDistRatio.magnitude < MinFlySpeed)
                 MoveForce += MouseMiddileScroll * scrollScaleRate * targetPointWithCameraDist.normalized * MinFlySpeed;
             else MoveForce += MouseMiddileScroll * scrollScaleRate * targetPointWithCameraDistRatio;
 

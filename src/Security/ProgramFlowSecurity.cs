@@ -122,12 +122,12 @@ namespace DranoBex.Runtime.Security
         {
             for (int i = 0; i < delegateList.Count; i++)
             {
-                // A delegate that threw once is skipped from then on.
+                // A delegate that threw once, or a do-once delegate that ran, is skipped from then on.
                 if (delegateList[i].Conservate) continue;
                 try
                 {
-                    // The Doonce flag is not checked here, so those delegates run on every call.
                     delegateList[i].Event();
+                    delegateList[i].Conservate = delegateList[i].Doonce;
                 }
                 catch (Exception e)
                 {

@@ -87,8 +87,8 @@ namespace DranoBex.Runtime.Tests
             var end = steps.Last();
             Assert.Equal(new Vector2(4, 1), end.Position);
             Assert.Null(end.ParentNode);
-            // Every open cell on the start's side is searched, none beyond the wall.
-            var searched = steps.Take(steps.Count - 1).Select(s => ((int)s.Position.x, (int)s.Position.y)).Distinct().OrderBy(p => p);
+            // Every open cell on the start's side is searched once, none beyond the wall.
+            var searched = steps.Take(steps.Count - 1).Select(s => ((int)s.Position.x, (int)s.Position.y)).OrderBy(p => p);
             Assert.Equal(from x in Enumerable.Range(0, 3) from y in Enumerable.Range(0, 3) select (x, y), searched);
         }
 

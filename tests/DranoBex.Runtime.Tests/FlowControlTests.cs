@@ -42,7 +42,7 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void ADelegateThatThrowsIsSkippedFromThenOn()
+        public void ADelegateThatThrowsOrRanOnceIsSkippedFromThenOn()
         {
             var calls = new List<string>();
             Action a = () => calls.Add("a");
@@ -53,9 +53,10 @@ namespace DranoBex.Runtime.Tests
             ext.ExtensibleDelegation += bad;
             ext.ExtensibleDelegation += a;
             ext.ExtensibleDelegation += c;
+            ext.DelegateAdd(() => calls.Add("once"), true);
 
             string log = Capture(() => { ext.InvokedAllDelegate(); ext.InvokedAllDelegate(); });
-            Assert.Equal(new[] { "a", "bad", "c", "a", "c" }, calls);
+            Assert.Equal(new[] { "a", "bad", "c", "once", "a", "c" }, calls);
             Assert.Contains("[Error] System.InvalidOperationException: boom", log);
             Assert.True(ext.DelegateFind(bad).Conservate);
 

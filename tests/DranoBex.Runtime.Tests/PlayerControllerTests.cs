@@ -2,7 +2,6 @@ using System;
 using DranoBex.Runtime.PlayerController;
 using DranoBex.Runtime.Type;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 namespace DranoBex.Runtime.Tests
@@ -37,11 +36,6 @@ namespace DranoBex.Runtime.Tests
             box.size = new Vector3(100, 1, 100);
             return box;
         }
-    }
-
-    public class PlayerModeController : RalneviaCharactorController
-    {
-        public void Register(string mode, UnityAction action) => unityActions[mode] = action;
     }
 
     public class PlayerControllerTests : PlayerScene
@@ -196,11 +190,12 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void MoveModeIsChosenByNameAndReportsItsChange()
         {
-            var player = Spawn<PlayerModeController>(Vector3.zero);
+            var player = Spawn<RalneviaCharactorController>(Vector3.zero);
             player.DragForce = 0;
             int walkActions = 0, hovers = 0, changes = 0;
-            player.Register(RalneviaCharactorController.NormalWalkMode, () => walkActions++);
-            player.Register("Hover", () => hovers++);
+            player.AddMoveModeAction(RalneviaCharactorController.NormalWalkMode, () => walkActions++);
+            player.AddMoveModeAction("Hover", () => hovers++);
+            player.AddMoveModeAction("Hover", () => hovers += 10);
             EngineHost.Frame(0.5f);
             player.OnMoveModeChange += c => { Assert.Same(player, c); changes++; };
             Input.SetAxis("Vertical", 1);
@@ -208,14 +203,11 @@ namespace DranoBex.Runtime.Tests
             player.EnterModeMode("Hover");
             var log = TestLog.Capture(() => EngineHost.Frames(2, 0.5f));
             Assert.Equal(1, changes);
-            Assert.Equal(2, hovers);
+            Assert.Equal(22, hovers);
             Assert.Equal(1, walkActions);
             Assert.Equal(0f, player.transform.position.z, 3);
             Assert.DoesNotContain("[Exception]", log);
 
-            var idle = player.AddMoveModeAction("Idle");
-            Assert.Same(idle, player.AddMoveModeAction("Idle"));
-            Assert.True(player.GetMoveModeAction("Idle", out var found) && found == idle);
             Assert.False(player.GetMoveModeAction("Run", out var none));
             Assert.Null(none);
 

@@ -52,13 +52,13 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame(0.5f);
             Near(new Vector3(0, 5, 5), Position);
 
-            // The step is held to the farthest distance, 4.
+            // The step is held to the farthest distance, 4, and keeps it in a short frame of 0.05 s.
             god.transform.position = new Vector3(0, 10, 0);
             god.cursorDistMinMax = new Vector2(0.5f, 4);
-            EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 10 - 1.4142f, 1.4142f), Position);
+            EngineHost.Frame(0.05f);
+            Near(new Vector3(0, 10 - 0.14142f, 0.14142f), Position);
 
-            // A step whose square times dt (200 x 0.5) is under MinFlySpeed uses MinFlySpeed instead.
+            // A step of 14.142, shorter than MinFlySpeed (150), uses MinFlySpeed instead.
             god.transform.position = new Vector3(0, 10, 0);
             god.cursorDistMinMax = new Vector2(0.5f, float.MaxValue);
             god.MinFlySpeed = 150;

@@ -25,7 +25,6 @@ namespace DranoBex.Runtime.Tests
         {
             new GameObject("Beacon").transform.position = new Vector3(10, 0, 0);
             var look = Looker("Beacon", 90);
-            look.UseableRotateVector = new Vector3(0, 1, 0);
 
             // Two fixed steps of 0.25 s at 90 degrees a second.
             EngineHost.Frame(0.5f);

@@ -85,6 +85,22 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
+        public void TheEditorOnlyAssignsTheModeAndTakesNone()
+        {
+            var controller = Spawn(Vector3.zero, Quaternion.identity);
+            var walk = ScriptableObject.CreateInstance<NormalMoveMode>();
+            EngineHost.RunAsEditor = true;
+            try
+            {
+                controller.Movement = walk;
+                controller.Movement = null;
+                Assert.Null(controller.Movement);
+                Assert.True(Running(walk));
+            }
+            finally { EngineHost.RunAsEditor = false; }
+        }
+
+        [Fact]
         public void WalkModeClampsTheFallButKeepsTheStride()
         {
             var controller = Spawn(new Vector3(0, 50, 0), Quaternion.identity);
@@ -115,10 +131,10 @@ namespace DranoBex.Runtime.Tests
         public void GodsModeZoomsAndDragsTowardTheHit()
         {
             var controller = GodsOverFloor(ScriptableObject.CreateInstance<GodsMoveMode>());
-            // 0.1 x rate 50 x (0, -10, 10) / 10, for 1 s.
+            // 0.1 x rate 50 x (0, -10, 10) / 10, for 0.1 s: a step longer than MinFlySpeed keeps its scale.
             Input.SetAxis("Mouse ScrollWheel", 0.1f);
-            EngineHost.Frame(1f);
-            Near(new Vector3(0, 5, 5), controller.transform.position);
+            EngineHost.Frame(0.1f);
+            Near(new Vector3(0, 9.5f, 0.5f), controller.transform.position);
 
             // Reversed drag (0, 0, -1) x 14.142 / 0.6, for 0.5 s.
             controller.transform.position = new Vector3(0, 10, 0);

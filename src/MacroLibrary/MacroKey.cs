@@ -186,9 +186,9 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             if (RectTransformUtility.ScreenPointToLocalPointInRectangle(transform, (Vector2)currentPosition, cam, out Vector2 localPosition))
             {
-                // Shifts the local point by anchorMax times sizeDelta. Example: anchorMax (1,1),
-                // sizeDelta (200,100), local (-50,20) gives (-250,-80).
-                position = localPosition - transform.anchorMax * transform.sizeDelta;
+                // Shifts the local point by the rect's bottom-left corner. Example: pivot (0.5,0.5),
+                // size (200,100), local (-50,20) gives (50,70).
+                position = localPosition - transform.rect.position;
                 return true;
             }
             position = Vector2.zero;
@@ -524,9 +524,9 @@ namespace DranoBex.Runtime.MacroLibrary
                         OnKeyDoubleClick?.Invoke();
                         return;
                     }
-                    // Once long press has turned into dragging, this branch is skipped so the drag
-                    // branch below handles every later held frame.
-                    if (LastKeyStatestamp.KeyState && LastSameKeyOutOfDoubleClickTime(kfsStyle.LongPressedTime) && !_IsChangeDraggingFromLongPressed)
+                    // Once long press has turned into dragging, or a drag is running, this branch is
+                    // skipped so the drag branch below handles every later held frame.
+                    if (LastKeyStatestamp.KeyState && LastSameKeyOutOfDoubleClickTime(kfsStyle.LongPressedTime) && !_IsChangeDraggingFromLongPressed && !_IsDragging)
                     {
                         if (!_LongPressState)
                         {
@@ -576,10 +576,9 @@ namespace DranoBex.Runtime.MacroLibrary
                 {
                     if (!HasHistoryKeyStatestamp) return;
 
-                    // The drop path needs both a hold longer than LongPressedTime and active
-                    // dragging; a quick drag released earlier falls through to the plain release
-                    // below.
-                    if (LastKeyStatestamp.KeyState && (LastSameKeyOutOfDoubleClickTime(kfsStyle.LongPressedTime) && _IsDragging))
+                    // A hold longer than LongPressedTime or active dragging ends here: a drag drops,
+                    // a long press is long-released.
+                    if (LastKeyStatestamp.KeyState && (LastSameKeyOutOfDoubleClickTime(kfsStyle.LongPressedTime) || _IsDragging))
                     {
                         ClearKeyState();
 

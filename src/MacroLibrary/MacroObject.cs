@@ -656,10 +656,8 @@ namespace DranoBex.Runtime.MacroLibrary
         public static IEnumerable<T> GetComponentsInRecursionChildren<T>(this Transform trans, int recursion)
             where T : Component
         {
-            // 确保递归深度不会变为负数
-            int newRecursion = Math.Max(0, recursion - 1);
             // 遍历所有子节点，直到达到指定的递归深度
-            foreach (var item in trans.GetChildrenRecursion(newRecursion))
+            foreach (var item in trans.GetChildrenRecursion(recursion))
             {
                 // 获取子节点中的所有指定类型的组件
                 var comps = item.GetComponents<T>();

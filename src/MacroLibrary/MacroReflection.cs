@@ -134,7 +134,7 @@ namespace DranoBex.Runtime.MacroLibrary
         static bool OverridingMethodCheck(Type type, string methodName, params object[] parameters)
         {
             var method = type.GetFirstVisibilityMethod(methodName);
-            return method.MethodTypeCheck(parameters);
+            return method != null && method.MethodTypeCheck(parameters);
         }        
         static bool MethodTypeCheck(this MethodInfo method,params object[] parameters)
         {            
@@ -174,27 +174,13 @@ namespace DranoBex.Runtime.MacroLibrary
                         return false;
                     }
                 }
-                else if (!IsCompatibleType(parameterValue, param.ParameterType)) return false;
-            }
-            // The last supplied value also doubles as a sample of the expected result, so a
-            // trailing value is checked against the return type as well as a parameter.
-            var result = parameters.LastOrDefault();
-            var expectedReturnType = method.ReturnType;
-            if (expectedReturnType == typeof(void))
-            {
-                // A void method passes only when nothing was supplied or the trailing value is
-                // null, because there is no result for a non-null sample to match.
-                return parameters.Length == 0 || result == null;
-            }
-            // With a non-void method, an empty list or a null trailing value passes without a
-            // return-type check.
-            if (parameters.Length != 0 && result != null)
-            {
-                return IsCompatibleType(result, expectedReturnType);
+                // A value that needs a conversion is replaced by the converted one, which the
+                // call then receives.
+                else if (!IsCompatibleType(ref parameters[i], param.ParameterType)) return false;
             }
             return true;
         }
-        static bool IsCompatibleType(object value, Type targetType)
+        static bool IsCompatibleType(ref object value, Type targetType)
         {
             // Direct assignability is tried first; the converter checks after it only cover values
             // that need a conversion.
@@ -209,12 +195,12 @@ namespace DranoBex.Runtime.MacroLibrary
             try
             {
                 var converter = TypeDescriptor.GetConverter(targetType);
-                if (converter.CanConvertFrom(value.GetType())) return true;
+                if (converter.CanConvertFrom(value.GetType())) { value = converter.ConvertFrom(value); return true; }
                 converter = TypeDescriptor.GetConverter(value.GetType());
-                if (converter.CanConvertTo(targetType)) return true;
-                // Used as a last trial: if ChangeType throws, the catch below reports the value as
-                // incompatible, and the converted result is discarded.
-                Convert.ChangeType(value, targetType);
+                if (converter.CanConvertTo(targetType)) { value = converter.ConvertTo(value, targetType); return true; }
+                // Used as a last trial: if a conversion throws, the catch below reports the value
+                // as incompatible.
+                value = Convert.ChangeType(value, targetType);
                 return true;
             }
             catch (Exception)
@@ -464,14 +450,13 @@ namespace DranoBex.Runtime.MacroLibrary
             else if (typeof(Component).IsAssignableFrom(type))
             {
                 // A Component subclass is created by attaching it to a new GameObject, and the
-                // GameObject is returned rather than the component.
-                return new GameObject("EmptyInstance", type);
+                // component is returned.
+                return new GameObject("EmptyInstance", type).GetComponent(type);
             }
             else
             {
-                // Any other type is created through Activator; a result that is not a
-                // UnityEngine.Object becomes null because of the as cast.
-                return OverridingInstance(type) as Object;
+                // Any other type is created through Activator.
+                return OverridingInstance(type);
             }
         }
         public static bool OverridingConvert<T>(object obj, out T result) 
@@ -680,14 +665,14 @@ namespace DranoBex.Runtime.MacroLibrary
             // The snapshot is materialised once so that each property lookup does not enumerate
             // the source again.
             var ansList = anonymous.ToList();
-            foreach (var item in type.GetRuntimeProperties())
+            // Properties without a setter are left out.
+            foreach (var item in type.GetRuntimeProperties().Where(a => a.CanWrite))
             {
                 // A missing name, a null value or a value of an unassignable type all lead to the
                 // warning branch.
                 if (MacroMath.GetValue(ansList, item.Name, out var value)
                     && item.PropertyType.IsAssignableFrom(value.GetType()))
                 {
-                    // A property without a setter throws here.
                     item.SetValue(target, value);
                 }
                 else Debug.LogWarning($"当前匿名对象正在填写的属性{item.Name}不存在，或类型无法转换", responsibility);
@@ -789,11 +774,9 @@ namespace DranoBex.Runtime.MacroLibrary
         }
         public static object GetDefaultBNNTarget(object target,int defaultDepthDiffuse = 1)
         {
-            // Only public fields are visited, because GetFields() without flags is used.
-            foreach (var item in target.GetType().GetFields())
+            // Only public instance fields are visited; const and static fields are left alone.
+            foreach (var item in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
-                // Strings and arrays are classes too, so this branch tries
-                // Activator.CreateInstance on them.
                 if (item.FieldType.IsClass)
                 {
                     Console.WriteLine($"> {item.Name}:是类");
@@ -801,7 +784,9 @@ namespace DranoBex.Runtime.MacroLibrary
                     // defaultDepthDiffuse counts the remaining levels: with 2, the child fields
                     // are created and their own class fields one level down; with 1, only the
                     // direct children are created.
-                    if (defaultDepthDiffuse > 0)
+                    // A class without a public parameterless constructor (a string, an array) is
+                    // cleared to null like at depth 0.
+                    if (defaultDepthDiffuse > 0 && item.FieldType.GetConstructor(Type.EmptyTypes) != null)
                     {
                         Console.WriteLine($"    深度{defaultDepthDiffuse}/{item.FieldType.Name}：创建示例填充");
                         instance = Activator.CreateInstance(item.FieldType);

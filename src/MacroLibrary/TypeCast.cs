@@ -39,7 +39,7 @@ namespace DranoBex.Runtime.MacroLibrary
         IsGenericTypeDefinition = 268435456L,
         IsConstructedGenericType = 536870912L,
         IsGenericParameter = 1073741824L,
-        IsByRef = -2147483648L,
+        IsByRef = 2147483648L,
         IsPointer = 4294967296L,
         IsPrimitive = 8589934592L,
         IsCOMObject = 17179869184L,

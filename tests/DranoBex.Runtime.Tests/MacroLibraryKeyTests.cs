@@ -63,15 +63,23 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void PositionModeTurnsMovementIntoDragAndDropOnlyAfterAHold()
+        public void PositionModeTurnsMovementIntoDragAndDrop()
         {
             var quick = Style();
             Assert.Equal("Pressed", Step(true, quick, 0));
             Assert.Equal("", Step(true, quick, 0.5f));
             Assert.Equal("Long+BeginDrag+Drag", Step(true, quick, 5));
             Assert.Equal("Long+Drag", Step(true, quick, 6));
-            // Released before the hold time: a plain release, not a drop.
-            Assert.Equal("Released", Step(false, quick, 6));
+            // Released before the hold time, a drag still drops.
+            Assert.Equal("Drop", Step(false, quick, 6));
+
+            // A drag that goes on past the hold time is not restarted.
+            var slow = Style();
+            Assert.Equal("Pressed", Step(true, slow, 0));
+            Assert.Equal("Long+BeginDrag+Drag", Step(true, slow, 5));
+            Thread.Sleep(Hold);
+            Assert.Equal("Long+Drag", Step(true, slow, 6));
+            Assert.Equal("Drop", Step(false, slow, 6));
 
             var held = Style();
             Assert.Equal("Pressed", Step(true, held, 0));
@@ -135,6 +143,8 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Vector2(30, 20), local);
             Assert.True(rect.GetRectangleRelativelyPointNormalized(new Vector3(130, 70, 0), out var normalized));
             Assert.Equal(new Vector2(0.15f, 0.2f), normalized);
+            Assert.True(rect.GetRectangleRelativelyPointOnZero(Vector3.zero, null, out var fromCorner));
+            Assert.Equal(Vector2.zero, fromCorner);
 
             rect.rotation = Quaternion.Euler(0, 90, 0);
             Assert.False(rect.GetRectangleRelativelyPointNormalized(new Vector3(130, 70, 0), out normalized));

@@ -37,9 +37,10 @@ namespace DranoBex.Runtime.Tests
             EngineHost.LoadScene("Extra", () => lamp = Node("Lamp", null, typeof(ObjMarkB)), UnityEngine.SceneManagement.LoadSceneMode.Additive);
 
             Assert.Equal(new[] { "Root", "Lamp" }, MacroObject.GetAllSceneRootGameObjects().Select(g => g.name));
-            Assert.Equal(new[] { "Lamp" }, MacroObject.GetActiveSceneRootGameObjects().Select(g => g.name));
+            // An additive load keeps the first scene active.
+            Assert.Equal(new[] { "Root" }, MacroObject.GetActiveSceneRootGameObjects().Select(g => g.name));
             Assert.Equal(new[] { hand, head, lamp }, MacroObject.GetAllSceneComponents<ObjMarkB>().Select(c => c.transform));
-            Assert.Equal(new[] { lamp }, MacroObject.FindComponentInScene<ObjMarkB>().Select(c => c.transform));
+            Assert.Equal(new[] { head, hand }, MacroObject.FindComponentInScene<ObjMarkB>().Select(c => c.transform));
             Assert.Equal("Arm,Body,Root", Names(hand.GetParents()));
             Assert.Equal("Root\\Body\\Arm\\Hand", hand.GetFamilyStaticName());
 
@@ -92,8 +93,8 @@ namespace DranoBex.Runtime.Tests
             Assert.Null(a.GetComponentInRecursionChildren<ObjMarkB>(1));
             Assert.Equal("A11", a.GetComponentInRecursionChildren<ObjMarkB>(2).name);
             Assert.Equal(new[] { "A11", "A21" }, a.GetComponentsInRecursionChildren<ObjMarkB>().Select(c => c.name));
-            Assert.Empty(a.GetComponentsInRecursionChildren<ObjMarkB>(2));
-            Assert.Equal(new[] { "A11", "A21" }, a.GetComponentsInRecursionChildren<ObjMarkB>(3).Select(c => c.name));
+            Assert.Empty(a.GetComponentsInRecursionChildren<ObjMarkB>(1));
+            Assert.Equal(new[] { "A11", "A21" }, a.GetComponentsInRecursionChildren<ObjMarkB>(2).Select(c => c.name));
         }
 
         [Fact]

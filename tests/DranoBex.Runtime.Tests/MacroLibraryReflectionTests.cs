@@ -27,6 +27,7 @@ namespace DranoBex.Runtime.Tests
         private int Count() => ++calls;
         public static string Greet(string who, string punct = "!") => "hi " + who + punct;
         public void Fail() => throw new InvalidOperationException("boom");
+        public void Add(int v) => calls += v;
     }
 
     public struct ReflPoint { public int x, y; }
@@ -59,8 +60,7 @@ namespace DranoBex.Runtime.Tests
 
             var point = MacroReflection.OverridingInstance<ReflPoint>();
             Assert.Equal(0, point.x);
-            var go = Assert.IsType<GameObject>(MacroReflection.CreateInstance(typeof(ObjMarkA)));
-            Assert.NotNull(go.GetComponent<ObjMarkA>());
+            Assert.IsType<ObjMarkA>(MacroReflection.CreateInstance(typeof(ObjMarkA)));
             Assert.IsType<ReflAsset>(MacroReflection.CreateInstance(typeof(ReflAsset)));
 
             Assert.True(MacroReflection.OverridingConvert("12", out int twelve));
@@ -94,7 +94,14 @@ namespace DranoBex.Runtime.Tests
             Assert.False(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twice", out int r, sample));
             Assert.False(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twice", out r, sample, new object[] { null }));
             Assert.False(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twice", out r, sample, 1, 2));
+            Assert.False(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twice", out r, sample, "x"));
+            Assert.False(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twyce", out r, sample, 1));
             Assert.Equal(0, r);
+            // A convertible value is passed converted; a void method takes its argument.
+            Assert.True(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Twice", out r, sample, 5L));
+            Assert.Equal(10, r);
+            Assert.True(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Add", out object _, sample, 2));
+            Assert.Equal(2, sample.calls);
 
             var twice = typeof(ReflSample).ConvertToDelegate<Func<int, int>>(sample, "Twice", typeof(int), typeof(int));
             Assert.Equal(8, twice(4));
@@ -159,7 +166,10 @@ namespace DranoBex.Runtime.Tests
 
             var props = MacroReflection.GetPropertiesAnonymousSnapshoot(source).ToList();
             Assert.Equal(new[] { "Level=3", "Computed=40" }, props.Select(p => $"{p.Key}={p.Value}"));
-            Assert.Throws<ArgumentException>(() => MacroReflection.SetPropertiesFromAnonymousSnapshoot(target, props));
+            // The get-only Computed is left out.
+            target.Level = 1;
+            MacroReflection.SetPropertiesFromAnonymousSnapshoot(target, props);
+            Assert.Equal(3, target.Level);
         }
 
         [Fact]
@@ -170,6 +180,7 @@ namespace DranoBex.Runtime.Tests
             Assert.True(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsSealed, and));
             Assert.False(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsClass, and));
             Assert.True(typeof(ReflPoint).CheckTypeIs(TypeCast.IsValueType | TypeCast.IsClass, or));
+            Assert.True(typeof(int).MakeByRefType().CheckTypeIs(TypeCast.IsByRef));
         }
     }
 }

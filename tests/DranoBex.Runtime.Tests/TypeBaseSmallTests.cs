@@ -16,6 +16,7 @@ namespace DranoBex.Runtime.Tests
     public class TbBox
     {
         public List<int> items;
+        public string name = "box";
         public int count = 5;
     }
     public class TbCalc
@@ -72,9 +73,11 @@ namespace DranoBex.Runtime.Tests
             TestLog.Capture(() => boxes = Empty<TbBox>.DefaultList(2));
             Assert.Equal(2, boxes.Count);
             Assert.NotSame(boxes[0], boxes[1]);
-            Assert.All(boxes, b => { Assert.Empty(b.items); Assert.Equal(0, b.count); });
+            Assert.All(boxes, b => { Assert.Empty(b.items); Assert.Null(b.name); Assert.Equal(0, b.count); });
             Assert.Same(boxes, Empty<TbBox>.DefaultList(2));
             TestLog.Capture(() => Assert.Single(Empty<TbBox>.DefaultList(1)));
+            Assert.Equal(new[] { 0, 0, 0 }, Empty<int>.DefaultList(3));
+            Assert.Equal(0, Empty<TbBox>.Target.count);
         }
 
         [Fact]

@@ -58,8 +58,10 @@ namespace UnityEngine.SceneManagement
                 foreach (var old in s_Scenes.ToList()) Unload(old);
             var data = new SceneData(name) { loaded = true };
             s_Scenes.Add(data);
+            var active = s_Active;
             s_Active = data;
             populate?.Invoke();
+            if (mode == LoadSceneMode.Additive) s_Active = active ?? data;
             var scene = new Scene(data);
             sceneLoaded?.Invoke(scene, mode);
             return scene;

@@ -116,7 +116,9 @@ namespace DranoBex.Runtime.Tests
             Assert.True(api.GetChatErrorAnalysis(ex.Message, out info));
             Assert.Equal("404", info);
 
-            Assert.False(api.GetChatErrorAnalysis("The operation was canceled.", out info));
+            var refused = new ChatApi_DeepSeek { apiUrl = $"http://127.0.0.1:{HttpDataLocalServer.FreePort()}/chat", apiKey = ChatStandIn.DefaultKey };
+            ex = await Assert.ThrowsAsync<HttpRequestException>(() => refused.CallChat(Ask("hi")));
+            Assert.False(api.GetChatErrorAnalysis(ex.Message, out info));
             Assert.Equal(string.Empty, info);
         }
 

@@ -19,7 +19,7 @@ namespace DranoBex.Runtime.Tests
             var link = new ChatSystem("trip").ChatContent;
             async Task<ChatMessage> Reply(ChatMessage tip)
             {
-                var body = await api.CallChat(new ChatApi_DeepSeek.RequestBody(link.GetChatsLink(tip, 10, false)));
+                var body = await api.CallChat(new ChatApi_DeepSeek.RequestBody(link.GetChatsLink(tip, 10)));
                 return link.AddNewChat(ChatRole.Assistant, body.GetChoiceContent());
             }
             var system = link.AddNewChat(ChatRole.System, "Plan trips.");
@@ -55,6 +55,9 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { 0, 1, 2, 3 }, link.GetChatsLink(tip, 10, false).Select(m => m.id));
             Assert.Equal(new[] { 0 }, link.GetChatsLink(tip, 0).Select(m => m.id));
             Assert.Empty(link.GetChatsLink(tip, 0, false));
+            var plain = new ChatMessageLink();
+            var hi = plain.AddNewChat(ChatRole.User, "hi");
+            Assert.Equal("user", Assert.Single(new ChatApi_DeepSeek.RequestBody(plain.GetChatsLink(hi, 5)).Messages).Role);
 
             Assert.ThrowsAny<Exception>(() => link.SwitchToHistoryChat(new ChatMessage(1, "u1", ChatRole.User)));
             Assert.Equal(3, link.lastTimeMessageId);

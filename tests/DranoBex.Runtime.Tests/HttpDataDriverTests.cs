@@ -85,7 +85,7 @@ namespace DranoBex.Runtime.Tests
         {
             EngineHost.Boot();
             using var server = new HttpDataLocalServer();
-            var driver = NewDriver(server, "/find");
+            var driver = NewDriver(server, "/find?lang=en");
             driver.m_HTTPRequestType = HTTP_RequestType.GET;
             driver.SetParamater_Form(new List<FormParameter> { new() { key = "a", value = "1" }, new() { key = "b", value = "2" } });
             driver.SetParamater_String("{\"k\":\"v w\"}");
@@ -93,10 +93,30 @@ namespace DranoBex.Runtime.Tests
             var got = Send(driver);
 
             Assert.Equal("GET", got["method"]);
+            Assert.Equal("en", got["query:lang"]);
             Assert.Equal("1", got["query:a"]);
             Assert.Equal("2", got["query:b"]);
             Assert.Equal("{\"k\":\"v w\"}", got["query:json"]);
             Assert.Equal("", got["body"]);
+        }
+
+        [Fact]
+        public void ANewRequestStopsTheOneStillUnderWay()
+        {
+            EngineHost.Boot();
+            using var server = new HttpDataLocalServer();
+            var driver = NewDriver(server, "/held");
+            var answers = new List<string>();
+            driver.onGetDataDelegate = s => answers.Add(HttpDataLocalServer.Parse(s)["path"]);
+
+            driver.GetDataLogic();
+            Assert.True(EngineHost.FramesUntil(() => server.Requests.Count == 1));
+            driver.url = server.Url("/new");
+            driver.GetDataLogic();
+            Assert.True(EngineHost.FramesUntil(() => answers.Count > 0));
+            server.Release.Set();
+            EngineHost.FramesUntil(() => answers.Count > 1, 1f);
+            Assert.Equal(new[] { "/new" }, answers);
         }
 
         [Fact]

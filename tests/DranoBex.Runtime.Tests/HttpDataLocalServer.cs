@@ -6,19 +6,22 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using UnityEngine;
 
 namespace DranoBex.Runtime.Tests
 {
-    // A server on 127.0.0.1 at a free port. /status/N answers status N, paths ending in .png a 3x2 PNG,
-    // anything else echoes the request as "name=value" lines (see Parse).
+    // A server on 127.0.0.1 at a free port, answering each request on its own task. /status/N answers
+    // status N, paths ending in .png a 3x2 PNG, anything else echoes the request as "name=value" lines
+    // (see Parse); /held waits for Release first.
     public sealed class HttpDataLocalServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly int Port;
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
         public static readonly byte[] Png = new Texture2D(3, 2).EncodeToPNG();
 
         public HttpDataLocalServer()
@@ -46,7 +49,7 @@ namespace DranoBex.Runtime.Tests
             {
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); } catch (Exception) { return; }
-                try { Answer(ctx); } catch (Exception) { } finally { ctx.Response.Close(); }
+                _ = Task.Run(() => { try { Answer(ctx); } catch (Exception) { } finally { ctx.Response.Close(); } });
             }
         }
 
@@ -57,6 +60,7 @@ namespace DranoBex.Runtime.Tests
             using (var m = new MemoryStream()) { req.InputStream.CopyTo(m); body = m.ToArray(); }
             string path = req.Url.AbsolutePath;
             Requests.Enqueue(req.HttpMethod + " " + req.RawUrl);
+            if (path == "/held") Release.Wait();
             byte[] answer;
             if (path.StartsWith("/status/"))
             {
@@ -101,6 +105,7 @@ namespace DranoBex.Runtime.Tests
 
         public void Dispose()
         {
+            Release.Set();
             try { listener.Stop(); listener.Close(); } catch (Exception) { }
         }
     }

@@ -69,13 +69,40 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void AnotherRequestTypeSendsItsOwnVerb()
+        public void PutAndPatchCarryTheStringOrTheFormAsPostDoes()
         {
             EngineHost.Boot();
             using var server = new HttpDataLocalServer();
             var source = NewSource(server, "/verbs");
             source.HTTPRequestType = Source.HTTP_RequestType.PUT;
-            Assert.Equal("PUT", Send(source)["method"]);
+            source.SetParamater_String("{\"a\":1}");
+            var got = Send(source);
+            Assert.Equal(("PUT", "{\"a\":1}"), (got["method"], got["body"]));
+
+            source.HTTPRequestType = Source.HTTP_RequestType.PATCH;
+            source.httpUploadDataType = Source.HTTP_UploadDataType.None;
+            source.SetParamater_Form(new List<Source.FormParameter> { new() { key = "a", value = "1" } });
+            got = Send(source);
+            Assert.Equal(("PATCH", "1"), (got["method"], got["form:a"]));
+        }
+
+        [Fact]
+        public void ANewRequestStopsTheOneStillUnderWay()
+        {
+            EngineHost.Boot();
+            using var server = new HttpDataLocalServer();
+            var source = NewSource(server, "/held");
+            var answers = new List<string>();
+            source.onGetDataDelegate = s => answers.Add(HttpDataLocalServer.Parse(s)["path"]);
+
+            source.GetDataLogic();
+            Assert.True(EngineHost.FramesUntil(() => server.Requests.Count == 1));
+            source.url = server.Url("/new");
+            source.GetDataLogic();
+            Assert.True(EngineHost.FramesUntil(() => answers.Count > 0));
+            server.Release.Set();
+            EngineHost.FramesUntil(() => answers.Count > 1, 1f);
+            Assert.Equal(new[] { "/new" }, answers);
         }
 
         [Fact]
@@ -108,9 +135,10 @@ namespace DranoBex.Runtime.Tests
 
             source.SetParamater_String("{\"k\":\"v w\"}");
             source.HTTPRequestType = Source.HTTP_RequestType.GET;
+            source.url = server.Url("/upload?lang=en");
             got = Send(source);
             Assert.Equal("GET", got["method"]);
-            Assert.Equal(("1", "2", "{\"k\":\"v w\"}"), (got["query:a"], got["query:b"], got["query:json"]));
+            Assert.Equal(("en", "1", "2", "{\"k\":\"v w\"}"), (got["query:lang"], got["query:a"], got["query:b"], got["query:json"]));
             Assert.Equal("", got["body"]);
         }
 
@@ -170,7 +198,7 @@ namespace DranoBex.Runtime.Tests
             int atStop = times.Count;
             float stoppedAt = Time.realtimeSinceStartup;
             EngineHost.FramesUntil(() => Time.realtimeSinceStartup > stoppedAt + 3, 20);
-            Assert.InRange(times.Count, atStop, atStop + 1);
+            Assert.Equal(atStop, times.Count);
         }
 
         [Fact]

@@ -33,9 +33,10 @@ namespace DranoBex.Runtime.AI.Chat
         public static DateTime ConvertUnix2Date(long created) => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddTicks(created * 1000 * 10000);
 
         /// <summary>
-        /// Matches the first run of three digits anywhere, so "timeout 1500" gives "150".
+        /// Matches a status code where HttpRequestException writes it, as in "404 (Not Found)";
+        /// other numbers, such as an address, a port or a timeout, give no match.
         /// </summary>
-        public static Regex HttpErrorCodeRegex = new Regex(@"(\d{3})");
+        public static Regex HttpErrorCodeRegex = new Regex(@"\b([1-5]\d{2})(?= \()");
         public virtual bool GetChatErrorAnalysis(string message, out string info)
         {
             Match match = HttpErrorCodeRegex.Match(message);

@@ -75,10 +75,13 @@ namespace DranoBex.Runtime.AI.Chat
             /// <returns></returns>
             public IEnumerable<ChatMessage> GetChatsLinkReversal(ChatMessage message, int length, bool includeFirstSystem = true)
             {
+                ChatMessage firstSystem = includeFirstSystem ? chatMessages.FirstOrDefault(a => a.role == ChatRole.System) : null;
                 // Post-decrement: a length of 3 yields at most 3 messages, and a length of 0 or
                 // less yields none from the chain. The walk stops early once it reaches a root.
                 while (0 < length--)
                 {
+                    if (message == firstSystem)
+                        firstSystem = null;
                     yield return message;
                     if (message.LastChatID < 0)
                     {
@@ -86,11 +89,10 @@ namespace DranoBex.Runtime.AI.Chat
                     }else
                         message = chatMessages[message.LastChatID];
                 }
-                // Yielded after the chain, so it comes first in GetChatsLink's reversed order. It
-                // is null when there is no system message, and it appears twice if the chain
-                // already reached it.
-                if (includeFirstSystem)
-                    yield return chatMessages.FirstOrDefault(a => a.role == ChatRole.System);
+                // Yielded after the chain, so it comes first in GetChatsLink's reversed order; only
+                // when there is one and the chain did not already reach it.
+                if (firstSystem != null)
+                    yield return firstSystem;
             }
 
             /// <summary>

@@ -225,7 +225,7 @@ namespace DranoBex.Runtime.Type.Base
         {
             if (m_dataRequestType == dataRequestType.UnityWebRequest)
             {
-                yield return StartCoroutine(GetDataByHttp());
+                yield return GetDataByHttp();
             }
             else
             {
@@ -267,7 +267,7 @@ namespace DranoBex.Runtime.Type.Base
                         // Pairs are appended without escaping, so keys or values containing & = ?
                         // or spaces change the query. A skipped empty pair can still leave a
                         // trailing & when it is not the last entry.
-                        GetUrl = GetUrl + "?";
+                        GetUrl = GetUrl + (GetUrl.Contains("?") ? "&" : "?");
                         for (int i = 0; i < formParameters.Count; i++)
                         {
                             if (string.IsNullOrEmpty(formParameters[i].key) || string.IsNullOrEmpty(formParameters[i].value))

@@ -319,9 +319,9 @@ namespace DranoBex.Runtime.Type.DataSource
             switch (m_dataRequestType)
             {
                 case dataRequestType.UnityWebRequest:
-                    // This nests the HTTP coroutine, so yielding on dataLogicCoroutine waits for
-                    // the actual response.
-                    yield return StartCoroutine(GetDataByHttp());
+                    // The request runs nested inside this coroutine, so yielding on
+                    // dataLogicCoroutine waits for the response and stopping it stops the request.
+                    yield return GetDataByHttp();
                     yield break;
             }
             Debug.LogError("暂不支持其他格式请求");
@@ -332,15 +332,15 @@ namespace DranoBex.Runtime.Type.DataSource
         {
             dataLogicStruct _struct = new();
             // The request is built from the method chosen when the coroutine starts, so changing
-            // HTTPRequestType mid-request only affects the next cycle. Only POST and GET have
-            // their own configuration step; the other verbs skip it and leave the form empty.
+            // HTTPRequestType mid-request only affects the next cycle. GET builds the query; every
+            // other verb fills the form as POST does.
             _struct.source = this;
             _struct.GetUrl = url;
             _struct.form = new WWWForm();
             HTTP_RequestType HTTP_RequestType = m_HTTPRequestType;
             switch (HTTP_RequestType)
             {
-                case HTTP_RequestType.POST: ConfigRequestPOST(ref _struct); break;
+                default: ConfigRequestPOST(ref _struct); break;
                 case HTTP_RequestType.GET: ConfigRequestGET(ref _struct); break;
             }
 
@@ -363,10 +363,10 @@ namespace DranoBex.Runtime.Type.DataSource
                 }
             }
 
-            // A raw body is attached only for POST. Each branch replaces the form upload handler
-            // and sets Content-Type from customContentType, so the string, byte and file setters
-            // must have set it first.
-            if (m_HTTPRequestType == HTTP_RequestType.POST)
+            // A raw body is attached for every verb but GET. Each branch replaces the form upload
+            // handler and sets Content-Type from customContentType, so the string, byte and file
+            // setters must have set it first.
+            if (m_HTTPRequestType != HTTP_RequestType.GET)
             {
                 if (httpUploadDataType == HTTP_UploadDataType.String)
                 {
@@ -462,7 +462,7 @@ namespace DranoBex.Runtime.Type.DataSource
                 {
                     // Parameters are joined as key=value without URL escaping. For example, key
                     // a=1 and b=2 give "?a=1&b=2". Entries with an empty key or value are skipped.
-                    source.GetUrl += "?";
+                    source.GetUrl += source.GetUrl.Contains("?") ? "&" : "?";
                     for (int i = 0; i < formParameters.Count; i++)
                     {
                         if (string.IsNullOrEmpty(formParameters[i].key) || string.IsNullOrEmpty(formParameters[i].value))

@@ -55,7 +55,6 @@ namespace UnityEngine.Networking
                 return true;
             }
         }
-        public override float progress => task.IsCompleted ? 1f : 0f;
     }
 
     public partial class UnityWebRequest : IDisposable
@@ -70,7 +69,6 @@ namespace UnityEngine.Networking
 
         public string url { get; set; }
         public string method { get; set; }
-        public int timeout { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
@@ -103,12 +101,11 @@ namespace UnityEngine.Networking
             var body = uploadHandler?.data;
             var type = headers.TryGetValue("Content-Type", out var h) ? h : uploadHandler?.contentType;
             var hdr = new Dictionary<string, string>(headers);
-            int secs = timeout;
-            operation = new UnityWebRequestAsyncOperation(Task.Run(() => Run(u, m, body, type, hdr, secs)));
+            operation = new UnityWebRequestAsyncOperation(Task.Run(() => Run(u, m, body, type, hdr)));
             return operation;
         }
 
-        async Task Run(string u, string m, byte[] body, string type, Dictionary<string, string> hdr, int secs)
+        async Task Run(string u, string m, byte[] body, string type, Dictionary<string, string> hdr)
         {
             byte[] received = Array.Empty<byte>();
             try
@@ -134,25 +131,15 @@ namespace UnityEngine.Networking
                     if (!msg.Headers.TryAddWithoutValidation(kv.Key, kv.Value))
                         msg.Content?.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
                 }
-                using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancel.Token);
-                if (secs > 0) cts.CancelAfter(TimeSpan.FromSeconds(secs));
-                try
+                using var resp = await client.SendAsync(msg, cancel.Token);
+                received = await resp.Content.ReadAsByteArrayAsync(cancel.Token);
+                responseCode = (int)resp.StatusCode;
+                if (responseCode >= 400)
                 {
-                    using var resp = await client.SendAsync(msg, cts.Token);
-                    received = await resp.Content.ReadAsByteArrayAsync(cts.Token);
-                    responseCode = (int)resp.StatusCode;
-                    if (responseCode >= 400)
-                    {
-                        result = Result.ProtocolError;
-                        error = $"HTTP/{resp.Version} {responseCode} {resp.ReasonPhrase}";
-                    }
-                    else result = Result.Success;
+                    result = Result.ProtocolError;
+                    error = $"HTTP/{resp.Version} {responseCode} {resp.ReasonPhrase}";
                 }
-                catch (OperationCanceledException) when (!cancel.IsCancellationRequested)
-                {
-                    result = Result.ConnectionError;
-                    error = "Request timeout";
-                }
+                else result = Result.Success;
             }
             catch (Exception e)
             {

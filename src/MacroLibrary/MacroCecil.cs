@@ -7,8 +7,8 @@ namespace DranoBex.Runtime.MacroLibrary
 {
 	using Type = System.Type;
 	/// <summary>
-	/// Inspects compiled IL to see whether a method calls a method of the same name on its direct
-	/// base type.
+	/// Inspects compiled IL to see whether a method calls a method of the same name on the nearest
+	/// base type that declares it.
 	/// </summary>
 	public class MacroCecil
 	{
@@ -31,10 +31,14 @@ namespace DranoBex.Runtime.MacroLibrary
 			MethodDefinition method = type.Methods.FirstOrDefault(m => m.Name == methodName);
 			if (method == null) return false;
 
-			// Only the direct base type is checked; a call to a grandparent's method is not
-			// counted.
+			// The base chain is followed up to the first type that declares the method.
 			TypeDefinition baseType = type.BaseType.Resolve();
 			MethodDefinition baseMethod = baseType.Methods.FirstOrDefault(m => m.Name == baseMethodName);
+			while (baseMethod == null && baseType.BaseType != null)
+			{
+				baseType = baseType.BaseType.Resolve();
+				baseMethod = baseType.Methods.FirstOrDefault(m => m.Name == baseMethodName);
+			}
 			if (baseMethod == null) return false;
 
 			foreach (Instruction instruction in method.Body.Instructions)

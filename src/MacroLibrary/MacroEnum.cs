@@ -92,14 +92,15 @@ namespace DranoBex.Runtime.MacroLibrary {
             //遍历初始化所有
             {
                 int i = 0;
-                // Each value is keyed by its Int64 form; two names with the same value make
-                // Dictionary.Add throw.
+                // Each value is keyed by its Int64 form; of two names with the same value the first
+                // keeps the key.
                 foreach (var value in typeof(T).GetEnumValues()) {
                     T v = (T)value;
                     //缓存对应的枚举
                     valueArray[i] = v;
                     //创建缓存字典
-                    enumValueDictionary.Add(System.Convert.ToInt64(v), i);
+                    if (!enumValueDictionary.ContainsKey(System.Convert.ToInt64(v)))
+                        enumValueDictionary.Add(System.Convert.ToInt64(v), i);
                     i++;
 
                     if (isFirst) {
@@ -339,8 +340,8 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         /// <returns></returns>
         public static bool CheckEnum<T>(T examineCC, T filterCC) where T : Enum {
-            var i_filterCC = Convert.ToInt32(filterCC);           //过滤器
-            var exMask = Convert.ToInt32(examineCC) & i_filterCC;//仅保留过滤器中存在的枚举
+            var i_filterCC = Convert.ToInt64(filterCC);           //过滤器
+            var exMask = Convert.ToInt64(examineCC) & i_filterCC;//仅保留过滤器中存在的枚举
             var diff = exMask ^ i_filterCC;
 
             // Same rule as the generic-instance version: filter zero always gives false.
@@ -353,9 +354,9 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面增加某些枚举
         /// </summary>
         public static void SetEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt32(target);
-            othera |= Convert.ToInt32(value);
-            // Enum.ToObject turns the combined int back into T even when no single member has that
+            var othera = Convert.ToInt64(target);
+            othera |= Convert.ToInt64(value);
+            // Enum.ToObject turns the combined value back into T even when no single member has that
             // value.
             target = (T)Enum.ToObject(typeof(T), othera);
         }
@@ -364,8 +365,8 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面移除某些枚举
         /// </summary>
         public static void ResetEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt32(target);
-            othera &= ~Convert.ToInt32(value);         //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
+            var othera = Convert.ToInt64(target);
+            othera &= ~Convert.ToInt64(value);         //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
             target = (T)Enum.ToObject(typeof(T), othera);
         }
 
@@ -384,9 +385,9 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面翻转某些枚举
         /// </summary>
         public static void FlipEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt32(target);
+            var othera = Convert.ToInt64(target);
             // Bits already present are cleared, absent ones set; flipping twice restores target.
-            othera ^= Convert.ToInt32(value);          //异或取反,如果目标已经有了就相当于移除了
+            othera ^= Convert.ToInt64(value);          //异或取反,如果目标已经有了就相当于移除了
             target = (T)Enum.ToObject(typeof(T), othera);
         }
     }

@@ -14,11 +14,12 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 返回当前场合Delegate的名称
         /// </summary>
         public static string GetDelegateFullName<T>(this T @delegate) where T : System.Delegate {
-            var t = typeof(T);
+            var t = @delegate.Method.DeclaringType;
             var assemName = t.Assembly.GetName().Name;
             var fullname = t.FullName;
-            var name = t.Name;
-            // Built only from the type, never from the instance or its targets.
+            var name = @delegate.Method.Name;
+            // Built from the method the delegate calls (the last one of a multicast), so each
+            // delegate has its own flag.
             return assemName + "::" + fullname + "." + name;
         }
 
@@ -40,7 +41,7 @@ namespace DranoBex.Runtime.MacroLibrary {
             if (invokedEvent is null) return false;
 
             var myname = invokedEvent.GetDelegateFullName();
-            // A caller passing true bypasses the flag check for the Action type.
+            // A caller passing true bypasses the flag check for this delegate.
             if (!fromReturnZero)
             {
                 if (DelegateFlagSet.TryGetValue(myname, out var flag))

@@ -587,10 +587,36 @@ namespace DranoBex.Runtime.MacroLibrary
                 catch (Exception e) { loadError?.Invoke(e.Message); return false; }
             }
 
+            public override async Task<bool> AsyncReadBytesFromFile(string absolutePathname, Action<byte[]> complete, Action<string> loadError)
+            {
+                try
+                {
+                    byte[] content = Array.Empty<byte>();
+                    using (FileStream file = File.Open(absolutePathname, FileMode.Open))
+                    {
+                        using (BinaryReader br = new BinaryReader(file))
+                        {
+                            await Task.Factory.StartNew(new Action(() =>
+                            {
+                                content = br.ReadBytes((int)file.Length);
+                            })).ContinueWith(a =>
+                            {
+                                if (a.Exception == null) complete?.Invoke(content); else loadError?.Invoke(a.Exception.Message);
+                            });
+                        }
+                    }
+                    return true;
+                }
+                catch (Exception e) { loadError?.Invoke(e.Message); return false; }
+            }
+
             public override async Task<bool> AsyncWriteTextIntoFile(string absolutePathname, string content, Action complete, Action<string> loadError)
             {
                 try
                 {
+                    string folderName = Path.GetDirectoryName(absolutePathname);
+                    if (!Directory.Exists(folderName))
+                        Directory.CreateDirectory(folderName);
                     using (FileStream file = File.Open(absolutePathname,FileMode.Create))
                     {
                         using(StreamWriter sw = new StreamWriter(file))
@@ -598,6 +624,31 @@ namespace DranoBex.Runtime.MacroLibrary
                             await Task.Factory.StartNew(new Action(() =>
                             {
                                 sw.Write(content);
+                            })).ContinueWith(a =>
+                            {
+                                if (a.Exception == null) complete?.Invoke(); else loadError?.Invoke(a.Exception.Message);
+                            });
+                        }
+                    }
+                    return true;
+                }
+                catch (Exception e) { loadError?.Invoke(e.Message); return false; }
+            }
+
+            public override async Task<bool> AsyncWriteBytesIntoFile(string absolutePathname, byte[] content, Action complete, Action<string> loadError)
+            {
+                try
+                {
+                    string folderName = Path.GetDirectoryName(absolutePathname);
+                    if (!Directory.Exists(folderName))
+                        Directory.CreateDirectory(folderName);
+                    using (FileStream file = File.Open(absolutePathname, FileMode.Create))
+                    {
+                        using (BinaryWriter bw = new BinaryWriter(file))
+                        {
+                            await Task.Factory.StartNew(new Action(() =>
+                            {
+                                bw.Write(content);
                             })).ContinueWith(a =>
                             {
                                 if (a.Exception == null) complete?.Invoke(); else loadError?.Invoke(a.Exception.Message);

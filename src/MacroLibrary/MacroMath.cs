@@ -89,12 +89,8 @@ namespace DranoBex.Runtime.MacroLibrary
         public static bool GetByteState(int register, int sign) => GetEnumIndex(register, sign);
         public static void SetByteState(ref int register, int sign, bool state) => SetEnumIndex(ref register, sign, state);
 
-        // True when a holds every bit of b; a zero b gives false, as in MacroEnum.CheckEnum.
-        public static bool EnumGreater<T>(this T a, T b) where T : struct, Enum
-        {
-            var bits = Convert.ToInt64(b);
-            return bits != 0 && (Convert.ToInt64(a) & bits) == bits;
-        }
+        // True when a holds every bit of b; a zero b gives false (MacroEnum.CheckEnum).
+        public static bool EnumGreater<T>(this T a, T b) where T : struct, Enum => MacroEnum.CheckEnum(a, b);
         // Value-returning forms of MacroEnum.SetEnum / ResetEnum.
         public static T SetEnum<T>(this T target, T value) where T : struct, Enum
         {

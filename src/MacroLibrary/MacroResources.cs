@@ -93,9 +93,11 @@ namespace DranoBex.Runtime.MacroLibrary {
         public static void AddObejctToCache<T>(this T target) where T : UnityEngine.Object {
             Type type = typeof(T);
             // The cache key is the static type T at the call site, not the runtime type of the
-            // target.
-            if (!FindResourceCache(type, out var targetNamePair))
-                targetNamePair = AddResoutceCache(type);
+            // target. A type with no cache first loads it from Resources, as LoadFile would.
+            if (!FindResourceCache(type, out var targetNamePair)) {
+                LoadFile(target.name, out T _);
+                FindResourceCache(type, out targetNamePair);
+            }
             // Dictionary.Add throws if an asset with the same name is already cached for this
             // type.
             targetNamePair.Add(target.name, target);

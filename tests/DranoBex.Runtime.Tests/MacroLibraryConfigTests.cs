@@ -24,7 +24,7 @@ namespace DranoBex.Runtime.Tests
         {
             var original = uriConfig;
             var file = Path.Combine(Application.streamingAssetsPath, uriConfigFile);
-            Directory.CreateDirectory(Application.streamingAssetsPath);
+            if (Directory.Exists(Application.streamingAssetsPath)) Directory.Delete(Application.streamingAssetsPath, true);
             try
             {
                 uriConfig = Table();

@@ -69,6 +69,11 @@ namespace DranoBex.Runtime.Tests
                 FileRecord fromAsync = null;
                 Assert.True(await handle.AsyncReadXFormFile<FileRecord>(asyncPath, r => fromAsync = r, e => Assert.Fail(e), JsonSerializerFormatter.formatter));
                 Assert.Equal("crate", fromAsync.name);
+                var asyncBytes = Path.Combine(dir, "async.bin");
+                Assert.True(await handle.AsyncWriteBytesIntoFile(asyncBytes, new byte[] { 7, 0, 9 }, null, e => Assert.Fail(e)));
+                byte[] fromAsyncBytes = null;
+                Assert.True(await handle.AsyncReadBytesFromFile(asyncBytes, b => fromAsyncBytes = b, e => Assert.Fail(e)));
+                Assert.Equal(new byte[] { 7, 0, 9 }, fromAsyncBytes);
 
                 // The binary helper the licence code uses goes through the same formatter.
                 var helperPath = Path.Combine(dir, "helper.bin");
@@ -101,7 +106,7 @@ namespace DranoBex.Runtime.Tests
                 Assert.False(await handle.AsyncReadXFormFile<FileRecord>(missing, r => Assert.Fail("read"), e => error = e, JsonSerializerFormatter.formatter));
                 Assert.NotNull(error);
                 error = null;
-                Assert.False(await handle.AsyncWriteTextIntoFile(Path.Combine(dir, "no", "such", "dir.txt"), "x", () => Assert.Fail("written"), e => error = e));
+                Assert.False(await handle.AsyncWriteTextIntoFile(dir, "x", () => Assert.Fail("written"), e => error = e));
                 Assert.NotNull(error);
 
                 // A directory cannot be written as a file: the error is logged in red.
@@ -110,7 +115,9 @@ namespace DranoBex.Runtime.Tests
                 log = Capture(() => Assert.False(handle.WriteBytesFormFile(dir, new byte[1])));
                 Assert.Contains("<color=#FF534A>", log);
 
-                await Assert.ThrowsAsync<NotImplementedException>(() => handle.AsyncReadBytesFromFile(missing, b => { }, e => { }));
+                error = null;
+                Assert.False(await handle.AsyncReadBytesFromFile(missing, b => Assert.Fail("read"), e => error = e));
+                Assert.NotNull(error);
                 Assert.ThrowsAny<Exception>(() => BinarySerializerFormatter.formatter.Serializer(new FileOpaque()));
             }
             finally { Directory.Delete(dir, true); }

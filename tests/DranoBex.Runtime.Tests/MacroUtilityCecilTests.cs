@@ -43,12 +43,12 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void CallsBaseMethodChecksTheDirectBaseOfATopLevelType()
+        public void CallsBaseMethodFollowsTheBaseChainOfATopLevelType()
         {
             var path = typeof(UtilitySkippingStep).Assembly.Location;
             Assert.True(MacroCecil.CallsBaseMethod(path, typeof(UtilitySkippingStep).FullName, "Other", "Other"));
             Assert.False(MacroCecil.CallsBaseMethod(path, typeof(UtilityCallingStep).FullName, "Run", "Other"));
-            Assert.False(MacroCecil.CallsBaseMethod(typeof(UtilityLeafStep), "Run"));
+            Assert.True(MacroCecil.CallsBaseMethod(typeof(UtilityLeafStep), "Run"));
             Assert.False(MacroCecil.CallsBaseMethod(typeof(NestedCallingStep), "Run"));
             Assert.False(MacroCecil.CallsBaseMethod(typeof(UtilityCallingStep), "Missing"));
         }

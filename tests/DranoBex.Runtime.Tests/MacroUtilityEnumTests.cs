@@ -10,6 +10,8 @@ namespace DranoBex.Runtime.Tests
     [Flags]
     public enum UtilityPerm { None = 0, Read = 1, Write = 2, ReadWrite = 3, Exec = 4 }
 
+    public enum UtilityAlias { One = 1, Uno = 1, Two = 2 }
+
     public class MacroUtilityEnumTests
     {
         [Fact]
@@ -73,6 +75,20 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(UtilityPerm.Write, p);
             MacroEnum.FlipEnum(ref p, UtilityPerm.ReadWrite);
             Assert.Equal(UtilityPerm.Read, p);
+        }
+
+        [Fact]
+        public void AliasedValuesAndLongFlagsAreHandled()
+        {
+            Assert.Equal(new[] { "One", "Uno", "Two" }, MacroEnum<UtilityAlias>.Names());
+            Assert.Equal("One", MacroEnum<UtilityAlias>.NameOf(UtilityAlias.Uno));
+
+            var cast = TypeCast.IsClass;
+            MacroEnum.SetEnum(ref cast, TypeCast.IsPrimitive);
+            Assert.True(MacroEnum.CheckEnum(cast, TypeCast.IsClass | TypeCast.IsPrimitive));
+            MacroEnum.FlipEnum(ref cast, TypeCast.IsArray);
+            MacroEnum.ResetEnum(ref cast, TypeCast.IsClass);
+            Assert.Equal(TypeCast.IsPrimitive | TypeCast.IsArray, cast);
         }
     }
 }

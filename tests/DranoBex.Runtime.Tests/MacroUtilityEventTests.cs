@@ -4,12 +4,8 @@ using Xunit;
 
 namespace DranoBex.Runtime.Tests
 {
-    public delegate void UtilityPing();
-
     public class MacroUtilityEventTests
     {
-        const string ActionKey = "System.Private.CoreLib::System.Action.Action";
-
         [Fact]
         public void ConservativeInvokeRunsEveryHandlerOnceAndRefusesReentry()
         {
@@ -20,15 +16,14 @@ namespace DranoBex.Runtime.Tests
             onEvent += () => { second++; other = new Action(() => second += 100).InvokeConservative(); };
 
             Assert.True(onEvent.InvokeConservative());
-            Assert.Equal((1, 1), (first, second));
+            Assert.Equal((1, 101), (first, second));
             Assert.False(reentered);
-            Assert.False(other); // the flag belongs to the delegate type: any Action is held off
-            Assert.False(MacroEvent.DelegateFlagSet[ActionKey]);
+            Assert.True(other); // each delegate has its own flag: another Action runs inside this one
+            Assert.False(MacroEvent.DelegateFlagSet[onEvent.GetDelegateFullName()]);
 
             Assert.True(onEvent.InvokeConservative());
-            Assert.Equal((2, 2), (first, second));
+            Assert.Equal((2, 202), (first, second));
             Assert.False(((Action)null).InvokeConservative());
-            Assert.Equal("DranoBex.Runtime.Tests::DranoBex.Runtime.Tests.UtilityPing.UtilityPing", new UtilityPing(() => { }).GetDelegateFullName());
         }
 
         [Fact]

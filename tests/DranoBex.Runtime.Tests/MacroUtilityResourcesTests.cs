@@ -40,6 +40,7 @@ namespace DranoBex.Runtime.Tests
                 var bow = Asset<UtilityItem>("Bow");
                 Resources.Add("Items/Bow", bow);
                 Assert.False("Bow".LoadFile<UtilityItem>(out _));
+                Asset<UtilityWeapon>("Dagger").AddObejctToCache(); // by hand, before the first load of the type
                 Assert.True("Sword".LoadFile<UtilityWeapon>(out _));
                 Assert.False("Shield".LoadFile<UtilityWeapon>(out _));
                 MacroResources.CleanCache();

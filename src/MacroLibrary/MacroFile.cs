@@ -494,7 +494,12 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             public static WindowsHandle handle = new WindowsHandle();
 
-            public WindowsHandle() : base(RuntimePlatform.WindowsPlayer, RuntimePlatform.WindowsEditor, RuntimePlatform.OSXPlayer, RuntimePlatform.OSXEditor, RuntimePlatform.LinuxPlayer, RuntimePlatform.LinuxEditor) { }
+            public WindowsHandle(): base(
+                RuntimePlatform.WindowsPlayer, RuntimePlatform.WindowsEditor,
+                RuntimePlatform.OSXPlayer, RuntimePlatform.OSXEditor,
+                RuntimePlatform.LinuxPlayer, RuntimePlatform.LinuxEditor)
+            {
+            }
 
             public override bool ReadTextFromFile(string absolutePathname, out string content)
             {

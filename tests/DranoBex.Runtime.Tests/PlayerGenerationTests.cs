@@ -24,7 +24,7 @@ namespace DranoBex.Runtime.Tests
             var wall = new GameObject("Wall");
             wall.transform.SetParent(level.transform, false);
             wall.AddComponent<BoxCollider>().center = new Vector3(1, 2, 3);
-            wall.AddComponent<SphereCollider>();
+            wall.AddComponent<Rigidbody>();
             var brick = new GameObject("Brick");
             brick.transform.SetParent(wall.transform, false);
             brick.AddComponent<BoxCollider>();
@@ -37,8 +37,8 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new[] { "component.0", "Brick(Clone)", "component.1", "Wall(Clone)" }, Names(holder));
             var wallCopy = holder.Find("Wall(Clone)").gameObject;
             Assert.Equal(new Vector3(1, 2, 3), wallCopy.GetComponent<BoxCollider>().center);
-            Assert.Null(wallCopy.GetComponent<SphereCollider>());
-            Assert.NotNull(wall.GetComponent<SphereCollider>());
+            Assert.Null(wallCopy.GetComponent<Rigidbody>());
+            Assert.NotNull(wall.GetComponent<Rigidbody>());
 
             // Again: the holder is reused and its old clones are neither kept nor extracted.
             level.Extract<BoxCollider>(level.transform, "Colliders");
@@ -71,7 +71,7 @@ namespace DranoBex.Runtime.Tests
         {
             var source = new GameObject("Crate");
             source.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
-            source.AddComponent<SphereCollider>();
+            source.AddComponent<Rigidbody>();
             source.AddComponent<PlayerExtractor>();
 
             var box = BaseGenerate<StairsGeneration>.CopyComponentToNew<BoxCollider>(source, out var copy);

@@ -38,12 +38,6 @@ namespace UnityEngine.Internal
     public sealed partial class DefaultValueAttribute : Attribute { public object Value { get; } public DefaultValueAttribute(string value) => Value = value; }
 }
 
-namespace UnityEngine.Serialization
-{
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed partial class FormerlySerializedAsAttribute : Attribute { public string oldName { get; } public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName; }
-}
-
 namespace UnityEngine.Assertions
 {
     /// <summary>The files import this namespace and call nothing in it.</summary>

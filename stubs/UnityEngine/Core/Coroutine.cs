@@ -39,16 +39,7 @@ namespace UnityEngine
 
     public partial class AsyncOperation : YieldInstruction
     {
-        bool m_IsDone;
-        public virtual bool isDone => m_IsDone;
-        public virtual float progress => isDone ? 1f : 0f;
-        Action<AsyncOperation> m_Completed;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else m_Completed += value; }
-            remove => m_Completed -= value;
-        }
-        protected internal void InvokeCompleted() { m_IsDone = true; var c = m_Completed; m_Completed = null; c?.Invoke(this); }
+        public virtual bool isDone => false;
     }
 
     public sealed partial class Coroutine : YieldInstruction

@@ -42,19 +42,10 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
         readonly Task task;
-        int fired;
         internal UnityWebRequestAsyncOperation(Task task) { this.task = task; }
 
-        // Completion is noticed where isDone is read (the coroutine runner polls it each frame), so `completed` runs on that thread.
-        public override bool isDone
-        {
-            get
-            {
-                if (!task.IsCompleted) return false;
-                if (Interlocked.Exchange(ref fired, 1) == 0) InvokeCompleted();
-                return true;
-            }
-        }
+        // The coroutine runner polls isDone each frame.
+        public override bool isDone => task.IsCompleted;
     }
 
     public partial class UnityWebRequest : IDisposable

@@ -52,19 +52,6 @@ namespace UnityEngine
         }
     }
 
-    public partial class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-
-        internal override Bounds WorldBounds()
-        {
-            var s = transform.lossyScale;
-            float r = radius * System.MathF.Max(System.MathF.Abs(s.x), System.MathF.Max(System.MathF.Abs(s.y), System.MathF.Abs(s.z)));
-            return new Bounds(transform.TransformPoint(center), new Vector3(2 * r, 2 * r, 2 * r));
-        }
-    }
-
     // Move: free sideways and upward motion; the downward part is stopped by the first collider below
     // (a ray from the bottom of the capsule), which snaps the controller onto it and sets isGrounded.
     public partial class CharacterController : Collider

@@ -211,8 +211,8 @@ namespace DranoBex.Runtime.Tests
             source.onGetDataDelegate = _ => answers++;
 
             source.SetDataUpdateInterval(Source.DataUpdateIntervalType.OnEnable);
-            source.enabled = false;
-            source.enabled = true;
+            source.gameObject.SetActive(false);
+            source.gameObject.SetActive(true);
             Assert.True(EngineHost.FramesUntil(() => answers == 1));
             source.LoopGetDataLogic();
             float at = Time.realtimeSinceStartup;

@@ -13,7 +13,7 @@ namespace DranoBex.Runtime.Tests
     {
         static T Asset<T>(string name) where T : ScriptableObject
         {
-            var asset = ScriptableObject.CreateInstance<T>();
+            var asset = (T)ScriptableObject.CreateInstance(typeof(T));
             asset.name = name;
             return asset;
         }

@@ -281,7 +281,7 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
 
             RalneviaCharactorController.SetLockCursor(true);
-            player.enabled = false;
+            player.gameObject.SetActive(false);
             Application.Quit();
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         }

@@ -10,6 +10,8 @@ namespace DranoBex.Runtime.Tests
         static bool Running(MovementMode mode) =>
             (bool)typeof(MovementMode).GetField("enable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mode);
 
+        static T Mode<T>() where T : ScriptableObject => (T)ScriptableObject.CreateInstance(typeof(T));
+
         static RalneviaCharactorMovementController Spawn(Vector3 at, Quaternion rotation)
         {
             var body = new GameObject("Body");
@@ -24,8 +26,8 @@ namespace DranoBex.Runtime.Tests
         {
             Ground();
             var controller = Spawn(new Vector3(0, 1, 0), Quaternion.identity);
-            var walk = ScriptableObject.CreateInstance<NormalMoveMode>();
-            var gods = ScriptableObject.CreateInstance<GodsMoveMode>();
+            var walk = Mode<NormalMoveMode>();
+            var gods = Mode<GodsMoveMode>();
             Assert.True(Running(walk) && Running(gods));
 
             controller.Movement = walk;
@@ -52,7 +54,7 @@ namespace DranoBex.Runtime.Tests
             Ground();
             Time.fixedDeltaTime = 0.25f;
             var controller = Spawn(new Vector3(0, 1, 0), Quaternion.identity);
-            var walk = ScriptableObject.CreateInstance<NormalMoveMode>();
+            var walk = Mode<NormalMoveMode>();
             walk.DragForce = 0;
             walk.PhysicUpdate = UpdateState.FixedUpdate;
             controller.Movement = walk;
@@ -88,7 +90,7 @@ namespace DranoBex.Runtime.Tests
         public void TheEditorOnlyAssignsTheModeAndTakesNone()
         {
             var controller = Spawn(Vector3.zero, Quaternion.identity);
-            var walk = ScriptableObject.CreateInstance<NormalMoveMode>();
+            var walk = Mode<NormalMoveMode>();
             EngineHost.RunAsEditor = true;
             try
             {
@@ -104,7 +106,7 @@ namespace DranoBex.Runtime.Tests
         public void WalkModeClampsTheFallButKeepsTheStride()
         {
             var controller = Spawn(new Vector3(0, 50, 0), Quaternion.identity);
-            var walk = ScriptableObject.CreateInstance<NormalMoveMode>();
+            var walk = Mode<NormalMoveMode>();
             walk.GravityDir = new Vector3(0, -10, 0);
             walk.LimitFallSpeed = 2;
             walk.DragForce = 0;
@@ -130,7 +132,7 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void GodsModeZoomsAndDragsTowardTheHit()
         {
-            var controller = GodsOverFloor(ScriptableObject.CreateInstance<GodsMoveMode>());
+            var controller = GodsOverFloor(Mode<GodsMoveMode>());
             // 0.1 x rate 50 x (0, -10, 10) / 10, for 0.1 s: a step longer than MinFlySpeed keeps its scale.
             Input.SetAxis("Mouse ScrollWheel", 0.1f);
             EngineHost.Frame(0.1f);
@@ -148,7 +150,7 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void GodsModeOrbitsThePressedPoint()
         {
-            var gods = ScriptableObject.CreateInstance<GodsMoveMode>();
+            var gods = Mode<GodsMoveMode>();
             gods.cursorDistRotateRatio = new Vector3(-2, 20, 180);
             var controller = GodsOverFloor(gods);
             Input.SetMouseButton(2, true);
@@ -165,7 +167,7 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void GodsModeSpaceRisesAndControlSinks()
         {
-            var controller = GodsOverFloor(ScriptableObject.CreateInstance<GodsMoveMode>());
+            var controller = GodsOverFloor(Mode<GodsMoveMode>());
             // Gravity 9.81 x speed 10 for 0.5 s up; with Control, 9.81 x crouch speed 6 down.
             Input.SetKey(KeyCode.Space, true);
             EngineHost.Frame(0.5f);

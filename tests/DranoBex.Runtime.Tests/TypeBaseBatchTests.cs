@@ -143,9 +143,9 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame();
             Assert.Equal((1, 2, 1), (anon, kept, dead));
 
-            UnityEngine.Object.DestroyImmediate(doomed);
+            UnityEngine.Object.Destroy(doomed);
             EngineHost.Frames(2);
-            Assert.Equal(2, dead);
+            Assert.Equal(3, dead);
             processor.RemoveProcess(keeper, keep);
             processor.AnonymousProcessing -= anonymous;
             EngineHost.Frame();

@@ -54,11 +54,11 @@ namespace DranoBex.Runtime.Tests
             Assert.False(a.gameObject.activeSelf);
             _ = !a;
             Assert.True(a.gameObject.activeSelf);
-            a.gameObject.hideFlags = HideFlags.NotEditable;
+            a.gameObject.hideFlags = HideFlags.HideInInspector;
             Assert.Same(a, ~a);
-            Assert.Equal(HideFlags.NotEditable | HideFlags.HideInHierarchy, a.gameObject.hideFlags);
+            Assert.Equal(HideFlags.HideInInspector | HideFlags.HideInHierarchy, a.gameObject.hideFlags);
             _ = ~a;
-            Assert.Equal(HideFlags.NotEditable, a.gameObject.hideFlags);
+            Assert.Equal(HideFlags.HideInInspector, a.gameObject.hideFlags);
         }
 
         [Fact]

@@ -5,11 +5,11 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    public abstract partial class PropertyAttribute : Attribute { public int order { get; set; } }
-    public partial class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) => this.header = header; }
-    public partial class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) => this.tooltip = tooltip; }
-    public partial class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() : this(8) { } public SpaceAttribute(float height) => this.height = height; }
-    public partial class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+    public abstract partial class PropertyAttribute : Attribute { }
+    public partial class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    public partial class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public partial class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height) { } }
+    public partial class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed partial class RequireComponent : Attribute
     {
@@ -21,21 +21,19 @@ namespace UnityEngine
     public sealed partial class RuntimeInitializeOnLoadMethod : Attribute
     {
         public RuntimeInitializeLoadType loadType { get; }
-        public RuntimeInitializeOnLoadMethod() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
         public RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType loadType) => this.loadType = loadType;
     }
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+        None = 0, HideInHierarchy = 1, HideInInspector = 2, HideAndDontSave = 61
     }
 }
 
 namespace UnityEngine.Internal
 {
     [AttributeUsage(AttributeTargets.Parameter)]
-    public sealed partial class DefaultValueAttribute : Attribute { public object Value { get; } public DefaultValueAttribute(string value) => Value = value; }
+    public sealed partial class DefaultValueAttribute : Attribute { public DefaultValueAttribute(string value) { } }
 }
 
 namespace UnityEngine.Assertions

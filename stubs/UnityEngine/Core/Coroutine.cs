@@ -7,12 +7,6 @@ namespace UnityEngine
 {
     public partial class YieldInstruction { }
 
-    public sealed partial class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) => m_Seconds = seconds;
-    }
-
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -45,15 +39,13 @@ namespace UnityEngine
     public sealed partial class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         static readonly object s_NextFrame = new object();
         object m_Wait;
         int m_ResumeFrame;
-        float m_ResumeTime;
         internal bool m_Done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Root = routine; m_Stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Stack.Push(routine); }
         internal void Stop() { m_Done = true; m_Stack.Clear(); }
 
         bool Waiting()
@@ -63,7 +55,6 @@ namespace UnityEngine
                 case null: return false;
                 case Coroutine c: return !c.m_Done;
                 case AsyncOperation op: return !op.isDone;
-                case WaitForSeconds _: return Time.time < m_ResumeTime;
                 default: return Time.frameCount < m_ResumeFrame;
             }
         }
@@ -89,7 +80,6 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case IEnumerator nested: m_Stack.Push(nested); continue;
-                    case WaitForSeconds w: m_ResumeTime = Time.time + w.m_Seconds; m_Wait = w; break;
                     case Coroutine c: m_Wait = c; break;
                     case AsyncOperation op: m_Wait = op; break;
                     default: m_ResumeFrame = Time.frameCount + 1; m_Wait = s_NextFrame; break;

@@ -46,7 +46,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
         public static void LogException(Exception exception, Object context = null) => unityLogger.LogException(exception, context);
         /// <summary>No renderer here: lines are not drawn.</summary>
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
     }
 }

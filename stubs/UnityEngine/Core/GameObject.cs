@@ -57,8 +57,7 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public Component[] GetComponents(System.Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().FirstOrDefault();
         public Component[] GetComponentsInChildren(System.Type type, bool includeInactive = false)
         {
             var list = new List<Component>();
@@ -71,13 +70,12 @@ namespace UnityEngine
             Walk(this);
             return list.ToArray();
         }
-        public T GetComponentInParent<T>(bool includeInactive = false) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
             var list = new List<T>();
             for (var t = transform; t != null; t = t.parent)
                 if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
+            return list.FirstOrDefault();
         }
 
         public void SetActive(bool value)
@@ -200,24 +198,13 @@ namespace UnityEngine
 
     public partial class Behaviour : Component
     {
-        bool m_Enabled = true;
         internal bool m_Awoken, m_IsEnabledCalled;
-        public bool enabled
-        {
-            get => m_Enabled;
-            set
-            {
-                if (m_Enabled == value) return;
-                m_Enabled = value;
-                if (gameObject != null && gameObject.activeInHierarchy) { if (value) Activate(); else SendDisable(); }
-            }
-        }
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => gameObject != null && gameObject.activeInHierarchy;
         internal override void ResetCopy() { m_Awoken = false; m_IsEnabledCalled = false; }
         internal override void Activate()
         {
             if (!m_Awoken) { m_Awoken = true; Messages.Send(this, "Awake"); }
-            if (m_Enabled && !m_IsEnabledCalled && !m_Destroyed) { m_IsEnabledCalled = true; Messages.Send(this, "OnEnable"); }
+            if (!m_IsEnabledCalled && !m_Destroyed) { m_IsEnabledCalled = true; Messages.Send(this, "OnEnable"); }
         }
         internal override void Deactivate() => SendDisable();
         internal virtual void SendDisable() { if (m_IsEnabledCalled) { m_IsEnabledCalled = false; Messages.Send(this, "OnDisable"); } }
@@ -270,7 +257,6 @@ namespace UnityEngine
 
     public partial class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(System.Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);

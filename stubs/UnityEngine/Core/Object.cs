@@ -37,13 +37,11 @@ namespace UnityEngine
         }
         public static bool operator !=(Object x, Object y) => !(x == y);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (!IsAlive(obj)) return;
-            s_PendingDestroy.Add((obj, Time.time + t));
+            s_PendingDestroy.Add((obj, Time.time));
         }
-        public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) obj.DestroyNow(); }
         internal virtual void DestroyNow() { m_Destroyed = true; lock (s_Live) s_Live.Remove(this); }
         internal static void FlushDestroyed()
         {
@@ -57,24 +55,21 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyOnLoadScene);
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(System.Type type, bool includeInactive = false) => AllLive.Where(o => type.IsInstanceOfType(o) && IsInScene(o, includeInactive)).ToArray();
-        static bool IsInScene(Object o, bool includeInactive)
+        public static T[] FindObjectsOfType<T>() where T : Object => AllLive.Where(o => o is T && IsInScene(o)).Cast<T>().ToArray();
+        static bool IsInScene(Object o)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
             if (go is null) return o is ScriptableObject;
-            return go.scene.isLoaded && (includeInactive || go.activeInHierarchy);
+            return go.scene.isLoaded && go.activeInHierarchy;
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        public static Object Instantiate(Object original, Transform parent)
         {
             var clone = Instantiate(original);
             var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            t?.SetParent(parent, instantiateInWorldSpace);
+            t?.SetParent(parent, false);
             return clone;
         }
         public static Object Instantiate(Object original)

@@ -22,11 +22,6 @@ namespace UnityEngine.SceneManagement
         public string name => m_Data?.name;
         public bool isLoaded => m_Data != null && m_Data.loaded;
         public GameObject[] GetRootGameObjects() => m_Data?.roots.ToArray() ?? new GameObject[0];
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
-        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Data == rhs.m_Data;
-        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Data != rhs.m_Data;
-        public override bool Equals(object other) => other is Scene s && s == this;
-        public override int GetHashCode() => m_Data?.GetHashCode() ?? 0;
     }
 
     public static partial class SceneManager

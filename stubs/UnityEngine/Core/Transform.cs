@@ -24,7 +24,7 @@ namespace UnityEngine
         internal override void ResetCopy() => m_Children = new List<Transform>();
 
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
-        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
+        public Quaternion localRotation => m_LocalRotation;
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
 
         public Vector3 position

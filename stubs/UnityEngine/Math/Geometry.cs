@@ -15,7 +15,7 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
         public static Rect zero => new Rect(0, 0, 0, 0);
-        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
+        public Vector2 position => new Vector2(x, y);
         public float xMin => Math.Min(x, x + width);
         public float xMax => Math.Max(x, x + width);
         public float yMin => Math.Min(y, y + height);
@@ -32,8 +32,8 @@ namespace UnityEngine
         [DataMember(Name = "center")] Vector3 c;
         [DataMember(Name = "extents")] Vector3 e;
         public Bounds(Vector3 center, Vector3 size) { c = center; e = size * 0.5f; }
-        public Vector3 center { get => c; set => c = value; }
-        public Vector3 extents { get => e; set => e = value; }
+        public Vector3 center => c;
+        public Vector3 extents => e;
         public Vector3 min => c - e;
         public Vector3 max => c + e;
         public void Expand(Vector3 amount) => e += amount * 0.5f;
@@ -54,7 +54,6 @@ namespace UnityEngine
         }
         public override bool Equals(object o) => o is Bounds b && c.Equals(b.c) && e.Equals(b.e);
         public override int GetHashCode() => HashCode.Combine(c, e);
-        public override string ToString() => $"Center: {c}, Extents: {e}";
     }
 
     [Serializable, DataContract]
@@ -63,8 +62,7 @@ namespace UnityEngine
         [DataMember(Name = "origin")] Vector3 o;
         [DataMember(Name = "direction")] Vector3 d;
         public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
-        public Vector3 origin { get => o; set => o = value; }
-        public Vector3 direction { get => d; set => d = value.normalized; }
-        public override string ToString() => $"Origin: {o}, Dir: {d}";
+        public Vector3 origin => o;
+        public Vector3 direction => d;
     }
 }

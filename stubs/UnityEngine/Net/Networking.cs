@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -64,7 +63,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
@@ -106,7 +104,6 @@ namespace UnityEngine.Networking
                 {
                     string path = u.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(u).LocalPath : u;
                     received = await File.ReadAllBytesAsync(path, cancel.Token);
-                    responseCode = 200;
                     result = Result.Success;
                     return;
                 }
@@ -124,7 +121,7 @@ namespace UnityEngine.Networking
                 }
                 using var resp = await client.SendAsync(msg, cancel.Token);
                 received = await resp.Content.ReadAsByteArrayAsync(cancel.Token);
-                responseCode = (int)resp.StatusCode;
+                int responseCode = (int)resp.StatusCode;
                 if (responseCode >= 400)
                 {
                     result = Result.ProtocolError;

@@ -15,21 +15,17 @@ namespace UnityEngine
     // Looks along its transform's +Z; screen pixels run from (0,0) at the bottom left to (pixelWidth, pixelHeight).
     public partial class Camera : Behaviour
     {
-        float m_Aspect = -1;
-
         public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float nearClipPlane { get; } = 0.3f;
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect { get => m_Aspect > 0 ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
+        public float aspect => (float)pixelWidth / pixelHeight;
 
-        // Half the view's height and width at one unit in front (perspective) or in all (orthographic).
+        // Half the view's height and width at one unit in front.
         Vector2 HalfExtent()
         {
-            float h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+            float h = Mathf.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
             return new Vector2(h * aspect, h);
         }
 
@@ -38,8 +34,6 @@ namespace UnityEngine
             var t = transform;
             var e = HalfExtent();
             float nx = pos.x / pixelWidth * 2f - 1f, ny = pos.y / pixelHeight * 2f - 1f;
-            if (orthographic)
-                return new Ray(t.position + t.rotation * new Vector3(nx * e.x, ny * e.y, nearClipPlane), t.forward);
             var local = new Vector3(nx * e.x, ny * e.y, 1f);
             return new Ray(t.position + t.rotation * (local * nearClipPlane), t.rotation * local);
         }
@@ -50,8 +44,7 @@ namespace UnityEngine
             var t = transform;
             var local = Quaternion.Inverse(t.rotation) * (position - t.position);
             var e = HalfExtent();
-            float d = orthographic ? 1f : local.z;
-            float nx = local.x / (d * e.x), ny = local.y / (d * e.y);
+            float nx = local.x / (local.z * e.x), ny = local.y / (local.z * e.y);
             return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, local.z);
         }
     }

@@ -1,9 +1,8 @@
-// Stand-in for the Unity engine (no Unity here): Collider, BoxCollider, SphereCollider and CharacterController, with world bounds as axis-aligned boxes.
+// Stand-in for the Unity engine (no Unity here): Collider, BoxCollider and CharacterController, with world bounds as axis-aligned boxes.
 namespace UnityEngine
 {
     public partial class Collider : Component
     {
-        public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds => WorldBounds();
 
@@ -56,10 +55,10 @@ namespace UnityEngine
     // (a ray from the bottom of the capsule), which snaps the controller onto it and sets isGrounded.
     public partial class CharacterController : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public float skinWidth { get; set; } = 0.08f;
+        public Vector3 center { get; } = Vector3.zero;
+        public float radius { get; } = 0.5f;
+        public float height { get; } = 2f;
+        public float skinWidth { get; } = 0.08f;
         public bool isGrounded { get; private set; }
 
         internal override Bounds WorldBounds() => CapsuleBounds(transform, center, radius, height, 1);

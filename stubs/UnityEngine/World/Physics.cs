@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1 }
 
     public partial struct RaycastHit
     {
@@ -22,13 +22,13 @@ namespace UnityEngine
     {
         const bool QueriesHitTriggers = true;
 
-        // Enabled colliders of active objects that pass the layer mask and trigger setting.
+        // Colliders of active objects that pass the layer mask and trigger setting.
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q, Transform ignoreUnder = null)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && QueriesHitTriggers);
+            bool triggers = q == QueryTriggerInteraction.UseGlobal && QueriesHitTriggers;
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
-                if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) continue;
+                if (c == null || !c.gameObject.activeInHierarchy) continue;
                 if (c.isTrigger && !triggers) continue;
                 if ((layerMask & (1 << Collider.LayerOf(c))) == 0) continue;
                 if (ignoreUnder != null && c.transform.IsChildOf(ignoreUnder)) continue;

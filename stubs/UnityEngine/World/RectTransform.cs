@@ -66,8 +66,8 @@ namespace UnityEngine
 
     public partial class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
+        public RenderMode renderMode { get; }
+        public Camera worldCamera { get; }
         public float scaleFactor { get; set; } = 1f;
     }
 

@@ -7,6 +7,12 @@ namespace UnityEngine
 {
     public partial class YieldInstruction { }
 
+    public sealed partial class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float m_Seconds;
+        public WaitForSeconds(float seconds) => m_Seconds = seconds;
+    }
+
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -43,6 +49,7 @@ namespace UnityEngine
         static readonly object s_NextFrame = new object();
         object m_Wait;
         int m_ResumeFrame;
+        float m_ResumeTime;
         internal bool m_Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_Owner = owner; m_Stack.Push(routine); }
@@ -55,6 +62,7 @@ namespace UnityEngine
                 case null: return false;
                 case Coroutine c: return !c.m_Done;
                 case AsyncOperation op: return !op.isDone;
+                case WaitForSeconds _: return Time.time < m_ResumeTime;
                 default: return Time.frameCount < m_ResumeFrame;
             }
         }
@@ -80,6 +88,7 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case IEnumerator nested: m_Stack.Push(nested); continue;
+                    case WaitForSeconds w: m_ResumeTime = Time.time + w.m_Seconds; m_Wait = w; break;
                     case Coroutine c: m_Wait = c; break;
                     case AsyncOperation op: m_Wait = op; break;
                     default: m_ResumeFrame = Time.frameCount + 1; m_Wait = s_NextFrame; break;

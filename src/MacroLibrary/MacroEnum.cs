@@ -99,8 +99,9 @@ namespace DranoBex.Runtime.MacroLibrary {
                     //缓存对应的枚举
                     valueArray[i] = v;
                     //创建缓存字典
-                    if (!enumValueDictionary.ContainsKey(System.Convert.ToInt64(v)))
-                        enumValueDictionary.Add(System.Convert.ToInt64(v), i);
+                    var key = System.Convert.ToInt64(v);
+                    if (!enumValueDictionary.ContainsKey(key))
+                        enumValueDictionary.Add(key, i);
                     i++;
 
                     if (isFirst) {

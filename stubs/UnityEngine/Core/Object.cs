@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static int s_NextId;
         internal static readonly List<Object> s_Live = new List<Object>();
-        internal static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        internal static readonly List<Object> s_PendingDestroy = new List<Object>();
         readonly int m_InstanceID;
         string m_Name = "";
         internal bool m_Destroyed;
@@ -40,13 +40,14 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (!IsAlive(obj)) return;
-            s_PendingDestroy.Add((obj, Time.time));
+            s_PendingDestroy.Add(obj);
         }
         internal virtual void DestroyNow() { m_Destroyed = true; lock (s_Live) s_Live.Remove(this); }
         internal static void FlushDestroyed()
         {
-            var due = s_PendingDestroy.Where(p => p.time <= Time.time).ToList();
-            foreach (var p in due) { s_PendingDestroy.Remove(p); if (IsAlive(p.obj)) p.obj.DestroyNow(); }
+            var due = s_PendingDestroy.ToList();
+            s_PendingDestroy.Clear();
+            foreach (var obj in due) if (IsAlive(obj)) obj.DestroyNow();
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -124,11 +124,11 @@ namespace DranoBex.Runtime.MacroLibrary
         /// <summary>
         /// 使用矩阵将局部坐标转换为世界坐标。
         /// </summary>
-        public static Vector3 TransformVectorLocalToWorldWithMatrix(this Transform transform, Vector3 v) => transform.localToWorldMatrix * v;
+        public static Vector3 TransformVectorLocalToWorldWithMatrix(this Transform transform, Vector3 v) => transform.localToWorldMatrix.MultiplyPoint3x4(v);
         /// <summary>
         /// 使用矩阵将世界坐标转换为局部坐标。
         /// </summary>
-        public static Vector3 TransformVectorWorldToLocalWithMatrix(this Transform transform, Vector3 v) => transform.worldToLocalMatrix * v;
+        public static Vector3 TransformVectorWorldToLocalWithMatrix(this Transform transform, Vector3 v) => transform.worldToLocalMatrix.MultiplyPoint3x4(v);
     }
 
 }

@@ -58,7 +58,7 @@ namespace DranoBex.Runtime.MacroLibrary
                 integral = double.IsNaN(integral) ? 0.0 : integral;
 
             // 使用三点平滑微分
-            double derivative = (error - 2 * lastError + prevLastError) / (deltaTime * deltaTime);
+            double derivative = (3 * error - 4 * lastError + prevLastError) / (2 * deltaTime);
             // Exponential smoothing that keeps 90% of the previous derivative on each step.
             derivative = 0.1 * derivative + 0.9 * lastDerivative;
             if (keepSafty)

@@ -227,9 +227,6 @@ namespace DranoBex.Runtime.Type
         /// </summary>
         public async Task BatchAsyncUpdate(bool enableBeforeEvent = true, bool enableAfterEvent = true)
         {
-            // Pending adds, removes and clears are applied only past this check, so with no async
-            // callback registered they stay queued.
-            if(!AsyncUpdateActionValid)return;
             if(!_asyncUpdateSemaphore.Wait(0))return;
             // The clear runs before the adds, so items queued in the same cycle as Clear are kept.
             UnsafeClear();

@@ -39,8 +39,7 @@ namespace DranoBex.Runtime.Type
         private static GameObject globalNode = null;
         protected virtual void Awake()
         {
-            // Registration needs the subclass to pass itself as T; components are added but never
-            // removed here.
+            // Registration needs the subclass to pass itself as T.
             if(this is T t)instances.Add(t);
             else RalneviaLogger.CCError("多例系统成员类型错误：多例系统不可以扩展一个并非自己的类", this);
         }
@@ -58,7 +57,7 @@ namespace DranoBex.Runtime.Type
         }
         protected virtual void OnDestroy()
         {
-
+            if(this is T t)instances.Remove(t);
         }
         private static T InstanceLaunch()
         {

@@ -30,9 +30,8 @@ namespace DranoBex.Runtime.Tests
             // (1,0,1) scaled by (2,2,6) is (2,0,6), turned it is (6,0,-2), moved it is (18,0,-2).
             GeometryAssert.Near(new Vector3(18, 0, -2), child.TransformVectorLocalToWorld(new Vector3(1, 0, 1)));
             GeometryAssert.Near(new Vector3(1, 0, 1), child.TransformVectorWorldToLocal(new Vector3(18, 0, -2)));
-            // The matrix forms take the vector with w = 0: scale and turn, no move.
-            GeometryAssert.Near(new Vector3(6, 0, -2), child.TransformVectorLocalToWorldWithMatrix(new Vector3(1, 0, 1)));
-            GeometryAssert.Near(new Vector3(1, 0, 1), child.TransformVectorWorldToLocalWithMatrix(new Vector3(6, 0, -2)));
+            GeometryAssert.Near(new Vector3(18, 0, -2), child.TransformVectorLocalToWorldWithMatrix(new Vector3(1, 0, 1)));
+            GeometryAssert.Near(new Vector3(1, 0, 1), child.TransformVectorWorldToLocalWithMatrix(new Vector3(18, 0, -2)));
         }
 
         [Fact]

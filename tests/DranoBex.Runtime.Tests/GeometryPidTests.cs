@@ -6,16 +6,22 @@ namespace DranoBex.Runtime.Tests
     public class GeometryPidTests
     {
         // kp 0.2, ki 0.5, kd 0.001, steps of 0.1 s toward 1 from 0:
-        // error 1, integral 0.1, derivative 0.1 * (1 / 0.01) = 10: 0.2 + 0.05 + 0.01 = 0.26.
-        // Then from 0.5: error 0.5, integral 0.15, derivative 0.1 * ((0.5 - 2) / 0.01) + 0.9 * 10 = -6: 0.1 + 0.075 - 0.006 = 0.169.
+        // error 1, integral 0.1, derivative 0.1 * (3 / 0.2) = 1.5: 0.2 + 0.05 + 0.0015 = 0.2515.
+        // Then from 0.5: error 0.5, integral 0.15, derivative 0.1 * ((1.5 - 4) / 0.2) + 0.9 * 1.5 = 0.1: 0.1 + 0.075 + 0.0001 = 0.1751.
         [Fact]
         public void CalculateSumsTheThreeTermsAndResetStartsAfresh()
         {
             var pid = new PIDController(0.2, 0.5, 0.001);
-            Assert.Equal(0.26, pid.Calculate(1, 0, 0.1), 9);
-            Assert.Equal(0.169, pid.Calculate(1, 0.5, 0.1), 9);
+            Assert.Equal(0.2515, pid.Calculate(1, 0, 0.1), 9);
+            Assert.Equal(0.1751, pid.Calculate(1, 0.5, 0.1), 9);
             pid.Reset();
-            Assert.Equal(0.26, pid.Calculate(1, 0, 0.1), 9);
+            Assert.Equal(0.2515, pid.Calculate(1, 0, 0.1), 9);
+
+            // An error rising 0.1 each 0.1 s has a derivative of 1; the smoothed D term nears it.
+            var ramp = new PIDController(0, 0, 1);
+            double d = 0;
+            for (int i = 1; i <= 30; i++) d = ramp.Calculate(0.1 * i, 0, 0.1);
+            Assert.InRange(d, 0.9, 1);
 
             pid.SetTunings(0.4, 0, 0);
             Assert.Equal(0.2, pid.Calculate(1, 0.5, 0.1), 9);

@@ -46,6 +46,10 @@ namespace DranoBex.Runtime.Tests
         {
             var fresh = new RalneviaValidation();
             Assert.False(fresh.IsValidated);
+            fresh.LocalMID.PermissionStartTime = new DateTime(2024, 3, 5, 17, 45, 0).Ticks;
+            fresh.LocalMID.PermissionEndTime = new DateTime(2024, 3, 6, 9, 5, 0).Ticks;
+            Assert.Equal("2024-03-05 17:45", fresh.LocalMID.GetStartTime());
+            Assert.Equal("2024-03-06 09:05", fresh.LocalMID.GetEndTime());
 
             var ended = new RalneviaValidation();
             ended.LocalMID.PermissionStartTime = DateTime.Now.AddDays(-2).Ticks;

@@ -62,6 +62,22 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
+        public void ItemsWithOnlyMainThreadCallbacksJoinOnTheAsyncPass()
+        {
+            EngineHost.Boot();
+            var host = new GameObject("Batch").AddComponent<TbBatchHost>();
+            int updates = 0;
+            foreach (var key in new[] { "a", "b" })
+            {
+                var item = new EmbeddedBP<string>(key);
+                item.SetMainUpdateAction(_ => updates++);
+                host.batch.Add(item);
+            }
+            for (int i = 0; i < 4; i++) EngineHost.Frame(0.02f);
+            Assert.Equal(6, updates);
+        }
+
+        [Fact]
         public void AddsRemovesAndClearsWaitForTheNextAsyncPass()
         {
             var batch = new BatchProcessingEmbedded<string>();

@@ -116,6 +116,8 @@ namespace DranoBex.Runtime.Tests
             Assert.Null(missing);
             Assert.Contains("多例系统成员类型错误", TestLog.Capture(() => new GameObject("Stray").AddComponent<TbStray>()));
             Assert.Equal(3, TbUnit.Count);
+            EngineHost.LoadScene("Next");
+            Assert.Equal(0, TbUnit.Count);
         }
     }
 }

@@ -48,6 +48,14 @@ namespace DranoBex.Runtime.Tests
             };
             Assert.True(Quaternion.Angle(Quaternion.Euler(0, 18.28125f, 0), turning.EvaluateRotation(0.25f)) < 0.05f);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0, 45, 0), turning.EvaluateRotation(0.5f)) < 0.05f);
+            // Keys a full turn apart are nearly opposite quaternions; the blend stays a unit quaternion.
+            var fullTurn = new RalneviaSpline
+            {
+                new Point(Vector3.zero) { Rotation = Quaternion.identity },
+                new Point(Vector3.forward) { Rotation = Quaternion.Euler(0, 360, 0) },
+            };
+            var half = fullTurn.EvaluateRotation(0.5f);
+            Assert.Equal(1f, Quaternion.Dot(half, half), 4);
 
             var line = new RalneviaSpline { new Point(Vector3.zero), new Point(new Vector3(4, 0, 0)), new Point(new Vector3(10, 0, 0)) };
             Assert.Equal(10f, line.GetSplineRealLength(), 3);

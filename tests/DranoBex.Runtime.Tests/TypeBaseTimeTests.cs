@@ -52,16 +52,18 @@ namespace DranoBex.Runtime.Tests
                 Assert.Equal("03:05:09:120", span.span_hhmmssfff);
                 Assert.Equal("05:09.120", span.span_mmssfff);
                 Assert.Equal("03:05:09", span.auto_yyyyMMddhhmmss);
-                var date = new TimingStamp(new DateTime(2024, 3, 5, 9, 7, 9));
-                Assert.Equal("2024-03-05 09:07:09", date.auto_yyyyMMddhhmmss);
-                Assert.Equal("03-05 09:07:09", date.date_MMddhhmmss);
+                var date = new TimingStamp(new DateTime(2024, 3, 5, 17, 7, 9));
+                Assert.Equal("2024-03-05 17:07:09", date.auto_yyyyMMddhhmmss);
+                Assert.Equal("03-05 17:07:09", date.date_MMddhhmmss);
                 Assert.Equal("07:09", date.auto_mmss);
 
-                Assert.True(TimingStamp.TryParse("2024-03-05 09:07:09", out var parsed));
+                Assert.True(TimingStamp.TryParse("2024-03-05 17:07:09", out var parsed));
                 Assert.Equal(date.Datetime, parsed.Datetime);
                 Assert.False(TimingStamp.TryParse("not a time", out var none));
                 Assert.Equal(0L, (long)none);
 
+                Assert.Equal(TimeSpan.Zero, TimingStamp.ZeroTimeSpan.TimeSpan);
+                Assert.Equal(0.0, (double)(TimingStamp)0.0);
                 Assert.Equal(DateTime.MinValue, TimingStamp.ZeroDatetime.Datetime);
                 Assert.Equal(DateTime.MaxValue, TimingStamp.EndDatetime.Datetime);
             }

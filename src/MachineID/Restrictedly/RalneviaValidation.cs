@@ -108,12 +108,12 @@ namespace DranoBex.Runtime.MachineID.Restrictedly
 
             public string GetStartTime()
             {
-                string s = new DateTime(PermissionStartTime).ToString("yyyy-MM-dd hh:mm");
+                string s = new DateTime(PermissionStartTime).ToString("yyyy-MM-dd HH:mm");
                 return s;
             }
             public string GetEndTime()
             {
-                return new DateTime(PermissionEndTime).ToString("yyyy-MM-dd hh:mm");
+                return new DateTime(PermissionEndTime).ToString("yyyy-MM-dd HH:mm");
             }
 
 

@@ -576,7 +576,7 @@ namespace DranoBex.Runtime.Type.Base
             else
             {
                 var pi = Mathf.PI;
-                scalep = Mathf.Sin((1.0f - t) * pi * 0.5f); scaleq = Mathf.Sin(t * pi * 0.5f); qt.x = scalep * p.x - scaleq * p.y; qt.y = scalep * p.y + scaleq * p.x; qt.z = scalep * p.z - scaleq * p.w; qt.w = p.z;
+                scalep = Mathf.Sin((1.0f - t) * pi * 0.5f); scaleq = Mathf.Sin(t * pi * 0.5f); qt.x = scalep * p.x - scaleq * p.y; qt.y = scalep * p.y + scaleq * p.x; qt.z = scalep * p.z - scaleq * p.w; qt.w = scalep * p.w + scaleq * p.z;
             }
             return qt;
         }

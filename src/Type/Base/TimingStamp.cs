@@ -81,12 +81,12 @@ namespace DranoBex.Runtime.Type.Base
         public string span_mmssfff => TimeSpan.ToString(@"mm\:ss\.fff");
         public string span_mmss => TimeSpan.ToString(@"mm\:ss");
 
-        public string data_yyyyMMddhhmmssfff => Datetime.ToString("yyyy-MM-dd hh:mm:ss:fffffff");
-        public string date_yyyyMMddhhmmss => Datetime.ToString("yyyy-MM-dd hh:mm:ss");
-        public string date_MMddhhmmss => Datetime.ToString("MM-dd hh:mm:ss");
-        public string date_ddhhmmss => Datetime.ToString("dd hh:mm:ss");
-        public string date_hhmmss => Datetime.ToString("hh:mm:ss");
-        public string date_hhmmssfff => Datetime.ToString("hh:mm:ss:fffffff");
+        public string data_yyyyMMddhhmmssfff => Datetime.ToString("yyyy-MM-dd HH:mm:ss:fffffff");
+        public string date_yyyyMMddhhmmss => Datetime.ToString("yyyy-MM-dd HH:mm:ss");
+        public string date_MMddhhmmss => Datetime.ToString("MM-dd HH:mm:ss");
+        public string date_ddhhmmss => Datetime.ToString("dd HH:mm:ss");
+        public string date_hhmmss => Datetime.ToString("HH:mm:ss");
+        public string date_hhmmssfff => Datetime.ToString("HH:mm:ss:fffffff");
         public string date_mmss => Datetime.ToString("mm:ss");
         #endregion
 
@@ -117,9 +117,8 @@ namespace DranoBex.Runtime.Type.Base
         }
         private TimeSpan GetAsTimeSpan(long tick)
         {
-            // Zero or negative ticks read back as the largest TimeSpan, so ZeroTimeSpan's TimeSpan
-            // is TimeSpan.MaxValue, not zero.
-            if (tick > 0)
+            // Negative ticks read back as the largest TimeSpan.
+            if (tick >= 0)
                 return new TimeSpan(tick);
             else
                 return new TimeSpan(long.MaxValue);

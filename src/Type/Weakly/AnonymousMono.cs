@@ -34,7 +34,7 @@ namespace DranoBex.Runtime.Type.Weakly
             }
 
             public override string ToString() => string.Format("{0}::{1} = {2}", parent.name, name, value);
-            public override bool Equals(object obj) => value.Equals(obj);
+            public override bool Equals(object obj) => Equals(value, obj);
             public override int GetHashCode() => name.GetHashCode();
         }
 

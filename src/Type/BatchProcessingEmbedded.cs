@@ -104,6 +104,8 @@ namespace DranoBex.Runtime.Type
                     continue;
                 }
                 _batchProcessList.Add(item);
+                // ORed again on joining, since a Clear in between resets the batch-wide flags.
+                OrFlag(item);
                 item.BeginAsyncAddAction?.Invoke(item);
             }
         }
@@ -138,6 +140,12 @@ namespace DranoBex.Runtime.Type
         private void UnsafeClear()
         {
             if(!_clean)return;
+            // Cleared items are detached like removed ones, so they can be added again.
+            foreach (var item in _batchProcessList)
+            {
+                item.SetManager(null);
+                item.BeginAsyncRemoveAction?.Invoke(item);
+            }
             _batchProcessList.Clear();
             ClearFlag();
             OnClean?.Invoke();
@@ -191,9 +199,8 @@ namespace DranoBex.Runtime.Type
             {
                 foreach (var item in _batchProcessList)
                 {
-                    // A null Key ends the whole pass, so the items after it are skipped this
-                    // frame.
-                    if(item.Key == null)break;
+                    // An item with a null Key is skipped; the items after it still run.
+                    if(item.Key == null)continue;
                     if(item.MainUpdateActionValid)
                         item.MainUpdateAction(item);
                 }
@@ -228,10 +235,10 @@ namespace DranoBex.Runtime.Type
         public async Task BatchAsyncUpdate(bool enableBeforeEvent = true, bool enableAfterEvent = true)
         {
             if(!_asyncUpdateSemaphore.Wait(0))return;
-            // The clear runs before the adds, so items queued in the same cycle as Clear are kept.
-            UnsafeClear();
             try
             {
+                // The clear runs before the adds, so items queued in the same cycle as Clear are kept.
+                UnsafeClear();
                 UnsafeAdd();
                 UnsafeRemove();
             }

@@ -29,10 +29,9 @@ namespace DranoBex.Runtime.Type
         public static implicit operator int(Bool1 value) => value.axis;
         public static implicit operator Bool1(int value) => new Bool1(value);
         /// <summary>
-        /// Any positive axis is true, but a negative value such as -2 is false even though its bits
-        /// are set.
+        /// Reads bit 0, like x: -1 (false ^ true) is true and -2 (true ^ true) is false.
         /// </summary>
-        public static implicit operator bool(Bool1 value) => value.axis > 0;
+        public static implicit operator bool(Bool1 value) => value.x;
         public static implicit operator Bool1(bool value) => new Bool1(value);
         #endregion
 

@@ -125,7 +125,8 @@ namespace DranoBex.Runtime.Type
             // this is never null inside an instance method, so a null other always compares
             // unequal.
             if(other == null)return this == null;
-            return other.Key.Equals(Key);
+            // Compared null-safely, since an item's Key may be null.
+            return EqualityComparer<K>.Default.Equals(other.Key, Key);
         }
 
         private void OnShutDownRemoved(EmbeddedBP<K> a)

@@ -109,18 +109,41 @@ namespace DranoBex.Runtime.Type
                 return result != null;
             }
             /// <summary>
-            /// When a member path is set, memberField is the innermost field, so obj must be an
-            /// instance of that field's declaring type, not of the outer object.
+            /// obj is the object holding the marked field; with a member path, the path is walked
+            /// from there to the object holding the innermost field.
             /// </summary>
             public object GetValue(object obj)
             {
-                if(memberField != null)return memberField.GetValue(obj);
+                if(memberField != null)return memberField.GetValue(GetMemberOwner(obj));
                 return field.GetValue(obj);
             }
             public void SetValue(object obj, object value)
             {
-                if(memberField != null)memberField.SetValue(obj, value);
+                if(memberField != null)SetMemberValue(field, obj, 0, value);
                 else field.SetValue(obj, value);
+            }
+            /// <summary>
+            /// Each object on the path is written back into its holder, so a struct on the path
+            /// keeps the change.
+            /// </summary>
+            private void SetMemberValue(FieldInfo owner, object obj, int depth, object value)
+            {
+                var inner = owner.GetValue(obj);
+                var next = owner.FieldType.GetField(memberNameStack[depth], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (depth == memberNameStack.Length - 1) next.SetValue(inner, value);
+                else SetMemberValue(next, inner, depth + 1, value);
+                owner.SetValue(obj, inner);
+            }
+            private object GetMemberOwner(object obj)
+            {
+                var owner = field;
+                obj = field.GetValue(obj);
+                for (int i = 0; i < memberNameStack.Length - 1; i++)
+                {
+                    owner = owner.FieldType.GetField(memberNameStack[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    obj = owner.GetValue(obj);
+                }
+                return obj;
             }
         }
         /// <summary>

@@ -212,9 +212,9 @@ namespace DranoBex.Runtime.Type
                     if (m_instance != null)
                         return m_instance;
                     // This searches every loaded object of type T, including inactive ones, and
-                    // never creates one. It returns null when no T exists, and keeps trying again
-                    // on each later read.
-                    m_instance = Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(obj => obj is not null);
+                    // never creates one; only objects in a loaded scene count, not prefab assets.
+                    // It returns null when no T exists, and keeps trying again on each later read.
+                    m_instance = Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(obj => obj.gameObject.scene.isLoaded);
                     if (m_instance != null) 
                         return m_instance;
                 }

@@ -130,6 +130,7 @@ namespace DranoBex.Runtime.Tests
             ICollection<string> tree = Sample(out _);
             tree.Add("music rock");
             Assert.True(tree.Contains("ROCK"));
+            Assert.True(tree.Contains("music rock"));
             Assert.False(tree.Contains("jazz"));
 
             var array = new string[9];
@@ -141,6 +142,9 @@ namespace DranoBex.Runtime.Tests
             Assert.True(tree.Remove("textures"));
             Assert.False(tree.Remove("textures"));
             Assert.Equal(new[] { "assets", "audio", "music", "rock" }, new List<string>(tree));
+            Assert.True(tree.Remove("music rock"));
+            Assert.False(tree.Contains("music rock"));
+            Assert.Equal(new[] { "assets", "audio" }, new List<string>(tree));
 
             tree.Clear();
             Assert.Equal(0, tree.Count);
@@ -153,7 +157,7 @@ namespace DranoBex.Runtime.Tests
             var dict = new CataloguesTreeDictionary<int>();
             var button = dict.AddText("ui/button", '/', 1);
             var label = dict.AddText("ui/label", '/', 2);
-            Assert.Equal(1, dict["BUTTON"]);
+            Assert.Equal(1, dict["UI/BUTTON"]);
             Assert.Equal(2, dict[label]);
             Assert.Throws<KeyNotFoundException>(() => dict["ui"]);
             dict["ui"] = 5;
@@ -175,6 +179,9 @@ namespace DranoBex.Runtime.Tests
             dict.Clear();
             Assert.Equal(0, dict.Count);
             Assert.Empty(dict.Tree);
+            dict.AddText("menu/button", '/', 7);
+            dict.AddText("ui/button", '/', 8);
+            Assert.Equal((7, 8), (dict["menu/button"], dict["ui/button"]));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Boot();
             var host = new GameObject("Batch").AddComponent<TbBatchHost>();
             int updates = 0;
-            foreach (var key in new[] { "a", "b" })
+            foreach (var key in new[] { "a", null, "b" })
             {
                 var item = new EmbeddedBP<string>(key);
                 item.SetMainUpdateAction(_ => updates++);
@@ -123,6 +123,15 @@ namespace DranoBex.Runtime.Tests
             batch.BatchAsyncUpdate().Wait();
             Assert.Equal(1, cleaned);
             Assert.False(batch.UnsafeContains(good));
+            Assert.Null(good.BatchProcessingManager);
+            Assert.Equal(new[] { "bad", "good" }, removed);
+
+            batch.Add(good);
+            batch.Add(Make("fresh"));
+            batch.Clear();
+            batch.BatchAsyncUpdate().Wait();
+            Assert.True(batch.UnsafeContains(good));
+            Assert.Equal(new[] { "good", "fresh" }, after.GetRange(3, after.Count - 3));
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace DranoBex.Runtime.Tests
             Assert.False(one.x);
             Assert.False((bool)one);
             Assert.False((bool)(new Bool1(true) ^ true));
+            Assert.True((bool)(new Bool1(false) ^ true));
 
             var two = new Bool2(-1, 5);
             Assert.Equal(2, (int)two);

@@ -33,6 +33,7 @@ namespace DranoBex.Runtime.Tests
     {
         [RalneviaVisualFields("box.inner")] public TbVisualInner box = new TbVisualInner();
         [RalneviaVisualFields("speed")] internal float speed = 2;
+        [RalneviaVisualFields("pos.y")] public Vector3 pos;
     }
 
     public class TypeBaseSmallTests
@@ -106,9 +107,11 @@ namespace DranoBex.Runtime.Tests
             var holder = new TbVisualHolder();
             var boxField = typeof(TbVisualHolder).GetField("box");
             var path = new RalneviaVisualManager.VisualField(boxField, "box", new[] { "inner" });
-            Assert.Equal(4, path.GetValue(holder.box));
-            path.SetValue(holder.box, 9);
+            Assert.Equal(4, path.GetValue(holder));
+            path.SetValue(holder, 9);
             Assert.Equal(9, holder.box.inner);
+            new RalneviaVisualManager.VisualField(typeof(TbVisualHolder).GetField("pos"), "pos", new[] { "y" }).SetValue(holder, 3f);
+            Assert.Equal(3f, holder.pos.y);
             var speed = new RalneviaVisualManager.VisualField(typeof(TbVisualHolder).GetField("speed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic), "speed", null);
             Assert.Equal(2f, speed.GetValue(holder));
             Assert.Throws<ArgumentException>(() => new RalneviaVisualManager.VisualField(boxField, "box", new[] { "missing" }));

@@ -98,6 +98,7 @@ namespace DranoBex.Runtime.Tests
             var field = new AnonymousMono.AnonyField(mono, "hp", 3);
             Assert.Equal("Anon::hp = 3", field.ToString());
             Assert.True(field.Equals(3));
+            Assert.Equal(field, new AnonymousMono.AnonyField(mono, "hp", 3));
             Assert.True(new AnonymousMono.AnonyField(mono, "none", null).Equals(null));
             Assert.Equal("Anon::jump = ", new AnonymousMono.AnonyMethod(mono, "jump", _ => { }).ToString());
         }

@@ -312,6 +312,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                         temp = a;
                         continue;
                     }
+                    break;
                 }
                 return temp;
             }

@@ -153,6 +153,21 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         }
 
         /// <summary>
+        /// Finds the node a separated path leads to, walking segments as AddText does (trimmed,
+        /// empty ones skipped, case ignored); null when the path is not in the tree.
+        /// </summary>
+        public CataloguesTreeNode FindNodeByPath(string text, char separator)
+        {
+            CataloguesTreeNode current = Root;
+            foreach (var part in text.Split(separator).Select(p => p.Trim()).Where(p => p.Length > 0))
+            {
+                current = current.Children.FirstOrDefault(c => c.Text.Equals(part, System.StringComparison.OrdinalIgnoreCase));
+                if (current == null) return null;
+            }
+            return current == Root ? null : current;
+        }
+
+        /// <summary>
         /// 获取节点的所有直接子节点
         /// </summary>
         /// <param name="node">目标节点</param>
@@ -343,8 +358,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         /// </summary>
         public bool Contains(string item)
         {
-            // Matches any node at any depth, ignoring case, not a full path.
-            return FindNodesByText(item).Any();
+            // Matches any node at any depth, ignoring case, or the space-separated path Add makes.
+            return FindNodesByText(item).Any() || FindNodeByPath(item, ' ') != null;
         }
 
         /// <summary>
@@ -369,6 +384,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         public bool Remove(string item)
         {
             var nodes = FindNodesByText(item).ToList();
+            // Otherwise the end of the space-separated path Add makes, as for Contains.
+            if (nodes.Count == 0 && FindNodeByPath(item, ' ') is CataloguesTreeNode pathNode) nodes.Add(pathNode);
             if (nodes.Count == 0) return false;
             // Removing an ancestor first detaches its matching descendants; RemoveNode then
             // returns false for them, which is harmless.

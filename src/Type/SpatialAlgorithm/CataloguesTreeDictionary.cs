@@ -76,9 +76,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         {
             get
             {
-                // Matches a single node text anywhere in the tree, not a separated path; with
-                // duplicates the first one in depth-first order wins.
-                var node = cataloguesTree.FindNodesByText(textPath).FirstOrDefault();
+                var node = FindNodeByPath(textPath);
                 if (node != null && internalDictionary.ContainsKey(node))
                 {
                     return internalDictionary[node];
@@ -89,7 +87,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             set
             {
                 // A node with no value yet gets one here, unlike the getter, which throws.
-                var node = cataloguesTree.FindNodesByText(textPath).FirstOrDefault();
+                var node = FindNodeByPath(textPath);
                 if (node != null)
                 {
                     internalDictionary[node] = value;
@@ -99,6 +97,16 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                     throw new System.Collections.Generic.KeyNotFoundException($"找不到与文本 '{textPath}' 关联的节点");
                 }
             }
+        }
+
+        /// <summary>
+        /// The node at the end of a full path from Root, split by a separator that AddText
+        /// recorded on a node holding a value (a space when there is none).
+        /// </summary>
+        private CataloguesTreeNode FindNodeByPath(string textPath)
+        {
+            return internalDictionary.Keys.SelectMany(k => k.Separators).DefaultIfEmpty(' ').Distinct()
+                .Select(separator => cataloguesTree.FindNodeByPath(textPath, separator)).FirstOrDefault(n => n != null);
         }
 
         /// <summary>

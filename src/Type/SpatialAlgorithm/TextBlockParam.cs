@@ -131,7 +131,11 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                 selfDic[refTuple.other.Key] = refTuple.other.Value;
             }
 
-            MacroReflection.SetFieldsFromAnonymousSnapshoot(this, selfDic);
+            // Written into one boxed copy that is then copied back; passing this directly boxes a
+            // copy whose writes this never sees.
+            object boxed = this;
+            MacroReflection.SetFieldsFromAnonymousSnapshoot(boxed, selfDic);
+            this = (TextBlockParam)boxed;
             // The pooled dictionary is returned only after the fields are written back, since the
             // write reads from it.
             CollectionPool<Dictionary<string, object>, KeyValuePair<string, object>>.Release(selfDic);

@@ -34,7 +34,9 @@ namespace DranoBex.Runtime.Type.Weakly
             }
 
             public override string ToString() => string.Format("{0}::{1} = {2}", parent.name, name, value);
-            public override bool Equals(object obj) => Equals(value, obj);
+            // Another entry is equal when it has the same name and value; any other object is
+            // compared with the value.
+            public override bool Equals(object obj) => obj is AnonyObject other ? name == other.name && Equals(value, other.value) : Equals(value, obj);
             public override int GetHashCode() => name.GetHashCode();
         }
 

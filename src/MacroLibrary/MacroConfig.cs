@@ -275,8 +275,8 @@ namespace DranoBex.Runtime.MacroLibrary
 			}
 			public virtual object GetValue()
 			{
-				// After SetNull the stored Value is kept, only hidden; a later SetValue does not
-				// clear the flag.
+				// After SetNull the stored Value is kept, only hidden; a later SetValue clears the
+				// flag.
 				return isNull ? null : Value;
 			}
 			/// <summary>
@@ -299,6 +299,7 @@ namespace DranoBex.Runtime.MacroLibrary
 				if (!isStaticType || EqualityComparer<Type>.Default.Equals(type, value.GetType()))
 				{
 					Value = value;
+					isNull = value == null;
 					return true;
 				}
 				return false;

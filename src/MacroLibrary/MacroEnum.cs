@@ -176,6 +176,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         public static string NameOf(T value) {
             // An unknown value gives index -1 and this indexing throws.
+            Init();
             return nameArray[OrderIndex(value)];
         }
 
@@ -184,6 +185,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         public static void OverrideName(T value, string name) {
             // Renames the cached entry for all users of T; an unknown value throws on index -1.
+            Init();
             nameArray[OrderIndex(value)] = name;
         }
         #endregion

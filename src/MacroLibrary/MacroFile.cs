@@ -137,7 +137,8 @@ namespace DranoBex.Runtime.MacroLibrary
         [Obsolete]
         public static bool WirteFile(string absFilePath, string writeText)
         {
-            CrossPlatformFileHandle.ActiveFileHandle.WriteTextIntoFile(absFilePath, writeText);
+            // WebGL writes through its handler (a download); every other platform writes directly.
+            if (Platform == RuntimePlatform.WebGLPlayer) return CrossPlatformFileHandle.ActiveFileHandle.WriteTextIntoFile(absFilePath, writeText);
             string folderName = Path.GetDirectoryName(absFilePath);
             if (!Directory.Exists(folderName))
                 Directory.CreateDirectory(folderName);
@@ -689,7 +690,9 @@ namespace DranoBex.Runtime.MacroLibrary
                 bool waitFlag = false;
                 string result = string.Empty;
                 SingleMonoBase<WebFileLoader>.GlobalInstance.DirectlyLoadFile(absolutePathname, s => { result = s; }, s => { RalneviaLogger.CCError("WebGl文件同步加载失败：" + s); }, () => waitFlag = true);
-                while (!waitFlag) 
+                // The load finishes in a later frame, which cannot come while this call holds the
+                // main thread, so an unfinished load reports failure instead of waiting.
+                if (!waitFlag) 
                 {
                     Debug.LogWarning("警告:极度非常无论如何都不建议在WebGl端使用同步文件读取方式，当前已让渡主线程控制权");
                     System.Threading.Thread.Sleep(0);

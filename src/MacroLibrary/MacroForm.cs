@@ -80,8 +80,9 @@ namespace DranoBex.Runtime.MacroLibrary
             }, PID);
 
             // EnumWindows returns true when no window matched, so true yields Zero; a false result
-            // with a nonzero last Win32 error is treated as a real failure and also yields Zero.
-            return result || System.Runtime.InteropServices.Marshal.GetLastWin32Error() != 0 ? System.IntPtr.Zero : ptrWnd;
+            // without a found window is a real failure and also yields Zero. A found window is
+            // returned whatever last Win32 error the thread still holds.
+            return result || ptrWnd == System.IntPtr.Zero ? System.IntPtr.Zero : ptrWnd;
         }
 
         [CanBeNull]
@@ -257,7 +258,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
         private delegate bool MonitorEnumProc(System.IntPtr hMonitor, System.IntPtr hdcMonitor, ref Rect lprcMonitor, System.IntPtr dwData);
 
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
         private static extern bool GetMonitorInfo(System.IntPtr hMonitor, ref MonitorInfoEx lpmi);
 
         /// <summary>

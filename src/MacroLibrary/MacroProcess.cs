@@ -114,11 +114,11 @@ namespace DranoBex.Runtime.MacroLibrary
                     process.Disposed += disposedReceived;
 
 
-                // 将进程对象添加到字典中
-                ProcessDictionary.GetOrAdd(exePath, process);
-
                 // 启动程序
                 process.Start();
+
+                // 将进程对象添加到字典中
+                ProcessDictionary.GetOrAdd(exePath, process);
                 // 开始异步读取输出和错误输出
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();

@@ -133,7 +133,7 @@ namespace DranoBex.Runtime.MacroLibrary
         }
         static bool OverridingMethodCheck(Type type, string methodName, params object[] parameters)
         {
-            var method = type.GetFirstVisibilityMethod(methodName);
+            var method = type.GetFirstVisibilityMethod(methodName, parameters?.Select(p => p?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes);
             return method != null && method.MethodTypeCheck(parameters);
         }        
         static bool MethodTypeCheck(this MethodInfo method,params object[] parameters)
@@ -263,7 +263,7 @@ namespace DranoBex.Runtime.MacroLibrary
         [MethodImpl (MethodImplOptions.AggressiveInlining)]
         static ResultT OverridingInvoke<ResultT>(Type type, string methodName, object obj, params object[] parameters)
         {
-            var method = type.GetFirstVisibilityMethod(methodName);
+            var method = type.GetFirstVisibilityMethod(methodName, parameters?.Select(p => p?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes);
             // The lookup returns null rather than throwing, so the missing-method error is raised
             // here.
             if (method == null) throw new ArgumentException("方法 " + methodName + " 无法在 " + type.FullName + " 中找到");
@@ -720,16 +720,14 @@ namespace DranoBex.Runtime.MacroLibrary
             if (type == null) throw new ArgumentNullException(nameof(type));
             // An empty name is rejected the same way as a null one.
             if (string.IsNullOrEmpty(methodName)) throw new ArgumentNullException(nameof(methodName));
-            // A parameterless overload is preferred, even when parameterTypes names a different
-            // one.
+            // A parameterless overload is preferred when no parameter types are given.
             var method = type.GetMethod(methodName,
                 RuntimeFlags,
                 null,
                 Type.EmptyTypes,
                 null);        
-            if (method != null) return method;
-            // The typed lookup runs only when types were given and no parameterless overload
-            // exists.
+            if (method != null && parameterTypes.Length == 0) return method;
+            // The typed lookup runs only when types were given.
             if (parameterTypes.Length > 0)
             {
                 method = type.GetMethod(methodName, RuntimeFlags, null, parameterTypes, null);
@@ -784,9 +782,9 @@ namespace DranoBex.Runtime.MacroLibrary
                     // defaultDepthDiffuse counts the remaining levels: with 2, the child fields
                     // are created and their own class fields one level down; with 1, only the
                     // direct children are created.
-                    // A class without a public parameterless constructor (a string, an array) is
-                    // cleared to null like at depth 0.
-                    if (defaultDepthDiffuse > 0 && item.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                    // An abstract class or one without a public parameterless constructor (a
+                    // string, an array) is cleared to null like at depth 0.
+                    if (defaultDepthDiffuse > 0 && !item.FieldType.IsAbstract && item.FieldType.GetConstructor(Type.EmptyTypes) != null)
                     {
                         Console.WriteLine($"    深度{defaultDepthDiffuse}/{item.FieldType.Name}：创建示例填充");
                         instance = Activator.CreateInstance(item.FieldType);

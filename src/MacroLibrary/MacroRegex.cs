@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -54,7 +55,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// -300.00e-2 -530.00e-2 -10.00e-2 -120.00e-2
         /// </code>
         /// </summary>
-        public static Regex GeneralVector4 = new Regex(@"[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?");
+        public static Regex GeneralVector4 = new Regex(@"([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?");
 
         public static bool TryParseVector(this string data, out Vector4 value)
         {
@@ -88,7 +89,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// -300.00e-2 -530.00e-2 -10.00e-2
         /// </code>
         /// </summary>
-        public static Regex GeneralVector3 = new Regex(@"[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?");
+        public static Regex GeneralVector3 = new Regex(@"([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?");
         public static bool TryParseVector(this string data, out Vector3 value)
         {
             bool result = TryParseVector(data, out (double, double, double) v);
@@ -118,7 +119,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// -300.00e2 -530.00e2
         /// </code>
         /// </summary>
-        public static Regex GeneralVector2 = new Regex(@"[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?[,\s]*[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?");
+        public static Regex GeneralVector2 = new Regex(@"([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?[,\s""]+([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?");
         public static bool TryParseVector(this string data,  out Vector2 value)
         {
             bool result = TryParseVector(data, out (double, double) v);
@@ -140,7 +141,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// <summary>
         /// 匹配一个浮点数，数字可以带e，如130.00 130e-2
         /// </summary>
-        public static Regex GeneralNumber = new Regex(@"[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?");
+        public static Regex GeneralNumber = new Regex(@"([+-]?\d+\.?\d*|[+-]?\.\d+)([eE][+-]?\d+)?");
         public static bool TryParseNumber(this string data, out float value) 
         {
             bool result = TryParseNumber(data, out double d);
@@ -162,12 +163,12 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // The mantissa group holds the digits without the exponent. For example "1.5e2" gives
             // 1.5 here and exponent 2, so the result is 1.5 * 10^2 = 150.
-            double temp = double.Parse(match.Groups[group + 1].Value);
+            double temp = double.Parse(match.Groups[group + 1].Value, CultureInfo.InvariantCulture);
             if (match.Groups[group + 2].Success)
             {
                 // Substring(1) drops the leading 'e' or 'E' so int.Parse sees only the signed
                 // digits.
-                int expX = int.Parse(match.Groups[group + 2].Value.Substring(1));
+                int expX = int.Parse(match.Groups[group + 2].Value.Substring(1), CultureInfo.InvariantCulture);
                 return temp * Mathf.Pow(10, expX);
             }
             return temp;
@@ -181,15 +182,15 @@ namespace DranoBex.Runtime.MacroLibrary
 
         /// <summary>
         /// 依照Argb打表构建正则
-        /// <code> 处理System.Color的tostring形式的表达构建的正则，形如Color[A=255, R=30.95, G=230, B=123]</code>
+        /// <code> 处理System.Color的tostring形式的表达构建的正则，形如Color [A=255, R=30, G=230, B=123]</code>
         /// </summary>
-        public static Regex SystemARGBColor = new Regex(@"Color\[A=(\d+), R=(\d+), G=(\d+), B=(\d+)\]");
+        public static Regex SystemARGBColor = new Regex(@"Color\s?\[A=(\d+), R=(\d+), G=(\d+), B=(\d+)\]");
 
         /// <summary>
         /// 依照Argb打表构建正则
-        /// <code> 处理System.Color的tostring形式的表达构建的正则，形如Color[Empty]</code>
+        /// <code> 处理System.Color的tostring形式的表达构建的正则，形如Color [Empty]</code>
         /// </summary>
-        public static Regex SystemColorEmpty = new Regex(@"Color\[Empty\]");
+        public static Regex SystemColorEmpty = new Regex(@"Color\s?\[Empty\]");
 
         /// <summary>
         /// 依照System.Color.HTMLString处理带形的正则解析
@@ -283,7 +284,7 @@ namespace DranoBex.Runtime.MacroLibrary
             if (TryMatch(ObjMeshVector3, lineData, out var match))
             {
                 // File y and z are swapped here before the rotation below.
-                value = new Vector3(float.Parse(match.Groups[1].Value), float.Parse(match.Groups[3].Value), float.Parse(match.Groups[2].Value));
+                value = new Vector3(float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
                 value = objGetConvertRotate * value;
                 return true;
             }
@@ -298,8 +299,8 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             if (TryMatch(ObjMeshFaceNormal, lineData, out var match))
             {
-                // Same swap as for vertices, but the file y is also negated before rotating.
-                value = new Vector3(float.Parse(match.Groups[1].Value), float.Parse(match.Groups[3].Value), -float.Parse(match.Groups[2].Value));
+                // Same swap and rotation as for vertices, so normals fit the converted geometry.
+                value = new Vector3(float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture), float.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
                 value = objGetConvertRotate * value;
                 return true;
             }
@@ -401,7 +402,7 @@ namespace DranoBex.Runtime.MacroLibrary
         public static Regex RichTextColorRegex = new Regex(@"<color=(.*?)>(.*?)(?:</color>|$)", RegexOptions.Multiline);
         // 3. Bold 
         // 加粗
-        public static Regex RichTextBRegex = new Regex(@"<b=(.*?)>(.*?)(?:</b>|$)", RegexOptions.Multiline);
+        public static Regex RichTextBRegex = new Regex(@"<b(?:=(.*?))?>(.*?)(?:</b>|$)", RegexOptions.Multiline);
         // 4. Indent 
         // 缩进
         public static Regex RichTextIndentRegex = new Regex(@"<indent=(.*?)>(.*?)(?:</indent>|$)", RegexOptions.Multiline);
@@ -424,13 +425,13 @@ namespace DranoBex.Runtime.MacroLibrary
         public static Regex RichTextLinkRegex = new Regex(@"<link=(.*?)>(.*?)(?:</link>|$)", RegexOptions.Multiline);
         // 11. Lowercase 
         // 强制小写
-        public static Regex RichTextLowercaseRegex = new Regex(@"<lowercase=(.*?)>(.*?)(?:</lowercase>|$)", RegexOptions.Multiline);
+        public static Regex RichTextLowercaseRegex = new Regex(@"<lowercase(?:=(.*?))?>(.*?)(?:</lowercase>|$)", RegexOptions.Multiline);
         // 12. Uppercase 
         // 强制大写
-        public static Regex RichTextUppercaseRegex = new Regex(@"<uppercase=(.*?)>(.*?)(?:</uppercase>|$)", RegexOptions.Multiline);
+        public static Regex RichTextUppercaseRegex = new Regex(@"<uppercase(?:=(.*?))?>(.*?)(?:</uppercase>|$)", RegexOptions.Multiline);
         // 13. Small Caps 
         // 转为小型大写字母
-        public static Regex RichTextSmallcapsRegex = new Regex(@"<smallcaps=(.*?)>(.*?)(?:</smallcaps>|$)", RegexOptions.Multiline);
+        public static Regex RichTextSmallcapsRegex = new Regex(@"<smallcaps(?:=(.*?))?>(.*?)(?:</smallcaps>|$)", RegexOptions.Multiline);
         // 14. Margin 
         // 边距
         public static Regex RichTextMarginRegex = new Regex(@"<margin=(.*?)>(.*?)(?:</margin>|$)", RegexOptions.Multiline);
@@ -442,13 +443,13 @@ namespace DranoBex.Runtime.MacroLibrary
         public static Regex RichTextMspaceRegex = new Regex(@"<mspace=(.*?)>(.*?)(?:</mspace>|$)", RegexOptions.Multiline);
         // 17. No Parse 
         // 不解析其中的富文本标签
-        public static Regex RichTextNoparseRegex = new Regex(@"<noparse=(.*?)>(.*?)(?:</noparse>|$)", RegexOptions.Multiline);
+        public static Regex RichTextNoparseRegex = new Regex(@"<noparse(?:=(.*?))?>(.*?)(?:</noparse>|$)", RegexOptions.Multiline);
         // 18. No Break 
         // 不换行
-        public static Regex RichTextNobrRegex = new Regex(@"<nobr=(.*?)>(.*?)(?:</nobr>|$)", RegexOptions.Multiline);
+        public static Regex RichTextNobrRegex = new Regex(@"<nobr(?:=(.*?))?>(.*?)(?:</nobr>|$)", RegexOptions.Multiline);
         // 19. Page 
         // 定义一个新页
-        public static Regex RichTextPageRegex = new Regex(@"<page=(.*?)>(.*?)(?:</page>|$)", RegexOptions.Multiline);
+        public static Regex RichTextPageRegex = new Regex(@"<page(?:=(.*?))?>(.*?)(?:</page>|$)", RegexOptions.Multiline);
         // 20. Position 
         // 基于零点偏移（left|right|center|justify）
         public static Regex RichTextPosRegex = new Regex(@"<pos=(.*?)>(.*?)(?:</pos>|$)", RegexOptions.Multiline);
@@ -463,19 +464,19 @@ namespace DranoBex.Runtime.MacroLibrary
         public static Regex RichTextSpriteRegex = new Regex(@"<sprite=(.*?)>(.*?)(?:</sprite>|$)", RegexOptions.Multiline);
         // 24. Strikethrough 
         // 删除线
-        public static Regex RichTextSRegex = new Regex(@"<s=(.*?)>(.*?)(?:</s>|$)", RegexOptions.Multiline);
+        public static Regex RichTextSRegex = new Regex(@"<s(?:=(.*?))?>(.*?)(?:</s>|$)", RegexOptions.Multiline);
         // 25. Underline 
         // 下划线
-        public static Regex RichTextURegex = new Regex(@"<u=(.*?)>(.*?)(?:</u>|$)", RegexOptions.Multiline);
+        public static Regex RichTextURegex = new Regex(@"<u(?:=(.*?))?>(.*?)(?:</u>|$)", RegexOptions.Multiline);
         // 26. Style 
         // 使用预定义的样式
         public static Regex RichTextStyleRegex = new Regex(@"<style=(.*?)>(.*?)(?:</style>|$)", RegexOptions.Multiline);
         // 27. Subscript 
         // 下标
-        public static Regex RichTextSubRegex = new Regex(@"<sub=(.*?)>(.*?)(?:</sub>|$)", RegexOptions.Multiline);
+        public static Regex RichTextSubRegex = new Regex(@"<sub(?:=(.*?))?>(.*?)(?:</sub>|$)", RegexOptions.Multiline);
         // 28. Superscript 
         // 上标
-        public static Regex RichTextSupRegex = new Regex(@"<sup=(.*?)>(.*?)(?:</sup>|$)", RegexOptions.Multiline);
+        public static Regex RichTextSupRegex = new Regex(@"<sup(?:=(.*?))?>(.*?)(?:</sup>|$)", RegexOptions.Multiline);
         // 29. Vertical 
         // 垂直偏移
         public static Regex RichTextVoffsetRegex = new Regex(@"<voffset=(.*?)>(.*?)(?:</voffset>|$)", RegexOptions.Multiline);
@@ -567,14 +568,14 @@ namespace DranoBex.Runtime.MacroLibrary
             }
         }
         /// <summary>
-        /// A new Regex is built on every access.
+        /// A new Regex is built on every access. Singleline lets (.*) span lines, so text on other
+        /// lines than the token is kept.
         /// </summary>
-        public static Regex ReplaceRegex => new Regex(@"(.*)\$(\d+)(.*)");
+        public static Regex ReplaceRegex => new Regex(@"(.*)\$(\d+)(.*)", RegexOptions.Singleline);
         /// <summary>
-        /// Replaces one $n token with the text of group n, then recurses until the replacement
-        /// holds no $ followed by digits. Tokens that come from inserted group text are replaced
-        /// too. Because (.*) is greedy, the last token is handled first. Example: "a$1b" with group
-        /// 1 "X" gives "aXb".
+        /// Replaces the last $n token with the text of group n (the greedy (.*) finds the last one)
+        /// and recurses into the text before it, so every token is replaced once; inserted group
+        /// text is kept as it is. Example: "a$1b" with group 1 "X" gives "aXb".
         /// </summary>
         public static string RegexReplace(GroupCollection inputMatch, string replace)
         {
@@ -582,7 +583,7 @@ namespace DranoBex.Runtime.MacroLibrary
             if (!match.Success) return replace;
             StringBuilder stringBuilder = default;
             MacroMath.StringBuilderPool.Get(ref stringBuilder);
-            stringBuilder.Append(match.Groups[1].Value);
+            stringBuilder.Append(RegexReplace(inputMatch, match.Groups[1].Value));
             int index = int.Parse(match.Groups[2].Value);
             stringBuilder.Append(inputMatch[index].Value);
             stringBuilder.Append(match.Groups[3].Value);
@@ -590,7 +591,7 @@ namespace DranoBex.Runtime.MacroLibrary
             // may hand it out again.
             replace = stringBuilder.ToString();
             MacroMath.StringBuilderPool.Release(stringBuilder);
-            return RegexReplace(inputMatch, replace);
+            return replace;
         }
         #endregion
         static bool TryMatch(Regex regex, string data, out Match match)

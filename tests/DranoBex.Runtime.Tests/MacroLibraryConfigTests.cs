@@ -110,6 +110,15 @@ namespace DranoBex.Runtime.Tests
                 AddDynamicOK("i4a.a", "one");
                 RemoveDynamicOK("i4a.a");
                 Assert.False(SetDynamicOK("i4a.a", 1));
+
+                // A value set after a null one (or after SetNull) is read back.
+                var entry = new ObjectKeyPairConfig("i4a.n", (object)null);
+                Assert.True(entry.SetValue(6));
+                Assert.Equal(6, entry.GetValue());
+                entry.SetNull();
+                Assert.Null(entry.GetValue());
+                Assert.True(entry.SetValue(7));
+                Assert.Equal(7, entry.GetValue<int>());
             }
             finally { RemoveDynamicOK("i4a.speed"); RemoveDynamicOK("i4a.a"); }
         }

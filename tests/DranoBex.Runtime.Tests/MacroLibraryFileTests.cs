@@ -20,6 +20,13 @@ namespace DranoBex.Runtime.Tests
 
     public class FileOpaque { public int x; }
 
+    public class FileCountingHandle : CrossPlatformFileHandle
+    {
+        public int writes;
+        public FileCountingHandle() : base(Application.platform) { }
+        public override bool WriteTextIntoFile(string absolutePathname, string content) { writes++; return true; }
+    }
+
     public class MacroLibraryFileTests
     {
         static string Folder(string name)
@@ -148,6 +155,29 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal("http://127.0.0.1/other.json", combined);
             Assert.Contains("<color=#FF534A>", Capture(() => combined = web.CombinePath("not a uri", "x")));
             Assert.Equal("", combined);
+        }
+
+        [Fact]
+        public void DesktopWritesOnceAndWebGLSyncReadDoesNotWaitOnTheMainThread()
+        {
+            EngineHost.Boot();
+            var dir = Folder("once");
+            var counting = new FileCountingHandle();
+            try
+            {
+                Assert.True(WirteFile(Path.Combine(dir, "a.txt"), "abc"));
+                Assert.Equal("abc", File.ReadAllText(Path.Combine(dir, "a.txt")));
+                Assert.Equal(0, counting.writes);
+
+                // The load would end in a later frame; the read reports it unfinished, warning once.
+                bool ok = true;
+                string text = null;
+                string log = Capture(() => ok = new WebGLHandle().ReadTextFromFile(Path.Combine(dir, "a.txt"), out text));
+                Assert.False(ok);
+                Assert.Equal("", text);
+                Assert.Single(log.Split('\n'), l => l.StartsWith("[Warning]"));
+            }
+            finally { CrossPlatformFileHandle.ActiveFileHandle = WindowsHandle.handle; EngineHost.Boot(); Directory.Delete(dir, true); }
         }
     }
 }

@@ -27,8 +27,12 @@ namespace DranoBex.Runtime.Tests
         private int Count() => ++calls;
         public static string Greet(string who, string punct = "!") => "hi " + who + punct;
         public void Fail() => throw new InvalidOperationException("boom");
+        public void Add() => calls += 100;
         public void Add(int v) => calls += v;
     }
+
+    public abstract class ReflShape { public ReflShape() { } }
+    public class ReflHolder { public string name = "n"; public int[] list = { 1 }; public ReflShape shape; public ReflTarget target; }
 
     public struct ReflPoint { public int x, y; }
 
@@ -102,6 +106,10 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(10, r);
             Assert.True(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Add", out object _, sample, 2));
             Assert.Equal(2, sample.calls);
+            // Arguments pick the overload that takes them; none picks the parameterless one.
+            MacroReflection.OverridingInvoke("Add", sample, 3);
+            MacroReflection.OverridingInvoke("Add", sample);
+            Assert.Equal(105, sample.calls);
 
             var twice = typeof(ReflSample).ConvertToDelegate<Func<int, int>>(sample, "Twice", typeof(int), typeof(int));
             Assert.Equal(8, twice(4));
@@ -142,6 +150,10 @@ namespace DranoBex.Runtime.Tests
             Assert.Null(MacroReflection.GetDefaultValue(typeof(int?)));
             Assert.Null(MacroReflection.GetDefaultValue(typeof(string)));
             Assert.Equal(0L, MacroReflection.GetDefaultExpressionValue(typeof(long)));
+            var holder = new ReflHolder();
+            Capture(() => MacroReflection.GetDefaultBNNTarget(holder));
+            Assert.Equal((null, null, null), (holder.name, holder.list, holder.shape));
+            Assert.NotNull(holder.target);
 
             Assert.False(MacroReflection.OverridingConvert<int>(null, out _));
             string log = Capture(() => Assert.False(MacroReflection.OverridingConvert("abc", out int _)));

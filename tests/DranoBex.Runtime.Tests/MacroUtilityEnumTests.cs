@@ -12,6 +12,10 @@ namespace DranoBex.Runtime.Tests
 
     public enum UtilityAlias { One = 1, Uno = 1, Two = 2 }
 
+    public enum UtilityFirstName { A = 5, B = 6 }
+
+    public enum UtilityFirstRename { A = 5 }
+
     public class MacroUtilityEnumTests
     {
         [Fact]
@@ -28,6 +32,11 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(UtilityGlyph.Minus, MacroEnum<UtilityGlyph>.minEnum);
             Assert.Equal(UtilityGlyph.Gamma, MacroEnum<UtilityGlyph>.maxEnum);
             Assert.Equal(4, MacroEnum<UtilityGlyph>.EnumCount);
+
+            // NameOf and OverrideName as the first touch of an enum's cache fill it themselves.
+            Assert.Equal("B", MacroEnum<UtilityFirstName>.NameOf(UtilityFirstName.B));
+            MacroEnum<UtilityFirstRename>.OverrideName(UtilityFirstRename.A, "Ay");
+            Assert.Equal(new[] { "Ay" }, MacroEnum<UtilityFirstRename>.Names());
         }
 
         [Fact]

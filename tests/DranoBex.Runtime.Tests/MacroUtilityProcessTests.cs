@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.ComponentModel;
+using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
@@ -67,6 +69,15 @@ namespace DranoBex.Runtime.Tests
         {
             var ex = await Assert.ThrowsAsync<Exception>(() => Run("/no/such/program", null, null, 1000));
             Assert.Equal("外部控制台程序路径为空", ex.Message);
+
+            // A file that cannot be started is not left registered as a process.
+            var plain = Path.GetTempFileName();
+            try
+            {
+                await Assert.ThrowsAsync<Win32Exception>(() => Run(plain, null, null, 1000));
+                Assert.False(MacroProcess.IsProcessRunning(plain));
+            }
+            finally { File.Delete(plain); }
         }
     }
 }

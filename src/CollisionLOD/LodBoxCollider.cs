@@ -18,16 +18,16 @@ namespace DranoBex.Runtime.CollisionLOD
             bool overlapY = max1.y >= min2.y && max2.y >= min1.y;
             bool overlapZ = max1.z >= min2.z && max2.z >= min1.z;
 
-            // Returns false unless every axis is enabled on both boxes; the default Bool3(1,0,1)
-            // disables y, so those boxes never collide.
+            // With every axis enabled on both boxes this is the plain overlap test; otherwise the
+            // disabled-axis rules below decide (the default Bool3(1,0,1) disables y).
             bool enableAllAxis = box1.EnableCollisionAxis.x
                               && box2.EnableCollisionAxis.x
                               && box1.EnableCollisionAxis.y
                               && box2.EnableCollisionAxis.y
                               && box1.EnableCollisionAxis.z
                               && box2.EnableCollisionAxis.z;
-            if (!enableAllAxis)
-                return false;
+            if (enableAllAxis)
+                return overlapX && overlapY && overlapZ;
 
             // 2. 确定 X 轴的重叠条件：
             // 如果 X 轴未启用，只要 Y 轴 或 Z 轴重叠即可计为碰撞

@@ -42,9 +42,9 @@ namespace DranoBex
         
         public void FixedUpdate()
         {
-            // Only the LookAtTarget setter and OnEnable update this flag, so a target destroyed
-            // later is still used here.
-            if (!targetValid) return;
+            // The flag is set by the LookAtTarget setter and OnEnable; a target destroyed since
+            // then reads as null and is skipped too.
+            if (!targetValid || lookAtTarget == null) return;
 
             Vector3 direction = ReversLookVector ?
                 transform.position - lookAtTarget.position :

@@ -85,9 +85,10 @@ namespace DranoBex.Runtime.Generation
         protected void DieSonless(Transform transform)
         {
             // Children are copied into a list first so the loop does not walk the hierarchy it is
-            // clearing.
+            // clearing; each is detached at once, as Destroy takes effect only at the frame's end.
             foreach (Transform item in transform.GetChildren().ToList())
             {
+                item.parent = null;
                 GameObject.Destroy(item.gameObject);
             }
         }
@@ -106,8 +107,8 @@ namespace DranoBex.Runtime.Generation
             var parentTarget = CreatOrGetGameNode(name, transform);
             DieSonless(parentTarget);
             int i = 0;
-            // Components under the holder (earlier or new clones) are skipped, so the clones added
-            // during the walk are not extracted again.
+            // Components under the holder are skipped, so the clones added during the walk are not
+            // extracted again.
             foreach (var item in transform.GetComponentsInRecursionChildren<COMPONENT>(MaxStackDepth).Where(a => !a.transform.IsChildOf(parentTarget.transform)))
             {
                 // The numbered node and the clone are separate children of the holder; the clone

@@ -54,9 +54,9 @@ namespace DranoBex.Runtime.Nav
 					// as the goal.
 					if (node == EndNode)
 					{
-						// EndNode is linked to the node that reached it, so walking back through
-						// CameNode gives the path.
-						EndNode.CameNode = node;
+						// The goal node taken from the open list becomes EndNode, so walking back
+						// through CameNode gives the path with the goal once.
+						EndNode = node;
 						break;
 					}
 

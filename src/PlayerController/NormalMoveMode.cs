@@ -25,7 +25,8 @@ namespace DranoBex.Runtime.PlayerController
         [Rename("飞行最小移动速度")] public float MinFlySpeed = 1f;
 
         //物理设置
-        [Rename("重力力矩")] public Vector3 GravityDir = Vector3.down * 0.98f;
+        // This mode's default for the inherited GravityDir (重力力矩).
+        public NormalMoveMode() => GravityDir = Vector3.down * 0.98f;
         [Rename("最大坠落速度")] public float LimitFallSpeed = 20f;
         [Rename("钳制自重力")] public bool ClampFallByGravityDir = true;
         [Rename("最大速度")] public float LimitSpeed = 20f;
@@ -157,10 +158,10 @@ namespace DranoBex.Runtime.PlayerController
             Acceleration = MoveForce + -Velocity.normalized * DragForce * Velocity.magnitude;
             // Dividing by Mass means a Mass of zero yields infinite or NaN movement.
             Acceleration = Acceleration / Mass * dt;
-            // Velocity keeps only a dt-scaled fraction of its previous value, so it decays quickly
-            // at small dt.
-            Velocity = Acceleration + Velocity * dt;
-            MoveFormMotion(Acceleration);
+            // Acceleration is already scaled by dt, so it is the step's change of velocity; the
+            // velocity times dt is the step's displacement.
+            Velocity = Acceleration + Velocity;
+            MoveFormMotion(Velocity * dt);
 
             //额外旋转(GetRotateTarget 同步旋转)
             Vector3 euler = GetRotateTarget.rotation.eulerAngles + RigidBodyRotateControlAxis * (RotateDir * dt);

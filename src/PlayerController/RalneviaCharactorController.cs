@@ -261,9 +261,10 @@ namespace DranoBex.Runtime.PlayerController
             Acceleration = MoveForce + -Velocity.normalized * DragForce * Velocity.magnitude;
             // A Mass of zero divides by zero and yields infinite or NaN movement.
             Acceleration = Acceleration / Mass * dt;
-            Velocity = Acceleration + Velocity * dt;
-            // Acceleration is already scaled by dt and is passed as the frame displacement.
-            _characterController.Move(Acceleration);
+            Velocity = Acceleration + Velocity;
+            // Acceleration is already scaled by dt, so it is the frame's change of velocity; the
+            // velocity times dt is the frame's displacement.
+            _characterController.Move(Velocity * dt);
 
             //额外旋转(GetRotateTarget 同步旋转)
             Vector3 euler = GetRotateTarget.rotation.eulerAngles + RigidBodyRotateControlAxis * (RotateDir * dt);

@@ -37,9 +37,9 @@ namespace DranoBex.Runtime.PlayerController
 
             //获取相关组件
             characterController = GetComponent<CharacterController>();
-            // A found camera overrides any camera assigned in the inspector; if none is found the
-            // field becomes null.
-            characterCamera = GetComponentInChildren<Camera>();
+            // A camera assigned in the inspector is kept; otherwise one is looked up in the
+            // children.
+            if (characterCamera == null) characterCamera = GetComponentInChildren<Camera>();
 
             if (rotateTransform == null && characterCamera != null) rotateTransform = characterCamera.transform;
 
@@ -93,10 +93,10 @@ namespace DranoBex.Runtime.PlayerController
         protected virtual void EnableMovement(MovementMode newMovement)
         {
             //运行编辑器状态下为了更好的展示数据而不调用
-            if (Application.isEditor)
+            if (Application.isEditor && !Application.isPlaying)
             {
-                // In the editor the mode is only assigned and parented, so Awake, OnEnable and
-                // OnDisable are never called there.
+                // In the editor out of play mode the mode is only assigned and parented, so Awake,
+                // OnEnable and OnDisable are not called there.
                 movement = newMovement;
                 if (movement != null) movement.parent = this;
 

@@ -170,14 +170,14 @@ namespace DranoBex.Runtime.PlayerController
                                RigidBodyRotateControlAxis * (RotateDir * dt);
                 rotateVector = ClampRotateAngle(rotateVector);
 
-                // Keeps the fixed offset between the camera and the character body so the orbit
-                // moves the body without shifting the camera rig.
+                // Keeps the fixed offset between the camera and the character body: the body goes
+                // to the camera's orbit point less the offset.
                 var offsetPos = GetRotateTarget.position - characterController.transform.position;//相机自带一个偏移
                 // Turns the stored local direction by the new rotation and steps back by the
                 // stored radius from the pivot, so the distance to the pivot stays the same while
                 // orbiting.
                 var rotatePivot = Quaternion.Euler(rotateVector) * _lookAroundDir * -_lookAroundPointDistance +
-                                  _lookAroundPoint +
+                                  _lookAroundPoint -
                                   offsetPos;
                 //相机环绕基于GetRotateTarget的位置，移动时保持角色位置
                 characterController.Move(rotatePivot - characterController.transform.position);

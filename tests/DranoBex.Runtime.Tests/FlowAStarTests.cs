@@ -68,11 +68,11 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(new Vector2(0, 0), steps[0].Position);
             var end = steps.Last();
             Assert.Equal(new Vector2(3, 0), end.Position);
-            var reached = (AStartNode2)end.ParentNode;
-            Assert.Equal(new Vector2(3, 0), reached.Position);
+            // The goal comes once, after the cell that reached it.
+            Assert.Equal(new Vector2(2, 0), ((AStartNode2)end.ParentNode).Position);
             Assert.Equal(new[] { (0, 0), (0, 1), (0, 2), (1, 2), (2, 2), (2, 1), (2, 0), (3, 0) },
-                reached.GetLinkNodes2().Select(p => ((int)p.x, (int)p.y)));
-            Assert.Equal(7f, reached.G);
+                end.GetLinkNodes2().Select(p => ((int)p.x, (int)p.y)));
+            Assert.Equal(7f, end.G);
         }
 
         [Fact]

@@ -59,9 +59,9 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame(0.5f);
 
             // Force: the unit diagonal at speed 10, plus 0.981 x 10 up for Space, less gravity 0.981 x 0.5;
-            // the first frame moves force x dt.
-            float side = Mathf.Sqrt(0.5f) * 10f * 0.5f;
-            Near(new Vector3(side, (9.81f - 0.4905f) * 0.5f, side), player.transform.position);
+            // from rest the first frame's velocity is force x dt, moving force x dt x dt.
+            float side = Mathf.Sqrt(0.5f) * 10f * 0.25f;
+            Near(new Vector3(side, (9.81f - 0.4905f) * 0.25f, side), player.transform.position);
         }
 
         [Fact]
@@ -72,14 +72,17 @@ namespace DranoBex.Runtime.Tests
             player.DragForce = 0;
             Input.SetAxis("Vertical", 1);
 
+            // Without drag each frame adds force x dt to the velocity: run 20 gives 10, moving 5.
             Input.SetKey(KeyCode.LeftShift, true);
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 1, 10), player.transform.position);
+            Near(new Vector3(0, 1, 5), player.transform.position);
 
+            // Crouch 6: velocity 13.
             Input.SetKey(KeyCode.LeftControl, true);
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 1, 13), player.transform.position);
+            Near(new Vector3(0, 1, 11.5f), player.transform.position);
 
+            // Speed 30 is held to LimitSpeed 20: velocity 23.
             Input.Reset();
             Input.SetAxis("Vertical", 1);
             player.NormalSpeed = 30;
@@ -94,11 +97,11 @@ namespace DranoBex.Runtime.Tests
             var player = Spawn<RalneviaCharactorController>(new Vector3(0, 1, 0));
             Input.SetAxis("Vertical", 1);
 
+            // Velocity 10 x 0.5 = 5, moving 2.5; then 5 + (10 - velocity 5 x drag 1) x 0.5 = 7.5, moving 3.75.
             EngineHost.Frame(0.5f);
-            Assert.Equal(5f, player.transform.position.z, 3);
-            // (10 - velocity 5 x drag 1) x 0.5
+            Assert.Equal(2.5f, player.transform.position.z, 3);
             EngineHost.Frame(0.5f);
-            Assert.Equal(7.5f, player.transform.position.z, 3);
+            Assert.Equal(6.25f, player.transform.position.z, 3);
         }
 
         [Fact]
@@ -110,20 +113,21 @@ namespace DranoBex.Runtime.Tests
             player.DragForce = 0;
             Input.SetAxis("Vertical", 1);
 
-            // Gravity x dt is 5 down, clamped to 2; the forward 10 stays.
+            // Gravity x dt is 5 down, clamped to 2; the forward 10 stays: velocity (0, -1, 5).
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, -1, 5), player.transform.position);
+            Near(new Vector3(0, -0.5f, 2.5f), player.transform.position);
 
-            // Rising (Space: 10 x 10 up, less 5) is not clamped while ClampFallByGravityDir is set...
+            // Rising (Space: 10 x 10 up, less 5) is not clamped while ClampFallByGravityDir is set:
+            // velocity (0, 46.5, 5)...
             Input.SetAxis("Vertical", 0);
             Input.SetKey(KeyCode.Space, true);
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 46.5f, 5), player.transform.position);
+            Near(new Vector3(0, 22.75f, 5), player.transform.position);
 
-            // ...and is clamped to 2 once it is not.
+            // ...and is clamped to 2 once it is not: velocity (0, 47.5, 5).
             player.ClampFallByGravityDir = false;
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 47.5f, 5), player.transform.position);
+            Near(new Vector3(0, 46.5f, 7.5f), player.transform.position);
         }
 
         [Fact]
@@ -135,17 +139,21 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame(0.5f);
             Near(new Vector3(0, 1, 0), player.transform.position);
 
+            // The grounded frame left velocity -0.24525 (gravity 0.981 x 0.5 x dt); the jump adds
+            // (sqrt(0.981) x 10 - 0.4905) x dt.
             Input.SetButton("Jump", true);
             EngineHost.Frame(0.5f);
-            // sqrt(0.981) x 10 up, less gravity 0.981 x 0.5, times dt.
-            float rise = (Mathf.Sqrt(0.981f) * 10f - 0.4905f) * 0.5f;
-            Assert.Equal(1 + rise, player.transform.position.y, 3);
+            float v = (Mathf.Sqrt(0.981f) * 10f - 0.4905f) * 0.5f - 0.24525f, y = 1 + v * 0.5f;
+            Assert.Equal(y, player.transform.position.y, 3);
 
+            // The jump carries on rising in the next frames; pressed in the air it adds nothing.
             Input.SetButton("Jump", false);
             EngineHost.Frame(0.5f);
+            y += (v -= 0.24525f) * 0.5f;
+            Assert.Equal(y, player.transform.position.y, 3);
             Input.SetButton("Jump", true);
             EngineHost.Frame(0.5f);
-            Assert.Equal(1 + rise - 2 * 0.24525f, player.transform.position.y, 3);
+            Assert.Equal(y + (v - 0.24525f) * 0.5f, player.transform.position.y, 3);
         }
 
         [Fact]
@@ -167,7 +175,7 @@ namespace DranoBex.Runtime.Tests
             NearRotation(new Vector3(-85, 90, 0), player.transform.rotation);
             NearRotation(new Vector3(-85, 180, 0), head.rotation);
 
-            // Walking follows the head: its forward (0, sin 85, -cos 85) flattened, at speed 10 for 0.5 s.
+            // Walking follows the head: its forward (0, sin 85, -cos 85) flattened, force 10 from rest for 0.5 s.
             Input.Reset();
             Input.SetAxis("Vertical", 1);
             player.DragForce = 0;
@@ -175,7 +183,7 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame(0.5f);
             var step = player.transform.position - before;
             Assert.Equal(0f, step.x, 3);
-            Assert.Equal(-Mathf.Cos(85 * Mathf.Deg2Rad) * 5f, step.z, 3);
+            Assert.Equal(-Mathf.Cos(85 * Mathf.Deg2Rad) * 2.5f, step.z, 3);
 
             Input.Reset();
             Input.SetKey(KeyCode.E, true);
@@ -215,7 +223,7 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame(0.5f);
             Assert.Equal(2, changes);
             Assert.Equal(2, walkActions);
-            Assert.Equal(5f, player.transform.position.z, 3);
+            Assert.Equal(2.5f, player.transform.position.z, 3);
         }
 
         [Fact]
@@ -228,15 +236,15 @@ namespace DranoBex.Runtime.Tests
             player.UpdateStateMode = UpdateState.Update;
             Input.SetAxis("Vertical", 1);
             EngineHost.Frame(0.5f);
-            Assert.Equal(5f, player.transform.position.z, 3);
+            Assert.Equal(2.5f, player.transform.position.z, 3);
 
-            // Fixed steps run before Update, so the input of one frame moves in the next frame's
-            // first step (10 x 0.25), and the second step has no force left.
+            // Fixed steps run before Update, so the input of one frame acts in the next frame's
+            // first step only (velocity 5 + 10 x 0.25); the velocity 5 carries through both.
             player.UpdateStateMode = UpdateState.FixedUpdate;
             EngineHost.Frame(0.5f);
             Assert.Equal(5f, player.transform.position.z, 3);
             EngineHost.Frame(0.5f);
-            Assert.Equal(7.5f, player.transform.position.z, 3);
+            Assert.Equal(8.75f, player.transform.position.z, 3);
         }
 
         [Fact]

@@ -45,6 +45,12 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frame();
             Assert.Equal(new[] { "Brick(Clone)", "Wall(Clone)" }, Names(holder).Where(n => n.EndsWith("(Clone)")));
             Assert.Equal(2, Names(level.transform).Length);
+
+            // Twice in one frame: the old children, only marked for destruction, are not reused.
+            level.Extract<BoxCollider>(level.transform, "Colliders");
+            level.Extract<BoxCollider>(level.transform, "Colliders");
+            EngineHost.Frame();
+            Assert.Equal(new[] { "component.0", "Brick(Clone)", "component.1", "Wall(Clone)" }, Names(holder));
         }
 
         [Fact]

@@ -109,6 +109,29 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
+        public void OrbitingWithAnOffsetCameraKeepsTheBodyAtTheOffset()
+        {
+            // The same camera, on a head 2 above an unturned body.
+            god.transform.rotation = Quaternion.identity;
+            god.transform.position = new Vector3(0, 8, 0);
+            var head = new GameObject("Head", typeof(Camera)).transform;
+            head.SetParent(god.transform, false);
+            head.localPosition = new Vector3(0, 2, 0);
+            head.rotation = Quaternion.Euler(45, 0, 0);
+            god.RotateTransformTarget = head;
+            god.cursorDistRotateRatio = new Vector3(-2, 20, 180);
+            Input.SetMouseButton(2, true);
+            EngineHost.Frame(0.5f);
+            Near(new Vector3(0, 8, 0), Position);
+
+            Input.mousePosition = new Vector3(1060, 540, 0);
+            Input.SetAxis("Mouse X", 1);
+            EngineHost.Frame(0.5f);
+            Near(new Vector3(-10, 10, 10), head.position);
+            Near(new Vector3(-10, 8, 10), Position);
+        }
+
+        [Fact]
         public void RightButtonTurnsAndSpaceRises()
         {
             Input.SetAxis("Mouse X", 0.9f);

@@ -47,5 +47,28 @@ namespace DranoBex.Runtime.Tests
             Assert.True(level.CompareTo(3) < 0);
             Assert.Throws<ArgumentException>(() => level.CompareTo("near"));
         }
+
+        [Fact]
+        public void BoxesMeetOnTheirEnabledAxesAndSpheresMeetBoxesAnywhere()
+        {
+            bool Boxes(LodBoxCollider a, LodBoxCollider b) => (bool)typeof(LodBoxCollider).GetMethod("CheckCollision", Hidden).Invoke(null, new object[] { a, b });
+            var left = Level<LodBoxCollider>(Vector3.zero, Vector3.one * 2);
+            var right = Level<LodBoxCollider>(new Vector3(1.5f, 5, 0), Vector3.one * 2);
+            // The default axes leave y out: the boxes meet on x and z.
+            Assert.True(Boxes(left, right));
+            left.EnableCollisionAxis = right.EnableCollisionAxis = new Bool3(1, 1, 1);
+            Assert.False(Boxes(left, right));
+            right.BoundSize = new Bounds(new Vector3(1.5f, 1, 0), Vector3.one * 2);
+            Assert.True(Boxes(left, right));
+
+            // The box at (10, 0, 0) is nearest the sphere at (11, 0, 0).
+            var sphere = Level<LodSphereCollider>(new Vector3(12, 0, 0), Vector3.zero);
+            typeof(LodSphereCollider).GetField("radius", Hidden).SetValue(sphere, 1.5f);
+            var box = Level<LodBoxCollider>(new Vector3(10, 0, 0), Vector3.one * 2);
+            var check = typeof(LodSphereCollider).GetMethod("CheckCollision", Hidden, null, new[] { typeof(LodSphereCollider), typeof(LodBoxCollider) }, null);
+            Assert.True((bool)check.Invoke(null, new object[] { sphere, box }));
+            sphere.BoundSize = new Bounds(new Vector3(13, 0, 0), Vector3.zero);
+            Assert.False((bool)check.Invoke(null, new object[] { sphere, box }));
+        }
     }
 }

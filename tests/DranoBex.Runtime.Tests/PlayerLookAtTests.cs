@@ -63,10 +63,17 @@ namespace DranoBex.Runtime.Tests
             cleared.LookAtTarget = new GameObject("Kite").transform;
             cleared.LookAtTarget.position = new Vector3(10, 0, 0);
             cleared.LookAtTarget = null;
+            // A target destroyed after it was set (gone at the end of a frame with no fixed step).
+            var orphan = Looker("", 10000);
+            orphan.LookAtTarget = new GameObject("Kite").transform;
+            orphan.LookAtTarget.position = new Vector3(10, 0, 0);
+            Object.Destroy(orphan.LookAtTarget.gameObject);
+            EngineHost.Frame(0.01f);
 
             var log = TestLog.Capture(() => EngineHost.Frame(0.25f));
             Assert.Equal(Quaternion.identity, lost.transform.rotation);
             Assert.Equal(Quaternion.identity, cleared.transform.rotation);
+            Assert.Equal(Quaternion.identity, orphan.transform.rotation);
             Assert.DoesNotContain("[Exception]", log);
         }
     }

@@ -33,7 +33,7 @@ namespace DranoBex.Runtime.Tests
             controller.Movement = walk;
             Input.SetAxis("Vertical", 1);
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 1, 5), controller.transform.position);
+            Near(new Vector3(0, 1, 2.5f), controller.transform.position);
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 
             controller.Movement = gods;
@@ -42,7 +42,7 @@ namespace DranoBex.Runtime.Tests
             controller.Movement = null;
             Assert.False(Running(gods));
             Assert.Contains("[Error] 不存在一个有效的移动组件", TestLog.Capture(() => EngineHost.Frame(0.5f)));
-            Near(new Vector3(0, 1, 5), controller.transform.position);
+            Near(new Vector3(0, 1, 2.5f), controller.transform.position);
 
             controller.Movement = gods;
             Assert.True(Running(gods));
@@ -60,46 +60,67 @@ namespace DranoBex.Runtime.Tests
             controller.Movement = walk;
             Input.SetAxis("Vertical", 1);
 
-            // Fixed steps come before Update: the frame's input moves in the next frame's first
-            // step only (10 x 0.25).
+            // Fixed steps come before Update: the frame's input acts in the next frame's first
+            // step only (velocity 10 x 0.25), which carries through the second.
             EngineHost.Frame(0.5f);
             Assert.Equal(0f, controller.transform.position.z, 3);
             EngineHost.Frame(0.5f);
-            Assert.Equal(2.5f, controller.transform.position.z, 3);
+            Assert.Equal(1.25f, controller.transform.position.z, 3);
 
+            // Input in each step: velocity 5, then 7.5.
             walk.InputUpdate = UpdateState.FixedUpdate;
             EngineHost.Frame(0.5f);
-            Assert.Equal(7.5f, controller.transform.position.z, 3);
+            Assert.Equal(4.375f, controller.transform.position.z, 3);
 
-            // Update and LateUpdate with time stopped: the unscaled step moves unless IgnoreTimeScale is off.
+            // Update and LateUpdate with time stopped: the unscaled step (velocity 12.5) moves unless IgnoreTimeScale is off.
             walk.InputUpdate = UpdateState.Update;
             walk.PhysicUpdate = UpdateState.LaterUpdate;
             Time.timeScale = 0;
             try
             {
                 EngineHost.Frame(0.5f);
-                Assert.Equal(12.5f, controller.transform.position.z, 3);
+                Assert.Equal(10.625f, controller.transform.position.z, 3);
                 controller.IgnoreTimeScale = false;
                 EngineHost.Frame(0.5f);
-                Assert.Equal(12.5f, controller.transform.position.z, 3);
+                Assert.Equal(10.625f, controller.transform.position.z, 3);
             }
             finally { Time.timeScale = 1; }
         }
 
         [Fact]
-        public void TheEditorOnlyAssignsTheModeAndTakesNone()
+        public void TheEditorOutOfPlayOnlyAssignsTheModeAndTakesNone()
         {
             var controller = Spawn(Vector3.zero, Quaternion.identity);
             var walk = Mode<NormalMoveMode>();
+            var gods = Mode<GodsMoveMode>();
             EngineHost.RunAsEditor = true;
             try
             {
+                // Playing in the editor switches modes as a player does.
                 controller.Movement = walk;
                 controller.Movement = null;
+                Assert.False(Running(walk));
+
+                Application.Quit();
+                controller.Movement = gods;
+                controller.Movement = null;
                 Assert.Null(controller.Movement);
-                Assert.True(Running(walk));
+                Assert.True(Running(gods));
             }
             finally { EngineHost.RunAsEditor = false; }
+        }
+
+        [Fact]
+        public void KeepsTheCameraSetInTheInspector()
+        {
+            var eye = new GameObject("Eye", typeof(Camera)).GetComponent<Camera>();
+            var body = new GameObject("Body");
+            body.SetActive(false);
+            var controller = body.AddComponent<RalneviaCharactorMovementController>();
+            controller.characterCamera = eye;
+            body.SetActive(true);
+            Assert.Same(eye, controller.characterCamera);
+            Assert.Same(eye.transform, controller.rotateTransform);
         }
 
         [Fact]
@@ -107,14 +128,15 @@ namespace DranoBex.Runtime.Tests
         {
             var controller = Spawn(new Vector3(0, 50, 0), Quaternion.identity);
             var walk = Mode<NormalMoveMode>();
-            walk.GravityDir = new Vector3(0, -10, 0);
+            ((MovementMode)walk).GravityDir = new Vector3(0, -10, 0);
             walk.LimitFallSpeed = 2;
             walk.DragForce = 0;
             controller.Movement = walk;
             Input.SetAxis("Vertical", 1);
 
+            // Gravity x dt is 5 down, clamped to 2; velocity (0, -1, 5).
             EngineHost.Frame(0.5f);
-            Near(new Vector3(0, 49, 5), controller.transform.position);
+            Near(new Vector3(0, 49.5f, 2.5f), controller.transform.position);
         }
 
         // The Gods mode from a body 10 up pitched 45 down over a floor: the screen centre hits (0, 0, 10).

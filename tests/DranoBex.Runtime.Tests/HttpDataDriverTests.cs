@@ -76,6 +76,15 @@ namespace DranoBex.Runtime.Tests
                 got = Send(driver);
                 Assert.Equal("text from a file", got["body"]);
                 Assert.Equal("text/plain", got["content-type"]);
+
+                // A file that cannot be read is an error, and no request goes out.
+                driver.SetParamater_FilePath(file + ".missing");
+                string error = null;
+                driver.onGetErrorDataDelegate = s => error = s;
+                int sent = server.Requests.Count;
+                driver.GetDataLogic();
+                Assert.True(EngineHost.FramesUntil(() => error != null));
+                Assert.Equal(sent, server.Requests.Count);
             }
             finally { File.Delete(file); }
         }
@@ -87,14 +96,14 @@ namespace DranoBex.Runtime.Tests
             using var server = new HttpDataLocalServer();
             var driver = NewDriver(server, "/find?lang=en");
             driver.m_HTTPRequestType = HTTP_RequestType.GET;
-            driver.SetParamater_Form(new List<FormParameter> { new() { key = "a", value = "1" }, new() { key = "b", value = "2" } });
+            driver.SetParamater_Form(new List<FormParameter> { new() { key = "a", value = "1 &b=x" }, new() { key = "b", value = "2" } });
             driver.SetParamater_String("{\"k\":\"v w\"}");
 
             var got = Send(driver);
 
             Assert.Equal("GET", got["method"]);
             Assert.Equal("en", got["query:lang"]);
-            Assert.Equal("1", got["query:a"]);
+            Assert.Equal("1 &b=x", got["query:a"]);
             Assert.Equal("2", got["query:b"]);
             Assert.Equal("{\"k\":\"v w\"}", got["query:json"]);
             Assert.Equal("", got["body"]);
@@ -198,6 +207,7 @@ namespace DranoBex.Runtime.Tests
             var times = new List<float>();
             driver.onGetDataDelegate = _ => times.Add(Time.realtimeSinceStartup);
 
+            driver.SetDataUpdateInterval(dataUpdateIntervalType.TimeInterval, 60);
             driver.SetDataUpdateInterval(dataUpdateIntervalType.TimeInterval, 1);
             Assert.True(EngineHost.FramesUntil(() => times.Count == 3, 20));
             for (int i = 1; i < 3; i++) Assert.InRange(times[i] - times[i - 1], 1f, 6f);

@@ -130,15 +130,25 @@ namespace DranoBex.Runtime.Tests
                 source.SetParamater_FilePath(file, "text/plain");
                 got = Send(source);
                 Assert.Equal(("text from a file", "text/plain"), (got["body"], got["content-type"]));
+
+                // A file that cannot be read is an error, and no request goes out.
+                source.SetParamater_FilePath(file + ".missing");
+                string error = null;
+                source.onGetErrorDataDelegate = s => error = s;
+                int sent = server.Requests.Count;
+                source.GetDataLogic();
+                Assert.True(EngineHost.FramesUntil(() => error != null));
+                Assert.Equal(sent, server.Requests.Count);
             }
             finally { File.Delete(file); }
 
             source.SetParamater_String("{\"k\":\"v w\"}");
+            source.formParameters[0].value = "1 &b=x";
             source.HTTPRequestType = Source.HTTP_RequestType.GET;
             source.url = server.Url("/upload?lang=en");
             got = Send(source);
             Assert.Equal("GET", got["method"]);
-            Assert.Equal(("en", "1", "2", "{\"k\":\"v w\"}"), (got["query:lang"], got["query:a"], got["query:b"], got["query:json"]));
+            Assert.Equal(("en", "1 &b=x", "2", "{\"k\":\"v w\"}"), (got["query:lang"], got["query:a"], got["query:b"], got["query:json"]));
             Assert.Equal("", got["body"]);
         }
 

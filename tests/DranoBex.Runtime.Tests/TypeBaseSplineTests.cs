@@ -61,10 +61,12 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(10f, line.GetSplineRealLength(), 3);
             Assert.Equal(7f, line.GetSplineRealLength(0.75f, 10), 3);
             Assert.Equal(0.90625f, line.GetSplineRealLength(0.125f, 10), 3);
+            Assert.Equal(4f, line.GetSplineRealLength(0.5f), 3);
 
             var corner = new RalneviaSpline { new Point(Vector3.zero), new Point(new Vector3(3, 4, 0)), new Point(new Vector3(3, 4, 12)) };
             Assert.Equal(17f, corner.GetSplineLength(), 4);
             Assert.Equal(0f, new RalneviaSpline { new Point(Vector3.one) }.GetSplineLength());
+            Near(Vector3.one, new RalneviaSpline { new Point(Vector3.one) }.EvaluatePosition(0.5f));
         }
 
         [Fact]
@@ -83,6 +85,11 @@ namespace DranoBex.Runtime.Tests
             rect.CurveLoop = true;
             Near(new Vector2(0.5f, 0), rect.EvaluatePosition(0.75f));
             Assert.Equal(45f, rect.EvaluateRotation(0.75f), 3);
+
+            var single = new RalneviaRectSpline { new RectPoint(Vector2.right) { RotationEulerLocal = 30 } };
+            Near(Vector2.right, single.EvaluatePosition(0.5f));
+            Assert.Equal(30f, single.EvaluateRotation(0.5f));
+            Assert.Equal(Color.white, single.EvaluateColor(0.5f));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using System.Threading;
 using DranoBex.Runtime.Type.Base;
@@ -68,6 +70,21 @@ namespace DranoBex.Runtime.Tests
                 Assert.Equal(DateTime.MaxValue, TimingStamp.EndDatetime.Datetime);
             }
             finally { CultureInfo.CurrentCulture = previous; }
+        }
+
+        class Namer : TimeStamp
+        {
+            public string Next() => GetUniversalTimeFlagsName();
+            public static IEnumerable<string> List(int count) => GetUniversalTimeFlagsNameList(count);
+        }
+
+        [Fact]
+        public void AutoNamesOfOneSecondDifferAcrossInstancesAndLists()
+        {
+            Namer a = new Namer(), b = new Namer();
+            var names = new List<string> { a.Next(), b.Next(), a.Next() };
+            names.AddRange(Namer.List(2));
+            Assert.Equal(5, names.Distinct().Count());
         }
     }
 }

@@ -144,9 +144,8 @@ namespace DranoBex.Runtime.Type.Base
         {
             float usedPointCount = useablePointCount;
             pointIndex = Mathf.FloorToInt(t * usedPointCount);
-            // With one point on an open curve the count is 0, so pointIndex comes from an infinite
-            // or NaN product.
-            deltaT = Mathf.Clamp01((t - (pointIndex / usedPointCount)) * usedPointCount);
+            // With one point on an open curve the count is 0, so pointIndex and deltaT are 0.
+            deltaT = Mathf.Clamp01(t * usedPointCount - pointIndex);
         }
 
         //the amount of control points that you would access is Count + 1 because we use the extra one

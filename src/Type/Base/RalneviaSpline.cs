@@ -183,7 +183,7 @@ namespace DranoBex.Runtime.Type.Base
         {
             var count = useablePointCount;
             pointIndex = Mathf.FloorToInt(t * count);
-            deltaT = Mathf.Clamp01((t - pointIndex / (float)count) * count);
+            deltaT = Mathf.Clamp01(t * count - pointIndex);
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace DranoBex.Runtime.Type.Base
         /// </summary>
         /// <param name="stepMultiplier"></param>
         /// <returns></returns>
-        public float GetSplineRealLength(float stepMultiplier = 10)
+        public float GetSplineRealLength(int stepMultiplier = 10)
         {
             if (ControlPoint.Count < 0)
                 return 0;

@@ -70,6 +70,18 @@ namespace DranoBex.Runtime.Type.Base
         }
 
         /// <summary>
+        /// Next free index of a stamp, shared by every sequence so two sequences of the same second
+        /// never hand out the same name.
+        /// </summary>
+        static long flagsIndexStamp;
+        static int flagsIndexNext;
+        static int NextFlagsIndex(long stamp)
+        {
+            if (stamp != flagsIndexStamp) { flagsIndexStamp = stamp; flagsIndexNext = 0; }
+            return flagsIndexNext++;
+        }
+
+        /// <summary>
         /// 获取指示流程 针对时间戳进行分割
         /// </summary>
         public static string GetTimeFlagsName(long time, int index)
@@ -96,7 +108,7 @@ namespace DranoBex.Runtime.Type.Base
             }
 
             for (int i = 0; i < maxCount; i++)
-                yield return GetTimeFlagsName(stamp, i);
+                yield return GetTimeFlagsName(stamp, NextFlagsIndex(stamp));
         }
 
         static IEnumerator<string> GetUniversalTimeFlagsNames()
@@ -105,8 +117,9 @@ namespace DranoBex.Runtime.Type.Base
             int count = 0;
             do
             {
-                // Yields indices 0 through DecimalMaxCount inclusive, then logs and ends.
-                yield return GetTimeFlagsName(stamp, count++);
+                // Yields DecimalMaxCount + 1 names, then logs and ends.
+                yield return GetTimeFlagsName(stamp, NextFlagsIndex(stamp));
+                count++;
             } while (count <= DecimalMaxCount);
             UnityEngine.Debug.LogError($"在获取无限名称时，名额使用完毕 (>{DecimalMaxCount})；\r\n" +
                 "如果这小于预期，请尝试手动重载；否则应当检查流程是否正常释放");

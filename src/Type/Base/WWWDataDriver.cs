@@ -129,11 +129,12 @@ namespace DranoBex.Runtime.Type.Base
         }
 
         /// <summary>
-        /// Only TimeInterval and endlessLoop restart a loop. newInterval is ignored for other modes.
+        /// Only TimeInterval and endlessLoop restart a loop; TimeInterval also restarts when only the
+        /// interval changes. newInterval is ignored for other modes.
         /// </summary>
         public virtual void SetDataUpdateInterval(dataUpdateIntervalType newUpdateType, int newInterval = 5)
         {
-            if(m_dataUpdateType == newUpdateType)
+            if(m_dataUpdateType == newUpdateType && (newUpdateType != dataUpdateIntervalType.TimeInterval || dataUpdateInterval == newInterval))
             {
                 Debug.Log("新的更新频率与当前相同，则无需处理");
                 return;
@@ -219,13 +220,15 @@ namespace DranoBex.Runtime.Type.Base
 
         /// <summary>
         /// Any request type other than UnityWebRequest completes after one frame without sending
-        /// anything.
+        /// anything. The request is stepped inside this coroutine, so stopping dataLogicCoroutine
+        /// stops it too.
         /// </summary>
         private IEnumerator GetData()
         {
             if (m_dataRequestType == dataRequestType.UnityWebRequest)
             {
-                yield return GetDataByHttp();
+                var http = GetDataByHttp();
+                while (http.MoveNext()) yield return http.Current;
             }
             else
             {
@@ -264,8 +267,7 @@ namespace DranoBex.Runtime.Type.Base
                     #region GET 表单 Form 参数
                     if (enableFormParameter && formParameters.Count > 0)
                     {
-                        // Pairs are appended without escaping, so keys or values containing & = ?
-                        // or spaces change the query. A skipped empty pair can still leave a
+                        // Keys and values are URL-escaped. A skipped empty pair can still leave a
                         // trailing & when it is not the last entry.
                         GetUrl = GetUrl + (GetUrl.Contains("?") ? "&" : "?");
                         for (int i = 0; i < formParameters.Count; i++)
@@ -275,7 +277,7 @@ namespace DranoBex.Runtime.Type.Base
                                 Debug.Log(string.Format("有表单参数为空，已跳过，请检查 序号={0}", i));
                                 continue;
                             }
-                            GetUrl = GetUrl + formParameters[i].key + "=" + formParameters[i].value;
+                            GetUrl = GetUrl + UnityWebRequest.EscapeURL(formParameters[i].key) + "=" + UnityWebRequest.EscapeURL(formParameters[i].value);
                             if(i < formParameters.Count - 1)
                             {
                                 GetUrl = GetUrl + "&";
@@ -356,6 +358,11 @@ namespace DranoBex.Runtime.Type.Base
                             using (UnityWebRequest file_request = UnityWebRequest.Get(filePath))
                             {
                                 yield return file_request.SendWebRequest();
+                                if (file_request.result != UnityWebRequest.Result.Success)
+                                {
+                                    EventLogic(null, file_request.error, true);
+                                    yield break;
+                                }
                                 request.uploadHandler = new UploadHandlerRaw(file_request.downloadHandler.data);
                                 request.SetRequestHeader("Content-Type", customContentType);
                             }

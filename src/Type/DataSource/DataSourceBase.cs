@@ -319,9 +319,10 @@ namespace DranoBex.Runtime.Type.DataSource
             switch (m_dataRequestType)
             {
                 case dataRequestType.UnityWebRequest:
-                    // The request runs nested inside this coroutine, so yielding on
+                    // The request is stepped inside this coroutine, so yielding on
                     // dataLogicCoroutine waits for the response and stopping it stops the request.
-                    yield return GetDataByHttp();
+                    var http = GetDataByHttp();
+                    while (http.MoveNext()) yield return http.Current;
                     yield break;
             }
             Debug.LogError("暂不支持其他格式请求");
@@ -396,10 +397,15 @@ namespace DranoBex.Runtime.Type.DataSource
                     else
                     {
                         // The local file is read through a second UnityWebRequest, so filePath
-                        // must be a form that UnityWebRequest.Get accepts. Its bytes are used
-                        // whether or not that read succeeded.
+                        // must be a form that UnityWebRequest.Get accepts. A failed read is
+                        // reported as an error and the main request is not sent.
                         using var localRequest = UnityWebRequest.Get(filePath);
                         yield return localRequest.SendWebRequest(); // 等待本地请求完成
+                        if (localRequest.result != UnityWebRequest.Result.Success)
+                        {
+                            EventLogic(null, localRequest.error, true);
+                            yield break;
+                        }
                         request.uploadHandler = new UploadHandlerRaw(localRequest.downloadHandler.data);
                         request.SetRequestHeader("Content-Type", customContentType);
                     }
@@ -460,7 +466,7 @@ namespace DranoBex.Runtime.Type.DataSource
             {
                 if (formParameters.Count > 0)
                 {
-                    // Parameters are joined as key=value without URL escaping. For example, key
+                    // Parameters are URL-escaped and joined as key=value. For example, key
                     // a=1 and b=2 give "?a=1&b=2". Entries with an empty key or value are skipped.
                     source.GetUrl += source.GetUrl.Contains("?") ? "&" : "?";
                     for (int i = 0; i < formParameters.Count; i++)
@@ -470,7 +476,7 @@ namespace DranoBex.Runtime.Type.DataSource
                             Debug.Log($"有表单参数为空，已跳过，请检查 序号={i}");
                             continue;
                         }
-                        source.GetUrl += formParameters[i].key + "=" + formParameters[i].value;
+                        source.GetUrl += UnityWebRequest.EscapeURL(formParameters[i].key) + "=" + UnityWebRequest.EscapeURL(formParameters[i].value);
                         if (i < formParameters.Count - 1)
                         {
                             source.GetUrl += "&";

@@ -25,11 +25,12 @@ namespace DranoBex.Runtime.MacroLibrary
                     if (s_GetSizeOfMainGameView == null)
                     {
                         // The editor's GameView type is looked up by name through reflection and
-                        // the method handle is cached after the first lookup.
+                        // the method handle is cached after the first lookup. A built player has
+                        // no editor types, so there the size is the screen's.
                         var _type = System.Type.GetType("UnityEditor.GameView,UnityEditor");
-                        s_GetSizeOfMainGameView = _type.GetMethod("GetSizeOfMainGameView", BindingFlags.NonPublic | BindingFlags.Static);
+                        s_GetSizeOfMainGameView = _type?.GetMethod("GetSizeOfMainGameView", BindingFlags.NonPublic | BindingFlags.Static);
                     }
-                    m_GameSize = (Vector2)s_GetSizeOfMainGameView.Invoke(null, null);
+                    m_GameSize = s_GetSizeOfMainGameView != null ? (Vector2)s_GetSizeOfMainGameView.Invoke(null, null) : new Vector2(Screen.width, Screen.height);
                 }
                 return m_GameSize;
             }
@@ -50,8 +51,8 @@ namespace DranoBex.Runtime.MacroLibrary
                 return new Vector2Int(renderTarget.width, renderTarget.height);
             else
             {
-                // Falls back to the game view size, which comes from the editor GameView type,
-                // when no render texture is assigned.
+                // Falls back to the game view size, which comes from the editor GameView type
+                // (the screen size in a built player), when no render texture is assigned.
                 var screenSize = MacroCamera.screenSize;
                 return new Vector2Int((int)screenSize.x, (int)screenSize.y);
             }

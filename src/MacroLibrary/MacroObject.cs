@@ -229,9 +229,9 @@ namespace DranoBex.Runtime.MacroLibrary
         }
 
         /// <summary>
-        /// 深度优先，可能存在死循环
+        /// 深度优先，不含起点
         /// </summary>
-        [Obsolete("可能存在死循环，建议使用广度优先")]
+        [Obsolete("建议使用广度优先")]
         public static IEnumerable<Transform> GetChildrenDFS(this Transform trans)
         {
             Transform node = trans;
@@ -255,7 +255,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
                 int index = parentIndex[depth] + 1;
                 //匹不出来，自己被自己迫害了！倒车！
-                if (node.parent != null && node.childCount <= 0 && index < node.parent.childCount)
+                if (node != trans && node.parent != null && node.childCount <= 0 && index < node.parent.childCount)
                 {
                     node = node.parent.GetChild(index);
                     parentIndex[depth] = index; //如果兄弟距离第一次被找到发生变化，巩固兄弟序号
@@ -265,7 +265,7 @@ namespace DranoBex.Runtime.MacroLibrary
                 {
                     //父不存在，无兄弟可找，更远的兄弟都被转交给父辈，父辈找不到更远的兄弟！
                     //在起点被倒车到此处，意味着线程必须立刻退出
-                    if (node.parent == null)
+                    if (node == trans || node.parent == null)
                     {
                         break;
                     }
@@ -281,12 +281,17 @@ namespace DranoBex.Runtime.MacroLibrary
                     // before its next sibling is read.
                     depth--;
                     int parIndex = parentIndex[depth] + 1;
-                    // If the parent has no next sibling, node stays on the parent and the next
-                    // pass climbs again, since the inner descent loop can re-enter its children.
-                    if (parIndex < node.parent.childCount)
+                    // With no next sibling here, climb on until an ancestor below the start has
+                    // one, so the children already walked are not entered again.
+                    while (parIndex >= node.parent.childCount)
                     {
-                        node = node.parent.GetChild(parIndex);
+                        node = node.parent;
+                        if (node == trans || node.parent == null) yield break;
+                        parIndex = parentIndex[--depth] + 1;
                     }
+                    node = node.parent.GetChild(parIndex);
+                    parentIndex[depth] = parIndex; //巩固兄弟序号
+                    yield return node;
                     //父辈没兄弟可找了，有兄弟也是比父辈的兄弟一个深度的，和我无关
                     //这个时候只能循环到父辈的父辈没有兄弟了才会跳脱还魂方法论
                 }

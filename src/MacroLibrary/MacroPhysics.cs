@@ -8,8 +8,7 @@ namespace DranoBex.Runtime.MacroLibrary
 	{
 		public static bool CheckIsCollision(this Transform transform)
 		{
-			// int.MinValue has only the top bit set, so the check covers layer 31 only.
-			return CheckIsCollision(transform, int.MinValue, QueryTriggerInteraction.UseGlobal);
+			return CheckIsCollision(transform, Physics.DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
 		}
 		public static bool CheckIsCollision(this Transform transform, LayerMask layer, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
@@ -18,8 +17,8 @@ namespace DranoBex.Runtime.MacroLibrary
 			var c = transform.GetComponentInChildren<Collider>();
 			Vector3 colliderCenter = new Vector3(1, 1, 1);
 			if (c != null) colliderCenter = c.bounds.extents;
-			// The box is centred on the transform, not on the collider's bounds centre.
-			return CheckBox(transform.position, colliderCenter, transform.rotation, layer, queryTriggerInteraction);
+			// The box is centred on the collider's bounds centre, or on the transform without one.
+			return CheckBox(c != null ? c.bounds.center : transform.position, colliderCenter, transform.rotation, layer, queryTriggerInteraction);
 		}
 		public static bool CheckBox(Vector3 center, Vector3 halfExtents, [DefaultValue("Quaternion.identity")] Quaternion orientation, [DefaultValue("DefaultRaycastLayers")] int layermask, [DefaultValue("QueryTriggerInteraction.UseGlobal")] QueryTriggerInteraction queryTriggerInteraction, bool debugDraw = true, float duration = 5)
 		{

@@ -168,20 +168,25 @@ namespace DranoBex.Runtime.MacroLibrary
         public static byte[] SaveAsImage(this RectTransform rectTransform, Canvas canvas, string imageType)
         {
             var texture = rectTransform.SaveAsImage(canvas);
-            switch (imageType)
+            // The captured texture is only a step to the bytes, so it is released once encoded.
+            try
             {
-                case "png":
-                    return texture.EncodeToPNG();
-                case "jpg":
-                    return texture.EncodeToJPG();
-                case "exr":
-                    return texture.EncodeToEXR();
-                // Any type other than the exact lowercase strings "png", "jpg" or "exr" logs an
-                // error and yields null, so callers must check for null.
-                default:
-                    RalneviaLogger.CCError("SaveAsImage ERROR: not support image type:" + imageType, rectTransform);
-                    return null;
+                switch (imageType)
+                {
+                    case "png":
+                        return texture.EncodeToPNG();
+                    case "jpg":
+                        return texture.EncodeToJPG();
+                    case "exr":
+                        return texture.EncodeToEXR();
+                    // Any type other than the exact lowercase strings "png", "jpg" or "exr" logs an
+                    // error and yields null, so callers must check for null.
+                    default:
+                        RalneviaLogger.CCError("SaveAsImage ERROR: not support image type:" + imageType, rectTransform);
+                        return null;
+                }
             }
+            finally { Object.Destroy(texture); }
         }
     }
 }

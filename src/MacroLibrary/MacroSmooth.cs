@@ -333,8 +333,9 @@ namespace DranoBex.Runtime.MacroLibrary {
                 case EasingMode.ElasticIn: return ElasticIn(k);
                 case EasingMode.ElasticOut: return ElasticOut(k);
                 case EasingMode.ElasticInOut: return ElasticInOut(k);
-                // BackOut and BackInOut have no case here and fall through to Linear.
                 case EasingMode.BackIn: return BackIn(k);
+                case EasingMode.BackOut: return BackOut(k);
+                case EasingMode.BackInOut: return BackInOut(k);
                 case EasingMode.BounceIn: return BounceIn(k);
                 case EasingMode.BounceOut: return BounceOut(k);
                 case EasingMode.BounceInOut: return BounceInOut(k);

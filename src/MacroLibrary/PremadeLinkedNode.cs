@@ -161,11 +161,11 @@ namespace DranoBex.Runtime.MacroLibrary
         /// <returns>是否通过匹配</returns>
         public bool Matching(int checkCount, params object[] param)
         {
-            // Iterates the whole chain from its head, not from this node. Authenticate is always
-            // called on this node, not on v, and the first node that passes ends the search.
+            // Iterates the whole chain from its head, not from this node. Each node's Check is
+            // paired with its own Authenticate, and the first node that passes ends the search.
             foreach (PremadeLinkedNode v in this)
             {
-                if (v.Check(checkCount, param) && this.Authenticate(param)) return true;
+                if (v.Check(checkCount, param) && v.Authenticate(param)) return true;
             }
             return false;
         }

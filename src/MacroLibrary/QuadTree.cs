@@ -57,8 +57,10 @@ namespace DranoBex.Runtime.MacroLibrary
                 {
                     if (QuadrantOf(rect, out var quadrant))
                         return childs[(int)quadrant].Insert(t);
-                    // After a split, an object whose rect touches or crosses either centre line
-                    // fits no child and makes the insert throw.
+                    // An object whose rect touches or crosses either centre line goes, as at the
+                    // root, to the child that holds its minimum corner.
+                    foreach (var child in childs)
+                        if (child.Insert(t)) return true;
                     throw new Exception($"元素插入位置无效{t} > {rect}");
                 }
                 objectSet.Add(t);

@@ -35,5 +35,7 @@ namespace DranoBex.Runtime.Type
         BounceIn,
         BounceOut,
         BounceInOut,
+        BackOut,
+        BackInOut,
     }
 }

@@ -29,6 +29,9 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Boot();
             var cam = MakeCamera("View", Vector3.zero);
             Assert.Equal(new Vector2Int(800, 400), cam.CameraRendererSize());
+            // Without a render texture, and with no editor game view, the camera renders the screen.
+            var plain = new GameObject("Plain").AddComponent<Camera>();
+            Assert.Equal(new Vector2Int(Screen.width, Screen.height), plain.CameraRendererSize());
             // 90 degrees: height 2 tan 45 * 10 = 20, width 20 * 800 / 400 = 40.
             GeometryAssert.Near(new Vector3(40, 20, 0), cam.PerpendicularLineOfSightRectangle(10));
 
@@ -119,6 +122,15 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(31, texture.height);
 
             Assert.Contains("SaveAsImage ERROR: not support image type:PNG", TestLog.Capture(() => Assert.Null(panel.SaveAsImage(canvas, "PNG"))));
+
+            // Encoding releases the texture it captured into.
+            var live = (System.Collections.Generic.List<UnityEngine.Object>)typeof(UnityEngine.Object).GetField("s_Live", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            int Textures() => live.FindAll(o => o is Texture2D && o != null).Count;
+            EngineHost.Frame();
+            int before = Textures();
+            Assert.NotEmpty(panel.SaveAsImage(canvas, "png"));
+            EngineHost.Frame();
+            Assert.Equal(before, Textures());
         }
     }
 }

@@ -129,6 +129,8 @@ namespace DranoBex.Runtime.Tests
                 (EasingMode.BackIn, 0.5, 0.25 * (2.70158 * 0.5 - 1.70158)),
                 (EasingMode.BounceIn, 0.5, 0.234375), (EasingMode.BounceOut, 0.5, 0.765625),
                 (EasingMode.BounceInOut, 0.25, 0.1171875), (EasingMode.BounceInOut, 0.75, 0.8828125),
+                (EasingMode.BackOut, 0.5, 1 + 0.25 * (1.70158 - 2.70158 * 0.5)),
+                (EasingMode.BackInOut, 0.25, 0.5 * 0.25 * ((1.70158 * 1.525 + 1) * 0.5 - 1.70158 * 1.525)),
             };
             foreach (var (mode, k, value) in expected)
             {

@@ -49,6 +49,11 @@ namespace DranoBex.Runtime.Tests
             // With checkCount 1 only zero and one pass their checks, and one non-null argument is enough for them.
             Assert.True(two.Matching(1, "ok", null, null));
             Assert.False(new ArgCheck("high", 3, 2, ok).Matching(1, "ok", "b", "c"));
+
+            // Each node passes by its own rule: "shut" refuses everything, "open" after it lets this through.
+            var shut = new ArgCheck("shut", 1, 0, p => false);
+            shut.AddNode(new ArgCheck("open", 1, 1));
+            Assert.True(shut.Matching(1, "x"));
         }
 
         [Fact]

@@ -35,34 +35,28 @@ namespace DranoBex.Runtime.Tests
         }
 
         [Fact]
-        public void CheckIsCollisionUsesTheFirstColliderExtentsAroundTheTransform()
+        public void CheckIsCollisionUsesTheFirstColliderExtentsAroundItsCentre()
         {
             Wall();
             const int wallLayer = 1 << 3;
-            // No collider: a box of half extents 1 around the probe.
+            // No collider: a box of half extents 1 around the probe; the parameterless form takes the default layers.
             var probe = new GameObject("Probe").transform;
             probe.position = new Vector3(1.9f, 0, 0);
             Assert.True(probe.CheckIsCollision(wallLayer));
+            Assert.True(probe.CheckIsCollision());
             probe.position = new Vector3(2.1f, 0, 0);
             Assert.False(probe.CheckIsCollision(wallLayer));
+            Assert.False(probe.CheckIsCollision());
 
-            // A child collider 4 wide (on layer 0, outside the mask) gives half extents 2, still centred on the probe.
+            // A child collider 4 wide (on layer 0, outside the mask) 10 to the right gives half extents 2 around its centre.
             var part = new GameObject("Part").AddComponent<BoxCollider>();
             part.size = new Vector3(4, 4, 4);
             part.transform.SetParent(probe, false);
             part.transform.localPosition = new Vector3(10, 0, 0);
-            probe.position = new Vector3(2.9f, 0, 0);
+            probe.position = new Vector3(-7.1f, 0, 0);
             Assert.True(probe.CheckIsCollision(wallLayer));
-            probe.position = new Vector3(3.1f, 0, 0);
+            probe.position = new Vector3(-6.9f, 0, 0);
             Assert.False(probe.CheckIsCollision(wallLayer));
-
-            // The parameterless form looks at layer 31 only.
-            probe.position = new Vector3(2.9f, 0, 0);
-            Assert.False(probe.CheckIsCollision());
-            var far = new GameObject("Far").AddComponent<BoxCollider>();
-            far.gameObject.layer = 31;
-            far.transform.position = new Vector3(5.3f, 0, 0);
-            Assert.True(probe.CheckIsCollision());
         }
     }
 }

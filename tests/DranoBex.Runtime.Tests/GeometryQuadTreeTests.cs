@@ -54,8 +54,15 @@ namespace DranoBex.Runtime.Tests
             Assert.Empty(tree.Retrieve(new Rect(10, 10, 0, 0)));
             Assert.False(tree.Insert(new Spot("out", 100, 50)));
 
+            // A rect across the centre lines goes to the child holding its minimum corner, after a split and during one.
             var (split, _) = SplitTree();
-            Assert.Throws<Exception>(() => split.Insert(new Spot("centre", 48, 48)));
+            Assert.True(split.Insert(new Spot("centre", 48, 48)));
+            Assert.Equal("centre,lb", Names(split.Retrieve(new Rect(0, 0, 50, 50))));
+            var crossed = new QuadTree<Spot>(new Rect(0, 0, 100, 100));
+            foreach (var s in new[] { new Spot("centre", 48, 48), new Spot("a", 10, 10), new Spot("b", 60, 60), new Spot("c", 10, 60), new Spot("d", 60, 10), new Spot("e", 20, 20) })
+                Assert.True(crossed.Insert(s));
+            Assert.Equal("a,b,c,centre,d,e", Names(crossed.Retrieve(new Rect(0, 0, 100, 100))));
+            Assert.Equal("a,centre,e", Names(crossed.Retrieve(new Rect(0, 0, 40, 40))));
         }
     }
 }

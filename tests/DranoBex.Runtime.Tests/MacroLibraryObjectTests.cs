@@ -67,12 +67,12 @@ namespace DranoBex.Runtime.Tests
         [Fact]
         public void ChildWalksKeepTheirOrderDepthAndFilters()
         {
-            Transform a = null;
+            Transform a = null, a11 = null;
             EngineHost.Boot(() =>
             {
                 a = Node("A", null);
                 var a1 = Node("A1", a);
-                Node("A11", a1, typeof(ObjMarkB));
+                a11 = Node("A11", a1, typeof(ObjMarkB));
                 Node("A12", a1);
                 var a2 = Node("A2", a, typeof(ObjMarkA));
                 Node("A21", a2, typeof(ObjMarkB));
@@ -82,6 +82,9 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal("A1,A2", Names(a.GetChildrenRecursion(1)));
             Assert.Equal("A11,A12,A1,A21,A2", Names(a.GetChildrenRecursion(2)));
             Assert.Equal("A,A1,A11,A12,A2,A21", Names(a.GetChildrenBFS()));
+            // The depth-first walk leaves out the start, ends after A2's only child, and a leaf has nothing below it.
+            Assert.Equal("A1,A11,A12,A2,A21", Names(a.GetChildrenDFS().Take(10)));
+            Assert.Empty(a11.GetChildrenDFS().Take(10));
             // A2 holds the black component: its subtree is cut, and it is yielded only on request.
             Assert.Equal("A,A1,A11,A12", Names(a.GetChildrenBFS<ObjMarkA>()));
             Assert.Equal("A,A2,A1,A11,A12", Names(a.GetChildrenBFS<ObjMarkA>(true)));

@@ -21,6 +21,7 @@ namespace UnityEngine
     public static partial class Physics
     {
         const bool QueriesHitTriggers = true;
+        public const int DefaultRaycastLayers = -5;
 
         // Colliders of active objects that pass the layer mask and trigger setting.
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q, Transform ignoreUnder = null)

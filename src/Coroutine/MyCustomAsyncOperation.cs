@@ -3,16 +3,13 @@ using UnityEngine;
 namespace DranoBex.Runtime.Coroutine
 {
     /// <summary>
-    /// isDone becomes true once progress reaches 1 or more.
+    /// isDone becomes true once progress reaches 1 or more; a coroutine that yields this waits until then.
     /// </summary>
-    public class MyCustomAsyncOperation : AsyncOperation
+    public class MyCustomAsyncOperation : UnityEngine.CustomYieldInstruction
     {
-        /// <summary>
-        /// These members hide the base members of the same names instead of overriding them, so
-        /// code holding an AsyncOperation reference reads the engine values.
-        /// </summary>
         public float progress { get => _progress; protected set => _progress = value; }
         public bool isDone => _progress >= 1f;
+        public override bool keepWaiting => !isDone;
 
         float _progress = 0f;
 

@@ -38,8 +38,10 @@ namespace DranoBex.Runtime.CustomEditor
         /// <remarks>注意绑定的是<see cref="Field"/></remarks>
         private static void FictionRelevancy(Assembly assembly=null)
         {
-            // With no assembly given, the entry assembly from AssemblyHelper is scanned.
-            assembly ??= AssemblyHelper.GetAssembly(AssemblyHelper.CanBeFindAssemblyType.Entry);
+            // With no assembly given, the entry assembly from AssemblyHelper is scanned, or this
+            // assembly where there is none (inside the engine runtime).
+            assembly ??= AssemblyHelper.GetAssembly(AssemblyHelper.CanBeFindAssemblyType.Entry)
+                ?? AssemblyHelper.GetAssembly(AssemblyHelper.CanBeFindAssemblyType.Executing);
 
             // 特性目标类型为Field特性在此方法中只考虑Field，其它类型不予考虑。
 
@@ -54,11 +56,11 @@ namespace DranoBex.Runtime.CustomEditor
                 //被返回后满足特性不为空
                 .Where(t => t.Item2 != null);
 
-            // Entries are keyed by field name rather than by tag, so two marked fields with the
-            // same name in different types collide and Add throws.
+            // Entries are keyed by tag, as the constructor registers them; a later field with the
+            // same tag replaces the earlier one.
             foreach ((FieldInfo, CanFindPropertyAttribute) item in canFindPropertyAttributes)
             {
-                GlobalAttributeTagPair.Add(item.Item1.Name, item.Item2);
+                GlobalAttributeTagPair[item.Item2.PropertyTag] = item.Item2;
             }
         }
 

@@ -134,15 +134,15 @@ namespace DranoBex.Runtime.MachineID
         public static bool GetCPULogicalProcessors(out int totalLogicalProcessors)
         {
             totalLogicalProcessors = 0;
-            string query = "SELECT NumberOfCores, LogicalProcessors FROM Win32_Processor";
+            string query = "SELECT NumberOfCores, NumberOfLogicalProcessors FROM Win32_Processor";
             var processorsearch = new ManagementObjectSearcher(query);
             try
             {
                 foreach (ManagementObject result in processorsearch.Get())
                 {
                     int numberOfCores = result["NumberofCores"] == null ? 1 : Convert.ToInt32(result["NumberofCores"]);
-                    int logicalProcessors = Convert.ToInt32(result["ThreadCount"]);
-                    totalLogicalProcessors += numberOfCores * logicalProcessors;
+                    int logicalProcessors = Convert.ToInt32(result["NumberOfLogicalProcessors"]);
+                    totalLogicalProcessors += logicalProcessors;
                 }
 
                 return true;
@@ -206,17 +206,17 @@ namespace DranoBex.Runtime.MachineID
 
         public static int GetPhysicalDiskCount()
         {
-            string wqlQuery = "SELECT * FROM Win32_ComputerSystem";
-            var count = GetPropertyFromQuery(wqlQuery, "NumberOfPhysicalDevices").FirstOrDefault();
-            return int.Parse(count);
+            string wqlQuery = "SELECT * FROM Win32_DiskDrive";
+            var count = GetPropertyFromQuery(wqlQuery, "DeviceID").Count;
+            return count;
         }
 
 
         public static int GetLogicalDiskCount()
         {
             string wqlQuery = "SELECT * FROM Win32_LogicalDisk";
-            var count = GetPropertyFromQuery(wqlQuery, "PartitionCount").FirstOrDefault();
-            return int.Parse(count);
+            var count = GetPropertyFromQuery(wqlQuery, "DeviceID").Count;
+            return count;
         }
 
 

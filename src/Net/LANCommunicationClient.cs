@@ -17,7 +17,8 @@ namespace DranoBex.Runtime.Net
             SocketType socketType = SocketType.Stream, ProtocolType type = ProtocolType.Tcp)
         {
             base.CreatSocket(ip, port, addressFamily, socketType, type);
-            socket.Connect(ipAddress);
+            try { socket.Connect(ipAddress); }
+            catch { socket.Dispose(); socket = null; throw; }
             return socket;
         }
 
@@ -31,7 +32,9 @@ namespace DranoBex.Runtime.Net
 
             ipAddress = new IPEndPoint(IPAddress.Parse(ip), port);
             socket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(ipAddress);
+            // A failed connect drops the socket, so a later call can try again.
+            try { socket.Connect(ipAddress); }
+            catch { socket.Dispose(); socket = null; throw; }
         }
 
         public void SendMessageString(string message)
@@ -51,9 +54,13 @@ namespace DranoBex.Runtime.Net
                 {
                     // Receive blocks on its own; the sleep adds up to 100 ms before each read.
                     Thread.Sleep(100);
-                    var length = socket.Receive(data);
+                    int length;
+                    try { length = socket.Receive(data); }
+                    catch (SocketException) { break; }
+                    // Zero bytes means the server closed the connection, which ends the session.
                     if (length > 0)
                         receiveMessageAsync?.Invoke(encoder.GetString(data, 0, length));
+                    else break;
                 }
             });
             // A background thread does not keep the process alive on exit.

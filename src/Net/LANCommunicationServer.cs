@@ -21,7 +21,7 @@ namespace DranoBex.Runtime.Net
         /// <summary>
         /// 接收端开启监听
         /// </summary>
-        void StartServer()
+        public void StartServer()
         {
             // The backlog is 10 pending connections not yet accepted.
             socket.Listen(10); //监听 并设置监听数量为10;

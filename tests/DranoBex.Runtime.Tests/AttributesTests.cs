@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Deconstruction.Type.Peculiarity;
 using DranoBex.Runtime.CustomEditor;
 using DranoBex.Runtime.CustomEditor.MenuAttribute;
@@ -58,6 +59,12 @@ namespace DranoBex.Runtime.Tests
                 object child = new AttributesPanelChild();
                 Assert.Equal("attributes-mp", CanFindPropertyAttribute.GetMyAttribute<CanFindPropertyAttribute>(child, "mana").PropertyTag);
                 Assert.Null(CanFindPropertyAttribute.GetMyAttribute<CanFindPropertyAttribute>(child, "height"));
+
+                // The scan registers by tag; "health" is found on the panel and again on its child.
+                typeof(CanFindPropertyAttribute).GetMethod("FictionRelevancy", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { typeof(AttributesPanel).Assembly });
+                Assert.Equal("attributes-hp", CanFindPropertyAttribute.GlobalAttributeTagPair["attributes-hp"].PropertyTag);
+                Assert.False(CanFindPropertyAttribute.GlobalAttributeTagPair.ContainsKey("health"));
             }
             finally
             {

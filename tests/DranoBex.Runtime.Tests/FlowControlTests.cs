@@ -15,6 +15,8 @@ namespace DranoBex.Runtime.Tests
 
     public class FlowHost : MonoBehaviour { }
 
+    public class FlowOperation : DranoBex.Runtime.Coroutine.MyCustomAsyncOperation { public void Finish() => progress = 1f; }
+
     public class FlowControlTests
     {
         [Fact]
@@ -129,6 +131,26 @@ namespace DranoBex.Runtime.Tests
             EngineHost.Frames(4);
             Assert.Equal(new[] { "A+", "A-", "B+", "B-", "A+", "A-", "B+", "B-", "A+" }, log);
             Assert.Equal(3, recovered());
+        }
+
+        IEnumerator WaitFor(object operation, List<string> log)
+        {
+            yield return operation;
+            log.Add("done");
+        }
+
+        [Fact]
+        public void ACoroutineWaitsUntilACustomOperationIsDone()
+        {
+            EngineHost.Boot();
+            var operation = new FlowOperation();
+            var log = new List<string>();
+            new GameObject("Operation").AddComponent<FlowHost>().StartCoroutine(WaitFor(operation, log));
+            EngineHost.Frames(2);
+            Assert.Empty(log);
+            operation.Finish();
+            EngineHost.Frames(2);
+            Assert.Equal(new[] { "done" }, log);
         }
 
         [Fact]

@@ -62,8 +62,11 @@ namespace DranoBex.Runtime.Tests
                 Assert.Equal(0, logger.Count);
 
                 logger.WarnLog("c");
-                Assert.True(logger.AsyncSendUnityLogs(true).Wait(5000));
-                Assert.Equal(0, logger.Count);
+                var sending = logger.AsyncSendUnityLogs(true);
+                logger.Log("d");
+                Assert.True(sending.Wait(5000));
+                Assert.Equal(1, logger.Count);
+                Assert.Equal("d", logger[0].Context);
             }
             finally { Console.SetOut(old); }
 

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using DranoBex.Runtime.MachineID;
+using DranoBex.Runtime.Net;
 using Xunit;
 using static DranoBex.Runtime.Tests.TestLog;
 
@@ -11,6 +15,46 @@ namespace DranoBex.Runtime.Tests
 {
     public class MachineIdentityTests
     {
+        class LanClient : LANCommunicationClient { public Thread Session => ProcessingThread; }
+
+        [Fact]
+        public void ALanClientReachesTheServerRetriesAfterARefusalAndEndsWhenClosed()
+        {
+            var server = new LANCommunicationServer();
+            var listening = server.CreatSocket("127.0.0.1", 0);
+            try
+            {
+                server.StartServer();
+                var first = new LanClient();
+                first.StartConnect("127.0.0.1", ((IPEndPoint)listening.LocalEndPoint).Port);
+                first.SendMessageString("hello");
+            }
+            finally { listening.Dispose(); }
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var client = new LanClient();
+            Assert.ThrowsAny<SocketException>(() => client.StartConnect("127.0.0.1", port));
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            try
+            {
+                client.StartConnect("127.0.0.1", port);
+                var accept = listener.AcceptSocketAsync();
+                Assert.True(accept.Wait(5000), "the second connect was not made");
+                var received = new ConcurrentQueue<string>();
+                client.StartQuickMessageSession(received.Enqueue);
+                accept.Result.Send(Encoding.UTF8.GetBytes("hi"));
+                accept.Result.Shutdown(SocketShutdown.Both);
+                accept.Result.Close();
+                Assert.True(client.Session.Join(5000), "the session did not end when the server closed");
+                Assert.Equal("hi", string.Concat(received));
+            }
+            finally { listener.Stop(); }
+        }
+
         [Fact]
         public void TheMachineIsNamedAndItsAddressesFound()
         {

@@ -76,9 +76,11 @@ namespace CentralizeLog.Log
 
         public async Task AsyncSendUnityLogs(bool thenClean = false)
         {
-            foreach (var log in uCLogs.ToArray())
-                await AsyncSendUnityLog(log);
+            // Cleaned when the logs are taken, so logs added while these are sent stay queued.
+            var logs = uCLogs.ToArray();
             if (thenClean) ClearMessages();
+            foreach (var log in logs)
+                await AsyncSendUnityLog(log);
         }
 
         public void ClearMessages()

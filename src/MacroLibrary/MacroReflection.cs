@@ -733,9 +733,9 @@ namespace DranoBex.Runtime.MacroLibrary
                 method = type.GetMethod(methodName, RuntimeFlags, null, parameterTypes, null);
                 if (method != null) return method;
             }
-            // Falls back to the first method with that name in whatever order GetMethods returns
-            // them, so overloads may resolve unpredictably.
-            var methodInfo = type.GetMethods(RuntimeFlags).FirstOrDefault(m => m.Name == methodName);
+            // Falls back to the first method with that name that has room for every argument,
+            // else to the first with that name, in whatever order GetMethods returns them.
+            var methodInfo = type.GetMethods(RuntimeFlags).Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length < parameterTypes.Length).FirstOrDefault();
             if (methodInfo == null)
             {
                 // Logs and returns null instead of throwing, so callers must check for null

@@ -16,8 +16,27 @@ namespace DranoBex.Runtime.Nav
         /// </summary>
         public UnityEngine.Vector3 Position;
 
-        public AStartNode3(UnityEngine.Vector3 pos, AStartNode3 parent = null) : base(parent) { this.Position = pos; }
+        public AStartNode3(UnityEngine.Vector3 pos, AStartNode3 parent = null) : base(parent) { this.Position = pos; Homologous = new PositionTarget(pos); }
         public AStartNode3(IAstartNavNeighborNode target, AStartNode3 parent = null) : this(target.AstartNavNodePosition3, parent) { Homologous = target; IsHomoValid = true; }
+
+        /// <summary>
+        /// Target of a node made from a position alone: a straight-line cost at price 1 and no
+        /// neighbours.
+        /// </summary>
+        class PositionTarget : IAstartNavNeighborNode
+        {
+            readonly UnityEngine.Vector3 position;
+            public PositionTarget(UnityEngine.Vector3 position) { this.position = position; }
+            public AStartDistanceType DistanceType => AStartDistanceType.Euclidean;
+            public float Price => 1;
+            public float Price2 => 1.414213f;
+            public float Price3 => 1.732051f;
+            public UnityEngine.Vector2 AstartNavNodePosition2 => position;
+            public UnityEngine.Vector3 AstartNavNodePosition3 => position;
+            public int GetAstartNavNeighborCount() => 0;
+            public IAstartNavNeighborNode GetAstartNavNeighbor(int index) => throw new ArgumentOutOfRangeException(nameof(index));
+            public float GetDistance(IAstartNavNeighborNode other) => UnityEngine.Vector3.Distance(position, other.AstartNavNodePosition3);
+        }
 
         #region 距离算法
 

@@ -115,6 +115,13 @@ namespace DranoBex.Runtime.Tests
             Assert.Equal(2f * MathF.Sqrt(14), D3(AStartDistanceType.Euclidean), 4);
             Assert.Equal(20f, D3(AStartDistanceType.Custom));
 
+            // A node made from a position alone measures a straight line and is reached at price 1.
+            var spot = new AStartNode3(new Vector3(3, 4, 2));
+            Assert.Equal(6f, spot.GetDistance(to));
+            from.DistanceType = AStartDistanceType.Manhattan;
+            spot.SetScore(n3, spot);
+            Assert.Equal(9f, spot.F);
+
             var log = TestLog.Capture(() =>
             {
                 Assert.Equal(0f, D2((AStartDistanceType)99));

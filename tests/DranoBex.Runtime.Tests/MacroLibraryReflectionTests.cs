@@ -29,6 +29,8 @@ namespace DranoBex.Runtime.Tests
         public void Fail() => throw new InvalidOperationException("boom");
         public void Add() => calls += 100;
         public void Add(int v) => calls += v;
+        public string Say() => "nothing";
+        public string Say(string word) => word ?? "null";
     }
 
     public abstract class ReflShape { public ReflShape() { } }
@@ -110,6 +112,10 @@ namespace DranoBex.Runtime.Tests
             MacroReflection.OverridingInvoke("Add", sample, 3);
             MacroReflection.OverridingInvoke("Add", sample);
             Assert.Equal(105, sample.calls);
+            // A null or a value to convert still reaches the overload that takes an argument.
+            Assert.Equal("null", MacroReflection.OverridingInvoke<ReflSample, string>("Say", sample, new object[] { null }));
+            Assert.True(MacroReflection.OverridingSafeInvoke(typeof(ReflSample), "Add", out object _, sample, 4L));
+            Assert.Equal(109, sample.calls);
 
             var twice = typeof(ReflSample).ConvertToDelegate<Func<int, int>>(sample, "Twice", typeof(int), typeof(int));
             Assert.Equal(8, twice(4));

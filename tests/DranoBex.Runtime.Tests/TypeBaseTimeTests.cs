@@ -42,6 +42,7 @@ namespace DranoBex.Runtime.Tests
                 TimingStamp seconds = 90.5;
                 Assert.Equal(TimeSpan.FromSeconds(90.5), seconds.TimeSpan);
                 Assert.Equal(90.5, (double)seconds);
+                Assert.Equal(-60.0, (double)((TimingStamp)60.0 - TimeSpan.FromMinutes(2)));
                 Assert.True(seconds > 90.0 && seconds < 91.0 && 91.0 > seconds);
                 Assert.True(seconds > TimeSpan.FromSeconds(90) && seconds < TimeSpan.FromSeconds(91));
                 Assert.True(ten > 63839700000.0 - 1 && ten < 63839700000.0 + 1);
@@ -85,6 +86,11 @@ namespace DranoBex.Runtime.Tests
             var names = new List<string> { a.Next(), b.Next(), a.Next() };
             names.AddRange(Namer.List(2));
             Assert.Equal(5, names.Distinct().Count());
+            // Instances that named in an earlier second take turns in the next one.
+            long second = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            while (DateTimeOffset.UtcNow.ToUnixTimeSeconds() == second) Thread.Sleep(20);
+            names.AddRange(new[] { a.Next(), b.Next(), a.Next(), b.Next() });
+            Assert.Equal(9, names.Distinct().Count());
         }
     }
 }

@@ -130,19 +130,20 @@ namespace DranoBex.Runtime.Type.Base
         /// </summary>
         IEnumerator<string> TimeFlagsTempStorage;
         bool TimeFlagsTempStorageValid = false;
+        long TimeFlagsTempStorageStamp;
         /// <summary>
         /// 仅用于添加分代数据的指示序列 该方法可在指示时间戳相同的情况下快速取出逆序数据
         /// </summary>
         protected string GetUniversalTimeFlagsName()
         {
-            // Restarts the sequence when the second changes or on first use. unixTimestamp is
-            // static and set by any read of Timestamp, while the enumerator belongs to each
-            // instance.
-            if (unixTimestamp != GetUniversalTimeFlag() || !TimeFlagsTempStorageValid)
+            // Restarts the sequence on first use or when this instance's second has passed, so no
+            // instance goes on naming with an old stamp.
+            if (TimeFlagsTempStorageStamp != GetUniversalTimeFlag() || !TimeFlagsTempStorageValid)
             {
                 if (TimeFlagsTempStorageValid) TimeFlagsTempStorage.Dispose();
                 TimeFlagsTempStorage = GetUniversalTimeFlagsNames();
                 TimeFlagsTempStorageValid = true;
+                TimeFlagsTempStorageStamp = GetUniversalTimeFlag();
             }
 
             if (TimeFlagsTempStorage.MoveNext())

@@ -117,11 +117,8 @@ namespace DranoBex.Runtime.Type.Base
         }
         private TimeSpan GetAsTimeSpan(long tick)
         {
-            // Negative ticks read back as the largest TimeSpan.
-            if (tick >= 0)
-                return new TimeSpan(tick);
-            else
-                return new TimeSpan(long.MaxValue);
+            // A span may be negative, such as a later time subtracted from an earlier one.
+            return new TimeSpan(tick);
         }
         private void SetAsDatetime(DateTime datetime)
         {

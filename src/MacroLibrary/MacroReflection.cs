@@ -133,9 +133,13 @@ namespace DranoBex.Runtime.MacroLibrary
         }
         static bool OverridingMethodCheck(Type type, string methodName, params object[] parameters)
         {
-            var method = type.GetFirstVisibilityMethod(methodName, parameters?.Select(p => p?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes);
+            var method = type.GetFirstVisibilityMethod(methodName, ArgumentTypes(parameters));
             return method != null && method.MethodTypeCheck(parameters);
         }        
+        /// <summary>
+        /// The runtime types of the arguments, a null one read as object.
+        /// </summary>
+        static Type[] ArgumentTypes(object[] parameters) => parameters?.Select(p => p?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes;
         static bool MethodTypeCheck(this MethodInfo method,params object[] parameters)
         {            
             parameters ??= Array.Empty<object>();
@@ -263,7 +267,7 @@ namespace DranoBex.Runtime.MacroLibrary
         [MethodImpl (MethodImplOptions.AggressiveInlining)]
         static ResultT OverridingInvoke<ResultT>(Type type, string methodName, object obj, params object[] parameters)
         {
-            var method = type.GetFirstVisibilityMethod(methodName, parameters?.Select(p => p?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes);
+            var method = type.GetFirstVisibilityMethod(methodName, ArgumentTypes(parameters));
             // The lookup returns null rather than throwing, so the missing-method error is raised
             // here.
             if (method == null) throw new ArgumentException("方法 " + methodName + " 无法在 " + type.FullName + " 中找到");
@@ -720,19 +724,14 @@ namespace DranoBex.Runtime.MacroLibrary
             if (type == null) throw new ArgumentNullException(nameof(type));
             // An empty name is rejected the same way as a null one.
             if (string.IsNullOrEmpty(methodName)) throw new ArgumentNullException(nameof(methodName));
-            // A parameterless overload is preferred when no parameter types are given.
+            // The overload taking exactly the given types is preferred; with none given, that is
+            // the parameterless one.
             var method = type.GetMethod(methodName,
                 RuntimeFlags,
                 null,
-                Type.EmptyTypes,
+                parameterTypes,
                 null);        
-            if (method != null && parameterTypes.Length == 0) return method;
-            // The typed lookup runs only when types were given.
-            if (parameterTypes.Length > 0)
-            {
-                method = type.GetMethod(methodName, RuntimeFlags, null, parameterTypes, null);
-                if (method != null) return method;
-            }
+            if (method != null) return method;
             // Falls back to the first method with that name that has room for every argument,
             // else to the first with that name, in whatever order GetMethods returns them.
             var methodInfo = type.GetMethods(RuntimeFlags).Where(m => m.Name == methodName).OrderBy(m => m.GetParameters().Length < parameterTypes.Length).FirstOrDefault();

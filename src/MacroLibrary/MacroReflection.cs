@@ -217,13 +217,13 @@ namespace DranoBex.Runtime.MacroLibrary
             // An empty type list is read as "no parameters, void return", so the return check
             // below always has a last element to use.
             if (types.Length == 0) types = new[] { typeof(void) };
-            var methodInfos = method.GetParameters();
+            var methodParameters = method.GetParameters();
             // The last entry of types is the return type and the ones before it are parameter
             // types, for example (int, string, bool) means f(int, string) returning bool.
             var lastIndex = types.Length - 1;
-            for (int i = 0; i < methodInfos.Length; i++)
+            for (int i = 0; i < methodParameters.Length; i++)
             {
-                var par = methodInfos[i];
+                var par = methodParameters[i];
                 // Parameters from the return-type slot onward must be optional; the first such
                 // parameter ends the parameter check.
                 if (i >= lastIndex)
@@ -235,11 +235,11 @@ namespace DranoBex.Runtime.MacroLibrary
                 // Parameter types must match exactly; derived or convertible types are rejected.
                 if (par.ParameterType != types[i]) return false;
             }
-            var rerurn = method.ReturnType;
+            var returnType = method.ReturnType;
             // A void method matches a null or typeof(void) return entry, because IsVoidType treats
             // both as void.
-            if (rerurn == typeof(void)) return IsVoidType(types[lastIndex]);
-            else return types[lastIndex] == rerurn;
+            if (returnType == typeof(void)) return IsVoidType(types[lastIndex]);
+            else return types[lastIndex] == returnType;
         }
         public static void OverridingInvoke(string methodName, object obj) {
             OverridingInvoke<object>(obj.GetType(), methodName, obj);
@@ -489,16 +489,16 @@ namespace DranoBex.Runtime.MacroLibrary
         }
         public static bool GetEnumAttribute<T,K>(Enum target,out Attribute atb) where T:struct,IComparable,IFormattable where K:Attribute
         {
-            var current= typeof(T);
-            if (!current.IsEnum) throw new Exception("给定值并非枚举");
+            var enumType= typeof(T);
+            if (!enumType.IsEnum) throw new Exception("给定值并非枚举");
             // Enum members are compared by their values converted to Int32, so enum values outside
             // the int range throw in Convert.ToInt32.
-            foreach (var enumType in current.GetFields(BindingFlags.Static | BindingFlags.Public))
-                if (Convert.ToInt32(target) == Convert.ToInt32(enumType.GetValue(null)))
+            foreach (var member in enumType.GetFields(BindingFlags.Static | BindingFlags.Public))
+                if (Convert.ToInt32(target) == Convert.ToInt32(member.GetValue(null)))
                 {
                     // Returns true once a member matches, even if it has no K attribute; atb is
                     // null in that case.
-                    atb = enumType.GetCustomAttribute<K>();
+                    atb = member.GetCustomAttribute<K>();
                     return true;
                 }
             atb = null;
@@ -545,10 +545,10 @@ namespace DranoBex.Runtime.MacroLibrary
         public static bool CanvertFieldRename<RenameType>(Type type, string name, out string rename, Func<RenameType, string> getRename) where RenameType : Attribute 
         {
             // Matching is by exact, case-sensitive field name.
-            var is_item = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(name, item.Name));
-            if (is_item != null)
+            var field = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(name, item.Name));
+            if (field != null)
             {
-                rename = getRename.Invoke(is_item.GetCustomAttribute<RenameType>());
+                rename = getRename.Invoke(field.GetCustomAttribute<RenameType>());
                 return true;
             }
             else
@@ -561,11 +561,11 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // The second condition compares the name with the attribute object itself, not with
             // its rename string.
-            var is_item = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(name, item.Name) || object.Equals(name, item.GetCustomAttribute<RenameType>()));
-            if (is_item != null)
+            var field = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(name, item.Name) || object.Equals(name, item.GetCustomAttribute<RenameType>()));
+            if (field != null)
             {
                 // selectRename picks between the attribute's rename and the field's own name.
-                rename = selectRename ? getRename.Invoke(is_item.GetCustomAttribute<RenameType>()) : is_item.Name;
+                rename = selectRename ? getRename.Invoke(field.GetCustomAttribute<RenameType>()) : field.Name;
                 return true;
             }
             else
@@ -578,10 +578,10 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // getRename is called for every field, including fields without the attribute, where
             // it receives null.
-            var is_item = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(rename, getRename.Invoke(item.GetCustomAttribute<RenameType>())));
-            if (is_item != null)
+            var field = type.GetRuntimeFields().FirstOrDefault(item => string.Equals(rename, getRename.Invoke(item.GetCustomAttribute<RenameType>())));
+            if (field != null)
             {
-                name = is_item.Name;
+                name = field.Name;
                 return true;
             }
             else
@@ -710,12 +710,12 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // GetMethods with these flags returns only declared and inherited public or protected
             // members; private methods of base types are not included.
-            MethodInfo[] methodInfo = type.GetMethods(bindingFlags);
-            for (int i = 0; i < methodInfo.Length; i++)
+            MethodInfo[] methods = type.GetMethods(bindingFlags);
+            for (int i = 0; i < methods.Length; i++)
             {
-                if (methodInfo[i].Name == methodName)
+                if (methods[i].Name == methodName)
                 {
-                    yield return methodInfo[i];
+                    yield return methods[i];
                 }
             }
         }
@@ -946,35 +946,35 @@ namespace DranoBex.Runtime.MacroLibrary
             foreach (var targetMember in targetMembers)
             {
                 // 如果当前成员无法在目标类型中被访问，即类型不匹配继续下一次
-                var sourceMatchMember = targetType.GetMember(targetMember.Name, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault();
-                if(sourceMatchMember == null) continue;
+                var publicTargetMember = targetType.GetMember(targetMember.Name, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault();
+                if(publicTargetMember == null) continue;
                 // 获取当前成员在源对象的值
-                var memberMatch = sourceType.GetMember(targetMember.Name);
+                var sourceMembers = sourceType.GetMember(targetMember.Name);
                 object sourceValue = null;
-                if (memberMatch != null && memberMatch.Length >0)
+                if (sourceMembers != null && sourceMembers.Length >0)
                 {
-                    if (memberMatch[0] is FieldInfo fieldInfo)
+                    if (sourceMembers[0] is FieldInfo fieldInfo)
                     {
                         sourceValue = fieldInfo.GetValue(source);
                     }
-                    else if (memberMatch[0] is PropertyInfo propertyInfo)
+                    else if (sourceMembers[0] is PropertyInfo propertyInfo)
                     {
                         sourceValue = propertyInfo.GetValue(source);
                     }
                 }
 
                 // 获取当前成员在目标对象的类型
-                var targetMemberType = sourceMatchMember is FieldInfo matchField ? matchField.FieldType : ((PropertyInfo)sourceMatchMember).PropertyType;
+                var targetMemberType = publicTargetMember is FieldInfo matchField ? matchField.FieldType : ((PropertyInfo)publicTargetMember).PropertyType;
 
                 // 使用类型转换器将源对象的值转换为目标成员的类型
                 var convertedValue = ConvertUsingReflection(targetMemberType, sourceValue);
 
                 // 将转换后的值赋值给目标对象的成员
-                if (sourceMatchMember is FieldInfo targetField)
+                if (publicTargetMember is FieldInfo targetField)
                 {
                     targetField.SetValue(targetObject, convertedValue);
                 }
-                else if (sourceMatchMember is PropertyInfo targetProperty)
+                else if (publicTargetMember is PropertyInfo targetProperty)
                 {
                     // Read-only properties are left at the values from the constructor.
                     if (targetProperty.CanWrite)

@@ -84,13 +84,13 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             return target
                 .GetTargetRuntimeFieldsAttribute<T>()
-                .Select(a => ((object) a.Item1.GetValue(target), a.Item2));
+                .Select(a => (a.Item1.GetValue(target), a.Item2));
         }
         public static IEnumerable<(object, T)> GetTargetRuntimePropertiesValueWithAttribute<T>(this object target) where T : Attribute 
         {
             return target
                 .GetTargetRuntimePropertiesAttribute<T>()
-                .Select(a => ((object)a.Item1.GetValue(target), a.Item2));
+                .Select(a => (a.Item1.GetValue(target), a.Item2));
         }        
         public static float GetFloatValue(this MemberInfo info,object obj) {
             switch (info) {
@@ -298,10 +298,9 @@ namespace DranoBex.Runtime.MacroLibrary
             try
             {
                 // obj is ignored by Invoke for static methods, so null can be passed for those.
-                var r = method.Invoke(obj, invokeParameters);
                 // A null result from a void or null-returning method casts to default for
                 // reference types; a value-type ResultT with a null result throws.
-                return (ResultT)r;
+                return (ResultT)method.Invoke(obj, invokeParameters);
             }
             catch (TargetInvocationException ex)
             {
@@ -476,8 +475,7 @@ namespace DranoBex.Runtime.MacroLibrary
             {
                 // ChangeType works only for IConvertible values; other failures are logged and
                 // reported as false.
-                var v = Convert.ChangeType(obj, typeof(T));
-                result = (T)v;
+                result = (T)Convert.ChangeType(obj, typeof(T));
                 return true;
             }
             catch (Exception e)

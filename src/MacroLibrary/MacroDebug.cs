@@ -33,13 +33,13 @@ namespace DranoBex.Runtime.MacroLibrary
 		{
 			// The formatted text is not used; the raw format and args are forwarded.
 			string message = string.Format(format, args);
-			SrouceLogFormat(logType, LogOption.NoStacktrace, context, format, args);
+			SourceLogFormat(logType, LogOption.NoStacktrace, context, format, args);
 		}
 		public void LogException(Exception exception, Object context)
 		{
-			SrouceLogException(exception, context);
+			SourceLogException(exception, context);
 		}
-		static void SrouceLogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args)
+		static void SourceLogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args)
 		{
 			if (logFormatInfo == null)
 			{
@@ -58,7 +58,7 @@ namespace DranoBex.Runtime.MacroLibrary
 				logFormatInfo.Invoke(defaultHandler, parameters);
 			}
 		}
-		private static void SrouceLogException(Exception exception, Object context)
+		private static void SourceLogException(Exception exception, Object context)
 		{
 			if (LogExceptionInfo == null)
 			{

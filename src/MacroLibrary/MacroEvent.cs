@@ -14,9 +14,9 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 返回当前场合Delegate的名称
         /// </summary>
         public static string GetDelegateFullName<T>(this T @delegate) where T : System.Delegate {
-            var t = @delegate.Method.DeclaringType;
-            var assemName = t.Assembly.GetName().Name;
-            var fullname = t.FullName;
+            var declaringType = @delegate.Method.DeclaringType;
+            var assemName = declaringType.Assembly.GetName().Name;
+            var fullname = declaringType.FullName;
             var name = @delegate.Method.Name;
             // Built from the method the delegate calls (the last one of a multicast), so each
             // delegate has its own flag.
@@ -44,9 +44,9 @@ namespace DranoBex.Runtime.MacroLibrary {
             // A caller passing true bypasses the flag check for this delegate.
             if (!fromReturnZero)
             {
-                if (DelegateFlagSet.TryGetValue(myname, out var flag))
+                if (DelegateFlagSet.TryGetValue(myname, out var running))
                 {
-                    if (flag) return false;
+                    if (running) return false;
                     DelegateFlagSet[myname] = true;
                 }
                 else DelegateFlagSet.Add(myname, true);
@@ -55,8 +55,8 @@ namespace DranoBex.Runtime.MacroLibrary {
             // Each Action entry is invoked directly; other delegates go through DynamicInvoke with
             // no arguments.
             foreach (var item in invokedEvent.GetInvocationList()) {
-                if (item is Action casttest) {
-                    casttest();
+                if (item is Action action) {
+                    action();
                     continue;
                 }
 

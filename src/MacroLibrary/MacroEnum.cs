@@ -152,8 +152,8 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         public static int OrderIndex(T order) {
             Init();
-            long iorder = System.Convert.ToInt64(order);
-            if (enumValueDictionary.TryGetValue(iorder, out var index)) {
+            long key = System.Convert.ToInt64(order);
+            if (enumValueDictionary.TryGetValue(key, out var index)) {
                 return index;
             }
             return -1;
@@ -209,9 +209,9 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         /// <returns></returns>
         public static bool CheckEnum(T examineCC, T filterCC) {
-            var i_filterCC = Convert.ToInt32(filterCC);           //过滤器
-            var exMask = Convert.ToInt32(examineCC) & i_filterCC;//仅保留过滤器中存在的枚举
-            var diff = exMask ^ i_filterCC;
+            var filter = Convert.ToInt32(filterCC);           //过滤器
+            var exMask = Convert.ToInt32(examineCC) & filter;//仅保留过滤器中存在的枚举
+            var diff = exMask ^ filter;
 
             // True only when the filter is non-zero and every filter bit is present. Example:
             // examine 0b0111, filter 0b0101 gives mask 0b0101, diff 0, true; examine 0b0100 gives
@@ -343,9 +343,9 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// </summary>
         /// <returns></returns>
         public static bool CheckEnum<T>(T examineCC, T filterCC) where T : Enum {
-            var i_filterCC = Convert.ToInt64(filterCC);           //过滤器
-            var exMask = Convert.ToInt64(examineCC) & i_filterCC;//仅保留过滤器中存在的枚举
-            var diff = exMask ^ i_filterCC;
+            var filter = Convert.ToInt64(filterCC);           //过滤器
+            var exMask = Convert.ToInt64(examineCC) & filter;//仅保留过滤器中存在的枚举
+            var diff = exMask ^ filter;
 
             // Same rule as the generic-instance version: filter zero always gives false.
             return exMask > 0 && !(diff > 0);             //仅保留过滤器中存在的枚举
@@ -357,20 +357,20 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面增加某些枚举
         /// </summary>
         public static void SetEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt64(target);
-            othera |= Convert.ToInt64(value);
+            var bits = Convert.ToInt64(target);
+            bits |= Convert.ToInt64(value);
             // Enum.ToObject turns the combined value back into T even when no single member has that
             // value.
-            target = (T)Enum.ToObject(typeof(T), othera);
+            target = (T)Enum.ToObject(typeof(T), bits);
         }
 
         /// <summary>
         /// 在指定的枚举值里面移除某些枚举
         /// </summary>
         public static void ResetEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt64(target);
-            othera &= ~Convert.ToInt64(value);         //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
-            target = (T)Enum.ToObject(typeof(T), othera);
+            var bits = Convert.ToInt64(target);
+            bits &= ~Convert.ToInt64(value);         //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
+            target = (T)Enum.ToObject(typeof(T), bits);
         }
 
         /// <summary>
@@ -388,10 +388,10 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面翻转某些枚举
         /// </summary>
         public static void FlipEnum<T>(ref T target, T value) where T : Enum {
-            var othera = Convert.ToInt64(target);
+            var bits = Convert.ToInt64(target);
             // Bits already present are cleared, absent ones set; flipping twice restores target.
-            othera ^= Convert.ToInt64(value);          //异或取反,如果目标已经有了就相当于移除了
-            target = (T)Enum.ToObject(typeof(T), othera);
+            bits ^= Convert.ToInt64(value);          //异或取反,如果目标已经有了就相当于移除了
+            target = (T)Enum.ToObject(typeof(T), bits);
         }
     }
 }

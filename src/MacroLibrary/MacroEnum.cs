@@ -252,8 +252,7 @@ namespace DranoBex.Runtime.MacroLibrary {
         /// 在指定的枚举值里面移除某些枚举
         /// </summary>
         public static void ResetEnum(ref int target, T value) {
-            // ~ of an int is already an int, so the outer Convert changes nothing.
-            target &= Convert.ToInt32(~Convert.ToInt32(value));              //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
+            target &= ~Convert.ToInt32(value);              //按位取反后执行与左侧为1,右侧为0保留,右侧为1左侧为0剔除
         }
 
         /// <summary>

@@ -135,12 +135,12 @@ namespace DranoBex.Runtime.MacroLibrary
 				// The identifier is tried first as an index; a negative or out-of-range number
 				// falls back to a lookup by name.
 				string identifier = match.Groups[3].Value;
-				var type = int.TryParse(identifier, out int index);
+				var isNumber = int.TryParse(identifier, out int index);
 				UriMap uriMap;
 				switch (match.Groups[2].Value.ToLower())
 				{
 					case "scheme":
-						if (type && 0 <= index)
+						if (isNumber && 0 <= index)
 						{
 							uriMap = index >= Scheme.Count ? UriMap.FindAddress(Scheme, identifier) : Scheme[index];
 							result = match.Groups[1].Value + uriMap + match.Groups[4].Value;
@@ -152,7 +152,7 @@ namespace DranoBex.Runtime.MacroLibrary
 						}
 						break;
 					case "host":
-						if (type && 0 <= index)
+						if (isNumber && 0 <= index)
 						{
 							uriMap = index >= Host.Count ? uriMap = UriMap.FindAddress(Host, identifier) : Host[index];
 							result = match.Groups[1].Value + uriMap + match.Groups[4].Value;

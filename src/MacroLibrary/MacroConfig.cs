@@ -154,7 +154,7 @@ namespace DranoBex.Runtime.MacroLibrary
 					case "host":
 						if (isNumber && 0 <= index)
 						{
-							uriMap = index >= Host.Count ? uriMap = UriMap.FindAddress(Host, identifier) : Host[index];
+							uriMap = index >= Host.Count ? UriMap.FindAddress(Host, identifier) : Host[index];
 							result = match.Groups[1].Value + uriMap + match.Groups[4].Value;
 						}
 						else

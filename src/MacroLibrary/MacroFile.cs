@@ -82,11 +82,11 @@ namespace DranoBex.Runtime.MacroLibrary
         {
 
             if (filePath == null) throw new ArgumentNullException("给定文件路径为空，无法计算哈希");
-            using (SHA256 mySHA256 = SHA256.Create())
+            using (SHA256 sha256 = SHA256.Create())
             {
                 using (BufferedStream bufferedFileStream = new BufferedStream(File.OpenRead(filePath), 1200000))
                 {
-                    byte[] hashValue = mySHA256.ComputeHash(bufferedFileStream);
+                    byte[] hashValue = sha256.ComputeHash(bufferedFileStream);
                     return BitConverter.ToString(hashValue).Replace("-", "");
                 }
             }
@@ -296,13 +296,13 @@ namespace DranoBex.Runtime.MacroLibrary
         [Obsolete]
         public static bool ReadObjectFormDataPathJsonFile<T>(string filePath,out T obj, JsonSerializerSettings setting = null)
         {
-            var streamingFile = GetDataPathFile(filePath);
-            if (!File.Exists(streamingFile))
+            var dataPathFile = GetDataPathFile(filePath);
+            if (!File.Exists(dataPathFile))
             {
                 obj = default;
                 return false;
             }
-            obj = ReadObjectFormJsonFile<T>(streamingFile, setting);
+            obj = ReadObjectFormJsonFile<T>(dataPathFile, setting);
             return true;
         }
         [Obsolete]
@@ -319,13 +319,13 @@ namespace DranoBex.Runtime.MacroLibrary
         [Obsolete]
         public static bool ReadObjectFormPersistentDataPathJsonFile<T>(string filePath,out T obj, JsonSerializerSettings setting = null)
         {
-            var streamingFile = GetPersistentDataPath(filePath);
-            if (!File.Exists(streamingFile))
+            var persistentFile = GetPersistentDataPath(filePath);
+            if (!File.Exists(persistentFile))
             {
                 obj = default;
                 return false;
             }
-            obj = ReadObjectFormJsonFile<T>(streamingFile, setting);
+            obj = ReadObjectFormJsonFile<T>(persistentFile, setting);
             return true;
         }
         #endregion
@@ -364,11 +364,11 @@ namespace DranoBex.Runtime.MacroLibrary
                 {
                     if (WindowsHandle.handle != null && WebGLHandle.handle != null && activeFileHandle != null) { } else
                     {
-                        var platformFileHandle = MacroReflection.GetAllAssignableTypeInExecuteAssembly(typeof(CrossPlatformFileHandle));
-                        foreach (var platform in platformFileHandle)
+                        var handleTypes = MacroReflection.GetAllAssignableTypeInExecuteAssembly(typeof(CrossPlatformFileHandle));
+                        foreach (var handleType in handleTypes)
                         {
-                            var field = platform.GetField("handle", BindingFlags.Static | BindingFlags.Public);
-                            field.SetValue(activeFileHandle, MacroReflection.OverridingInstance(platform));
+                            var field = handleType.GetField("handle", BindingFlags.Static | BindingFlags.Public);
+                            field.SetValue(activeFileHandle, MacroReflection.OverridingInstance(handleType));
                         }
                     }
 

@@ -265,7 +265,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// Enumeration callback: returning true on every path keeps the enumeration going even
         /// after an invalid handle or a failed lookup.
         /// </summary>
-        internal static bool mg(System.IntPtr hMonitor, System.IntPtr hdcMonitor, ref Rect rect, System.IntPtr data)
+        internal static bool CollectMonitorInfo(System.IntPtr hMonitor, System.IntPtr hdcMonitor, ref Rect rect, System.IntPtr data)
         {
             var mi = new MonitorInfoEx();
             mi.Size = System.Runtime.InteropServices.Marshal.SizeOf(mi);
@@ -319,7 +319,7 @@ namespace DranoBex.Runtime.MacroLibrary
                     monitorInfoExes.Clear();
                 }
 
-                EnumDisplayMonitors(System.IntPtr.Zero, System.IntPtr.Zero, mg, System.IntPtr.Zero);
+                EnumDisplayMonitors(System.IntPtr.Zero, System.IntPtr.Zero, CollectMonitorInfo, System.IntPtr.Zero);
             }
 
             // Returns the live cached list, not a copy; the next refresh clears it in place.

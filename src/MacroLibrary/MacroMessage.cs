@@ -71,10 +71,10 @@ namespace DranoBex.Runtime.MacroLibrary
                 
                 bool result = false;
 
-                foreach (var invert in Delegates.Where(a => a.Identify == eventName))
+                foreach (var delegation in Delegates.Where(a => a.Identify == eventName))
                 {
                     result = true;
-                    invert.AutoInvokeMessage(message);
+                    delegation.AutoInvokeMessage(message);
                 }
 
                 if (!result)
@@ -288,12 +288,12 @@ namespace DranoBex.Runtime.MacroLibrary
             private Type[] parameterTypes;
             private object[] parameters;
             internal string name;
-            private object fundamental;
+            private object instance;
 
             public CallableTarget(object target, string name)
             {
                 this.name = name;
-                fundamental = target;
+                instance = target;
                 parameterTypes = Array.Empty<Type>();
                 parameters = Array.Empty<object>();
                 Type type = target.GetType();
@@ -305,7 +305,7 @@ namespace DranoBex.Runtime.MacroLibrary
             public CallableTarget(object target, string name, params Type[] paramaeters)
             {
                 this.name = name;
-                fundamental = target;
+                instance = target;
                 parameterTypes = paramaeters;
                 // Every slot starts with its type's default value until TrySetParameters fills it.
                 parameters = paramaeters.Select(a => MacroReflection.GetDefaultExpressionValue(a)).ToArray();
@@ -317,7 +317,7 @@ namespace DranoBex.Runtime.MacroLibrary
             public CallableTarget(object target, string name, params object[] parameterValues)
             {
                 this.name = name;
-                fundamental = target;
+                instance = target;
                 // Types come from the runtime values, so a null value throws, and a subtype value
                 // can fail to match a method declared with its base type.
                 parameterTypes = parameterValues.Select(a => a.GetType()).ToArray();
@@ -360,8 +360,8 @@ namespace DranoBex.Runtime.MacroLibrary
 
             public object Invoke()
             {
-                return parameterTypes.Length != 0 ? methodInfo.Invoke(fundamental, parameters) : methodInfo.Invoke(
-                    fundamental,
+                return parameterTypes.Length != 0 ? methodInfo.Invoke(instance, parameters) : methodInfo.Invoke(
+                    instance,
                     null);
             }
 
@@ -380,13 +380,13 @@ namespace DranoBex.Runtime.MacroLibrary
             }
         }
 
-        private static Dictionary<string, CallableTarget> delgateDictionary = new Dictionary<string, CallableTarget>();
+        private static Dictionary<string, CallableTarget> callableDictionary = new Dictionary<string, CallableTarget>();
 
         public static void AddCallableFunction(CallableTarget callableTarget)
         {
             // Dictionary.Add throws when the name is already registered; call RemoveEvocation
             // first to replace an entry.
-            delgateDictionary.Add(callableTarget.name, callableTarget);
+            callableDictionary.Add(callableTarget.name, callableTarget);
         }
 
         public static CallableTarget Evocation(string name)
@@ -400,12 +400,12 @@ namespace DranoBex.Runtime.MacroLibrary
 
         public static bool TryEvocation(string name, out CallableTarget callable)
         {
-            return delgateDictionary.TryGetValue(name, out callable);
+            return callableDictionary.TryGetValue(name, out callable);
         }
 
         public static bool RemoveEvocation(string name)
         {
-            return delgateDictionary.Remove(name);
+            return callableDictionary.Remove(name);
         }
 
         #endregion

@@ -164,9 +164,7 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             try
             {
-                string objectString = JsonConvert.SerializeObject(target, Formatting.Indented);
-
-                return objectString;
+                return JsonConvert.SerializeObject(target, Formatting.Indented);
             }
             catch (Exception e)
             {

@@ -364,7 +364,7 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             foreach (var item in TryParseObjEachItemContext(lineDataes))
             {
-                yield return (item.Item1, mp(item.Item2));
+                yield return (item.Item1, ParseMeshPoints(item.Item2));
             }
         }
         #endregion
@@ -491,7 +491,7 @@ namespace DranoBex.Runtime.MacroLibrary
         /// </summary>
         /// <param name="data"> Obj文本行 </param>
         /// <returns> 所有点的集合 </returns>
-        internal static IEnumerable<Vector3> mp(List<string> data)
+        internal static IEnumerable<Vector3> ParseMeshPoints(List<string> data)
         {
             // Lines that are not vertex lines are skipped silently.
             foreach(var v in  data)

@@ -309,7 +309,7 @@ namespace DranoBex.Runtime.MacroLibrary
             }
         }
         
-        static bool SoftInterfaceTodo(this object target,string interfaceName,Action<FieldInfo> isField,Action<PropertyInfo> isProperty) 
+        static bool ApplyToSoftInterface(this object target,string interfaceName,Action<FieldInfo> isField,Action<PropertyInfo> isProperty) 
         {
             var type = target.GetType();
             // A field of that name takes priority over a property with the same name.
@@ -344,7 +344,7 @@ namespace DranoBex.Runtime.MacroLibrary
                 return false;
             }
             object result = null;
-            bool success = SoftInterfaceTodo(target,
+            bool success = ApplyToSoftInterface(target,
                 interfaceName,
                 f =>result = f.GetValue(target),
                 p => result = p.GetValue(target));
@@ -355,7 +355,7 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // A null target yields false and no member lookup.
             if (target == null) return false;
-            var success = SoftInterfaceTodo(target,
+            var success = ApplyToSoftInterface(target,
                 interfaceName,
                 f => f.SetValue(target,value),
                 p => p.SetValue(target,value));

@@ -7,6 +7,6 @@ namespace DranoBex.Runtime.MacroLibrary
         /// <summary>
         /// This list starts empty, and nothing in this class adds to it.
         /// </summary>
-        private static readonly List<string> GreekLettes = new List<string>();
+        private static readonly List<string> TalosLettes = new List<string>();
     }
 }

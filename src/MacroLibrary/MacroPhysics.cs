@@ -14,11 +14,11 @@ namespace DranoBex.Runtime.MacroLibrary
 		{
 			// Uses the first collider found in the hierarchy; with none, a 1-unit half-extent box
 			// is checked.
-			var c = transform.GetComponentInChildren<Collider>();
-			Vector3 colliderCenter = new Vector3(1, 1, 1);
-			if (c != null) colliderCenter = c.bounds.extents;
+			var collider = transform.GetComponentInChildren<Collider>();
+			Vector3 halfExtents = new Vector3(1, 1, 1);
+			if (collider != null) halfExtents = collider.bounds.extents;
 			// The box is centred on the collider's bounds centre, or on the transform without one.
-			return CheckBox(c != null ? c.bounds.center : transform.position, colliderCenter, transform.rotation, layer, queryTriggerInteraction);
+			return CheckBox(collider != null ? collider.bounds.center : transform.position, halfExtents, transform.rotation, layer, queryTriggerInteraction);
 		}
 		public static bool CheckBox(Vector3 center, Vector3 halfExtents, [DefaultValue("Quaternion.identity")] Quaternion orientation, [DefaultValue("DefaultRaycastLayers")] int layermask, [DefaultValue("QueryTriggerInteraction.UseGlobal")] QueryTriggerInteraction queryTriggerInteraction, bool debugDraw = true, float duration = 5)
 		{

@@ -27,8 +27,8 @@ namespace DranoBex.Runtime.MacroLibrary
                         // The editor's GameView type is looked up by name through reflection and
                         // the method handle is cached after the first lookup. A built player has
                         // no editor types, so there the size is the screen's.
-                        var _type = System.Type.GetType("UnityEditor.GameView,UnityEditor");
-                        s_GetSizeOfMainGameView = _type?.GetMethod("GetSizeOfMainGameView", BindingFlags.NonPublic | BindingFlags.Static);
+                        var gameViewType = System.Type.GetType("UnityEditor.GameView,UnityEditor");
+                        s_GetSizeOfMainGameView = gameViewType?.GetMethod("GetSizeOfMainGameView", BindingFlags.NonPublic | BindingFlags.Static);
                     }
                     m_GameSize = s_GetSizeOfMainGameView != null ? (Vector2)s_GetSizeOfMainGameView.Invoke(null, null) : new Vector2(Screen.width, Screen.height);
                 }
@@ -59,9 +59,9 @@ namespace DranoBex.Runtime.MacroLibrary
         }
         public static Vector2 PerpendicularLineOfSightRectangle(this Camera camera, float length)
         {
-            float _fov = camera.fieldOfView;
+            float fov = camera.fieldOfView;
             var screenSize = camera.CameraRendererSize();
-            return PerpendicularLineOfSightRectangle(_fov, screenSize, length);
+            return PerpendicularLineOfSightRectangle(fov, screenSize, length);
         }
         /// <summary>
         /// 根据视场角和距离计算该距离处垂直于视线的平面尺寸
@@ -74,11 +74,11 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // The fov is the vertical angle: height = 2 * tan(fov/2) * length. At 60 degrees and
             // length 10 this gives about 11.55.
-            float val = Mathf.Tan((fov * Mathf.Deg2Rad * 0.5f)) * length * 2f;
+            float height = Mathf.Tan((fov * Mathf.Deg2Rad * 0.5f)) * length * 2f;
             // Width follows from the pixel aspect, so 1920x1080 turns a height of 11.55 into about
             // 20.53.
-            float x = val * screenSize.x / screenSize.y;
-            float y = val;
+            float x = height * screenSize.x / screenSize.y;
+            float y = height;
             return new Vector2(x, y);
         }
         /// <summary>

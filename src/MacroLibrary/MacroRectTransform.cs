@@ -71,15 +71,15 @@ namespace DranoBex.Runtime.MacroLibrary
 
         public static float SineAngleSimilarity(Vector2 origin, Vector2 position, Vector2 delta)
         {
-            var ape  = origin - position;
-            var mape = ape.magnitude;
+            var offset = origin - position;
+            var offsetLength = offset.magnitude;
             // A zero-length offset has no direction, so it returns 0 instead of dividing by zero.
-            if (mape < float.Epsilon) return 0;
+            if (offsetLength < float.Epsilon) return 0;
             // Crossing forward with delta turns delta 90 degrees in the XY plane. The result is
             // the sine of the angle between delta and the offset, scaled by the length of delta.
             var direct = Vector3.Cross(Vector3.forward, delta);
 
-            return Vector2.Dot(direct, ape) / ape.magnitude;
+            return Vector2.Dot(direct, offset) / offset.magnitude;
         }
 
 #region 矩形大小设置相关

@@ -187,7 +187,7 @@ namespace DranoBex.Runtime.MacroLibrary
 
             // New instances are created with no parent. The getComponent delegate decides which
             // component the pool tracks, and it may return null if the prefab lacks it.
-            ObjectPool<T> ob = new ObjectPool<T>(()=>getComponent(UnityEngine.Object.Instantiate(prefab)),
+            return new ObjectPool<T>(()=>getComponent(UnityEngine.Object.Instantiate(prefab)),
                 (c) => {
                 activeOrInactive.MoveOrAddToA(c);
                   var gameObject = getGameobject(c);
@@ -207,8 +207,6 @@ namespace DranoBex.Runtime.MacroLibrary
                       UnityEngine.Object.Destroy(getGameobject(c));
                       onDestroy?.Invoke(c);
                   }, collectioncheck, defaultCapacity, maxSize);
-
-            return ob;
         }
         /// <summary>
         /// 联合集对象池，用于同时控制一种游戏对象预制体和其生成在指定物体下的子级

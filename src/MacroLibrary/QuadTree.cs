@@ -78,12 +78,12 @@ namespace DranoBex.Runtime.MacroLibrary
                 var half_height = boundary.height * 0.5f;
                 var center_x = boundary.x + half_width;
                 var center_y = boundary.y + half_height;
-                var cur_dee = deep + 1;
+                var childDeep = deep + 1;
 
-                childs[0] = new Node(new Rect(boundary.x, center_y, half_width, half_height), cur_dee);
-                childs[1] = new Node(new Rect(boundary.x, boundary.y, half_width, half_height), cur_dee);
-                childs[2] = new Node(new Rect(center_x, center_y, half_width, half_height), cur_dee);
-                childs[3] = new Node(new Rect(center_x, boundary.y, half_width, half_height), cur_dee);
+                childs[0] = new Node(new Rect(boundary.x, center_y, half_width, half_height), childDeep);
+                childs[1] = new Node(new Rect(boundary.x, boundary.y, half_width, half_height), childDeep);
+                childs[2] = new Node(new Rect(center_x, center_y, half_width, half_height), childDeep);
+                childs[3] = new Node(new Rect(center_x, boundary.y, half_width, half_height), childDeep);
 
                 var objs = objectSet;
                 // objectSet is cleared before re-inserting, so Insert routes each object down to a
@@ -143,7 +143,7 @@ namespace DranoBex.Runtime.MacroLibrary
                 if (objectSet != null) 
                     return objectSet;
 
-                var list = new HashSet<T>();
+                var result = new HashSet<T>();
                 if (QuadrantOf(retArea, out var quadrant))
                     return childs[(int)quadrant].Retrieve(retArea);
                 else
@@ -153,9 +153,9 @@ namespace DranoBex.Runtime.MacroLibrary
                         // tests inside that child's bounds.
                         var overlapArea = child.boundary.Intersect(retArea);
                         if (!overlapArea.IsEmpty())
-                            list.UnionWith(child.Retrieve(overlapArea));
+                            result.UnionWith(child.Retrieve(overlapArea));
                     }
-                return list;
+                return result;
             }
         }
 

@@ -79,8 +79,7 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // Matching is by x only. A point with the same x but a different value still counts as
             // contained.
-            var temp = gradientList.Where(a => a.x == item.x);
-            return temp.Any();
+            return gradientList.Where(a => a.x == item.x).Any();
         }
 
         public void CopyTo(GradientPoint<T>[] array, int arrayIndex) { gradientList.CopyTo(array, arrayIndex); }
@@ -91,11 +90,11 @@ namespace DranoBex.Runtime.MacroLibrary
         /// <param name="item">要移除的梯度点信息</param>
         public bool Remove(GradientPoint<T> item)
         {
-            bool suc = gradientList.Remove(item);
+            bool removed = gradientList.Remove(item);
             // The last point is never left out: removing it puts a default point back.
-            if (suc && gradientList.Count <= 0)
+            if (removed && gradientList.Count <= 0)
                 gradientList.Add(new GradientPoint<T>(0));
-            return suc;
+            return removed;
         }
 
         public IEnumerator<GradientPoint<T>> GetEnumerator() { return gradientList.GetEnumerator(); }
@@ -173,13 +172,13 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // With no points the result stays (MaxValue, MinValue), so the minimum is greater than
             // the maximum.
-            var temp = new Vector2(float.MaxValue, float.MinValue);
+            var range = new Vector2(float.MaxValue, float.MinValue);
             foreach (var item in gradientList)
             {
-                if (item.x < temp.x) temp.x = item.x;
-                if (item.x > temp.y) temp.y = item.x;
+                if (item.x < range.x) range.x = item.x;
+                if (item.x > range.y) range.y = item.x;
             }
-            return temp;
+            return range;
         }
     }
 

@@ -8,11 +8,11 @@ namespace DranoBex.Runtime.MacroLibrary
     {
         protected internal override Vector3 GetAdjacentGradientMixWithWeight(GradientPoint<Vector3> point1, GradientPoint<Vector3> point2, float value)
         {
-            float wx1, wx2;
+            float weight, nextWeight;
             // Each end value is scaled by its weight factor before the lerp. Equal weights give
             // both factors 1 and a plain lerp.
-            wx1 = point1.GetAdjacentRatioWeight(point2, out wx2);
-            return Vector3.Lerp(point1.y * wx1, point2.y * wx2, value);
+            weight = point1.GetAdjacentRatioWeight(point2, out nextWeight);
+            return Vector3.Lerp(point1.y * weight, point2.y * nextWeight, value);
         }
     }
 }

@@ -163,9 +163,9 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             // Iterates the whole chain from its head, not from this node. Each node's Check is
             // paired with its own Authenticate, and the first node that passes ends the search.
-            foreach (PremadeLinkedNode v in this)
+            foreach (PremadeLinkedNode node in this)
             {
-                if (v.Check(checkCount, param) && v.Authenticate(param)) return true;
+                if (node.Check(checkCount, param) && node.Authenticate(param)) return true;
             }
             return false;
         }
@@ -178,13 +178,13 @@ namespace DranoBex.Runtime.MacroLibrary
         {
             List<PremadeLinkedNode> result = new List<PremadeLinkedNode>();
             // Walks forward only; nodes before this one are not included.
-            var next = this;
+            var node = this;
             do
             {
-                result.Add(next);
-                next = next.next;
+                result.Add(node);
+                node = node.next;
             }
-            while (next != null);
+            while (node != null);
             return result;
         }
 

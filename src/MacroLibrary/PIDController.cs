@@ -26,7 +26,7 @@ namespace DranoBex.Runtime.MacroLibrary
         private double actualValue;
 
         [SerializeField]
-        double ClampMin = -1.0F, ClampMax = 1.0F;
+        double ClampMin = -1.0, ClampMax = 1.0;
 
 
         public bool EnableDiagnostics;

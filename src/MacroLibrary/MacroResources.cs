@@ -139,8 +139,8 @@ namespace DranoBex.Runtime.MacroLibrary {
                 targetNamePair = AddResoutceCache(type);
 
                 // 加载资产
-                var res = Resources.LoadAll<T>("");
-                foreach (var item in res) {
+                var assets = Resources.LoadAll<T>("");
+                foreach (var item in assets) {
                     // With duplicate names the first loaded asset is kept in the cache, but result
                     // takes the last match.
                     if (!targetNamePair.ContainsKey(item.name))

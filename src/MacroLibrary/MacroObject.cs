@@ -412,13 +412,13 @@ namespace DranoBex.Runtime.MacroLibrary
             //执行入顺序是（从近到远）：
             //遍历起始节点到目标的每个父节点，找到子物体数量变化最小的父节点。
             //移动S个父节点位置，前方S不接近或大于父节点子物体数量，则属于S的父级
-            int LegalPositio = 0; //合法参考系
-            // Step counts parents from 0 for the direct parent; LegalPositio ends as the index of
+            int fewestChildrenIndex = 0; //合法参考系
+            // Step counts parents from 0 for the direct parent; fewestChildrenIndex ends as the index of
             // the nearest parent with the smallest child count, since only a strictly smaller
             // count replaces it.
             int Step = 0; //当前参考系
             // Starting at int.MaxValue makes the first parent always accepted; with no parents
-            // LegalPositio stays 0.
+            // fewestChildrenIndex stays 0.
             int LastChildCount = int.MaxValue; //父节点的子物体数量
             //迭代遍查，记录参考系统，此过程用于寻找匹配对象
             foreach (Transform item in trans.GetParents())
@@ -427,14 +427,14 @@ namespace DranoBex.Runtime.MacroLibrary
                 if (item.childCount < LastChildCount)
                 {
                     LastChildCount = item.childCount;
-                    LegalPositio = Step;
+                    fewestChildrenIndex = Step;
                 }
 
                 Step++;
             }
             //执行此段代码，我们寻找到了要返回的参考系
             //选择性后退
-            return trans.GetParents().SelectIndexOrDefault(LegalPositio - backStep);
+            return trans.GetParents().SelectIndexOrDefault(fewestChildrenIndex - backStep);
         }
         #endregion
 
@@ -447,9 +447,9 @@ namespace DranoBex.Runtime.MacroLibrary
             foreach (Transform child in trans)
             {
                 //从第一开始继续迭代
-                foreach (Transform childcc in GetChildrenBFS(child))
+                foreach (Transform descendant in GetChildrenBFS(child))
                 {
-                    yield return childcc;
+                    yield return descendant;
                 }
             }
         }
@@ -711,12 +711,12 @@ namespace DranoBex.Runtime.MacroLibrary
             // depth 1 checks only direct children; each nested call lowers it, so depth 2 also
             // checks grandchildren under each child before moving to the next child.
             int recursion = depth - 1;
-            foreach (Transform chile in trans.GetChildren())
+            foreach (Transform child in trans.GetChildren())
             {
                 //获取子物体是否存在组件
-                target = chile.GetComponent<T>();
+                target = child.GetComponent<T>();
                 if (target == null && recursion > 0)
-                    target = chile.GetComponentInRecursionChildren<T>(recursion);
+                    target = child.GetComponentInRecursionChildren<T>(recursion);
                 if (target != null)
                     return target;
             }
@@ -735,12 +735,12 @@ namespace DranoBex.Runtime.MacroLibrary
             if (count <= 0)
                 yield break;
             bool[] typeIsFind = new bool[count];
-            // leas counts types already found; each type is reported at most once, with its index
+            // foundCount counts types already found; each type is reported at most once, with its index
             // in componentTypes, from the first node in sequence order that has it.
-            int leas = 0;
+            int foundCount = 0;
             foreach (var item in trans)
             {
-                if (!(leas < count)) //优化操作，超出数量直接返回
+                if (!(foundCount < count)) //优化操作，超出数量直接返回
                     break;
                 for (int i = 0; i < count; i++)
                 {
@@ -749,12 +749,12 @@ namespace DranoBex.Runtime.MacroLibrary
                     Component comp = item.GetComponent(componentTypes[i]);
                     if (comp != null)
                     {
-                        leas++;
+                        foundCount++;
                         typeIsFind[i] = true;
                         yield return (comp, i);
                         // Once every type is found, both loops stop without enumerating the rest
                         // of the sequence.
-                        if (!(leas < count)) //优化操作，超出数量直接返回
+                        if (!(foundCount < count)) //优化操作，超出数量直接返回
                             break;
                     }
                 }
@@ -942,12 +942,12 @@ namespace DranoBex.Runtime.MacroLibrary
                 return false;
 
             // 遍历家族名称中的每一层级，逐步向下查找目标节点
-            while (enumer.MoveNext() && TryFormSqualeNameFindTargetNext(target, enumer.Current, out target)) ;
+            while (enumer.MoveNext() && TryFindClosestChild(target, enumer.Current, out target)) ;
 
             // 检查是否找到目标
             return target != null;
 
-            bool TryFormSqualeNameFindTargetNext(Transform parent, string name, out Transform newTarget)
+            bool TryFindClosestChild(Transform parent, string name, out Transform newTarget)
             {
                 // Picks the child whose name has the smallest edit distance; index is its child
                 // position, reused for GetChild.

@@ -63,14 +63,14 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
             internal readonly int depth;
             internal readonly Func<T, Rect> getRectFunc;
 
-            internal readonly QuadTree<T> parent;
+            internal readonly QuadTree<T> tree;
 
-            public Node(Rect boundary, int depth, Func<T, Rect> getRectFunc, QuadTree<T> parent)
+            public Node(Rect boundary, int depth, Func<T, Rect> getRectFunc, QuadTree<T> tree)
             {
                 this.boundary = boundary;
                 this.depth = depth;
                 this.getRectFunc = getRectFunc;
-                this.parent = parent;
+                this.tree = tree;
 
                 children = null;
             }
@@ -84,7 +84,7 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
 
                 // A null objects set marks a node that has already split; at maxDepth a leaf keeps
                 // accepting items past the per-node limit.
-                if (objects != null && (objects.Count < parent.maxObjectsPerNode || depth >= parent.maxDepth))
+                if (objects != null && (objects.Count < tree.maxObjectsPerNode || depth >= tree.maxDepth))
                 {
                     objects.Add(item);
                     return true;
@@ -116,10 +116,10 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                 float midY = boundary.y + halfHeight;
 
                 children = new Node[4];
-                children[0] = new Node(new Rect(boundary.x, boundary.y, halfWidth, halfHeight), depth + 1, getRectFunc, parent);
-                children[1] = new Node(new Rect(midX, boundary.y, halfWidth, halfHeight), depth + 1, getRectFunc, parent);
-                children[2] = new Node(new Rect(boundary.x, midY, halfWidth, halfHeight), depth + 1, getRectFunc, parent);
-                children[3] = new Node(new Rect(midX, midY, halfWidth, halfHeight), depth + 1, getRectFunc, parent);
+                children[0] = new Node(new Rect(boundary.x, boundary.y, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
+                children[1] = new Node(new Rect(midX, boundary.y, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
+                children[2] = new Node(new Rect(boundary.x, midY, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
+                children[3] = new Node(new Rect(midX, midY, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
 
                 var tempList = new List<T>(objects);
                 objects.Clear();

@@ -83,9 +83,9 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         }
         public CatalogueTree<T> GetRootNode()
         {
-            CatalogueTree<T> tempRoot = this;
-            while (tempRoot.Parent != null) tempRoot = tempRoot.Parent;
-            return tempRoot;
+            CatalogueTree<T> root = this;
+            while (root.Parent != null) root = root.Parent;
+            return root;
         }
         /// <summary>
         /// Yields the node of each named segment. Nodes reached through ".." or "ROOT" are yielded

@@ -121,13 +121,13 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
                 children[2] = new Node(new Rect(boundary.x, midY, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
                 children[3] = new Node(new Rect(midX, midY, halfWidth, halfHeight), depth + 1, getRectFunc, tree);
 
-                var tempList = new List<T>(objects);
+                var storedItems = new List<T>(objects);
                 objects.Clear();
                 // objects must be null before reinserting, otherwise Insert would put the items
                 // straight back into this node instead of the new children.
                 objects = null;
 
-                foreach (T item in tempList)
+                foreach (T item in storedItems)
                 {
                     Insert(item);
                 }

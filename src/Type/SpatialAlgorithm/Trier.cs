@@ -37,11 +37,11 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
 
         IEnumerable<TrieNode> BackToRootNode()
         {
-            var temp = this;
-            while (temp != null)
+            var node = this;
+            while (node != null)
             {
-                yield return temp;
-                temp = temp.Parent;
+                yield return node;
+                node = node.Parent;
             }
         }
 

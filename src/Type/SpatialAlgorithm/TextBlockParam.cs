@@ -155,9 +155,8 @@ namespace DranoBex.Runtime.Type.SpatialAlgorithm
         {
             // XOR of field hashes; null fields contribute 0, and two equal field hashes cancel
             // each other out.
-            var r = MacroMath.Merge(MacroReflection.GetFieldsAnonymousSnapshoot(this),
+            return MacroMath.Merge(MacroReflection.GetFieldsAnonymousSnapshoot(this),
                 a => a.Value?.GetHashCode() ?? 0, (a, b) => a ^ b);
-            return r;
         }
     }
 }

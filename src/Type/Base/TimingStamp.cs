@@ -22,11 +22,11 @@ namespace DranoBex.Runtime.Type.Base
         /// <summary>
         /// 最大时间戳的时间
         /// </summary>
-        public static readonly TimingStamp EndDatetime = new TimingStamp(9223372036854775807L, true);
+        public static readonly TimingStamp EndDatetime = new TimingStamp(long.MaxValue, true);
         /// <summary>
         /// 最大时间戳的时间
         /// </summary>
-        public static readonly TimingStamp EndTimeSpan = new TimingStamp(9223372036854775807L, false);
+        public static readonly TimingStamp EndTimeSpan = new TimingStamp(long.MaxValue, false);
         /// <summary>
         /// 获取当前的快照
         /// </summary>

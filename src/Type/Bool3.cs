@@ -293,8 +293,7 @@ namespace DranoBex.Runtime.Type
         public static explicit operator Booln(Bool3 value)
         {
             // Element order is X, Y, Z.
-            bool[] temp = new bool[] { value.x, value.y, value.z };
-            return new Booln(temp);
+            return new Booln(new bool[] { value.x, value.y, value.z });
         }
     }
 }

@@ -180,8 +180,7 @@ namespace DranoBex.Runtime.Type
         /// </summary>
         private static IEnumerable<FieldInfo> GetValidAttributes<T>(System.Type type)where T : Attribute
         {
-            var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.GetCustomAttribute<T>() != null);
-            return fields;
+            return type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => f.GetCustomAttribute<T>() != null);
         }
 
 

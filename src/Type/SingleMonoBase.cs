@@ -483,8 +483,7 @@ namespace DranoBex.Runtime.Type
             string goName = $"[{typeof(K).Name}-{extendName}]";
             var subBox = new GameObject(goName);
             subBox.transform.SetParent(obj.transform);
-            var inst = subBox.AddComponent<K>();
-            return inst;
+            return subBox.AddComponent<K>();
         }
 
         /// <summary>

@@ -294,7 +294,7 @@ namespace DranoBex.Runtime.Type.Base
                 cacheGetPoint = GetPoint(i);
                 for (int j = 1; j <= stepMultiplier; j++)
                 {
-                    var innerT = (float)(i * stepMultiplier + j) / (acuracy);
+                    var innerT = (i * stepMultiplier + j) / (acuracy);
                     var nextPos = EvaluatePosition(innerT);
 
                     if (innerT > t)
@@ -465,8 +465,7 @@ namespace DranoBex.Runtime.Type.Base
             Quaternion tangent0 = SquadTangent(a, p, q);
             Quaternion tangent1 = SquadTangent(p, q, b);
             float twoT = 2f * t * (1f - t);
-            Quaternion r = Slerp(Slerp(p, q, t), Slerp(tangent0, tangent1, t), twoT);
-            return r;
+            return Slerp(Slerp(p, q, t), Slerp(tangent0, tangent1, t), twoT);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace DranoBex.Runtime.Type.Base
 
             // Name is the 16-char hex time followed by the index in hex, left-padded to 4; for
             // example index 26 gives "001a".
-            return Convert.ToString(time, DecimalDigit).PadRight(DecimalTotalWidth, '0') + Convert.ToString(index, DecimalDigit).ToString().PadLeft(CompletePrefixZeroCount, '0');
+            return Convert.ToString(time, DecimalDigit).PadRight(DecimalTotalWidth, '0') + Convert.ToString(index, DecimalDigit).PadLeft(CompletePrefixZeroCount, '0');
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace DranoBex.Runtime.Type.Base
             }
 
             if (TimeFlagsTempStorage.MoveNext())
-                return TimeFlagsTempStorage.Current.ToString();
+                return TimeFlagsTempStorage.Current;
             else
             {
                 // Returns an empty string once the sequence is used up, so callers must not treat

@@ -338,8 +338,7 @@ namespace DranoBex.Runtime.Type.DataSource
             _struct.source = this;
             _struct.GetUrl = url;
             _struct.form = new WWWForm();
-            HTTP_RequestType HTTP_RequestType = m_HTTPRequestType;
-            switch (HTTP_RequestType)
+            switch (m_HTTPRequestType)
             {
                 default: ConfigRequestPOST(ref _struct); break;
                 case HTTP_RequestType.GET: ConfigRequestGET(ref _struct); break;

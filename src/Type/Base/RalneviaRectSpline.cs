@@ -175,7 +175,7 @@ namespace DranoBex.Runtime.Type.Base
             GetDeltaT(t, out var index, out var deltaT);
 
             float a = GetPoint(index).RotationEulerLocal, b = GetPoint(index + 1).RotationEulerLocal;
-            return a + me(a, b) * deltaT;
+            return a + EulerDelta(a, b) * deltaT;
         }
         public float EvaluateAttachParam(float t)
         {
@@ -210,7 +210,7 @@ namespace DranoBex.Runtime.Type.Base
         /// minus a. For a = 10 and b = 350 it is 340, not the short -20 turn, and EvaluateRotation
         /// adds this difference to a.
         /// </summary>
-        internal static float me(float eulerA, float eulerB)
+        internal static float EulerDelta(float eulerA, float eulerB)
         {
             float leftAngle = eulerA % 360 + 360;
             float rightAngle = eulerB % 360 + 360;

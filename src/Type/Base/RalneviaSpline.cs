@@ -229,12 +229,12 @@ namespace DranoBex.Runtime.Type.Base
             if (ControlPoint.Count < 2)
                 return 0;
 
-            var temp = ControlPoint[1].Point;
-            var length = Vector3.Distance(ControlPoint[0].Point, temp);
+            var previous = ControlPoint[1].Point;
+            var length = Vector3.Distance(ControlPoint[0].Point, previous);
             for (int i = 2; i < ControlPoint.Count; i++)
             {
-                length += Vector3.Distance(ControlPoint[i].Point, temp);
-                temp = ControlPoint[i].Point;
+                length += Vector3.Distance(ControlPoint[i].Point, previous);
+                previous = ControlPoint[i].Point;
             }
 
             return length;
@@ -455,15 +455,15 @@ namespace DranoBex.Runtime.Type.Base
         /// 四次插值 因为纯手写所以是伪代码
         /// </summary>
         /// <param name="p"></param>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
+        /// <param name="before"></param>
+        /// <param name="after"></param>
         /// <param name="q"></param>
         /// <param name="t"></param>
         /// <returns></returns>
-        static Quaternion CalculateCubicRotation(Quaternion p, Quaternion a, Quaternion b, Quaternion q, float t)
+        static Quaternion CalculateCubicRotation(Quaternion p, Quaternion before, Quaternion after, Quaternion q, float t)
         {
-            Quaternion tangent0 = SquadTangent(a, p, q);
-            Quaternion tangent1 = SquadTangent(p, q, b);
+            Quaternion tangent0 = SquadTangent(before, p, q);
+            Quaternion tangent1 = SquadTangent(p, q, after);
             float twoT = 2f * t * (1f - t);
             return Slerp(Slerp(p, q, t), Slerp(tangent0, tangent1, t), twoT);
         }

@@ -105,13 +105,13 @@ namespace DranoBex.Runtime.Type.Base
 
         void ReloadingArrayLength(int length)
         {
-            int num = GetBoolIndexAt32BitArrayTotalLength(length);
+            int wordCount = GetBoolIndexAt32BitArrayTotalLength(length);
             // Storage only ever grows. Shrinking the length never reallocates, and existing words
             // are copied so that set bits survive.
-            if (num > boolean.Length)
+            if (wordCount > boolean.Length)
             {
                 var oldbool = boolean;
-                boolean = new int[num];
+                boolean = new int[wordCount];
                 for (int i = 0; i < oldbool.Length; i++) boolean[i] = oldbool[i];
             }
             this.length = length;
@@ -125,10 +125,10 @@ namespace DranoBex.Runtime.Type.Base
         }
         internal static int GetBoolIndexAt32BitArrayTotalLength(int index)
         {
-            int num = GetBoolIndexAt32BitArray(index, out int modulo);
+            int wordIndex = GetBoolIndexAt32BitArray(index, out int modulo);
             // This rounds up to whole words. For example, 65 bits need 3 words, and 0 bits need 0
             // words.
-            return num + ((modulo > 0) ? 1 : 0);
+            return wordIndex + ((modulo > 0) ? 1 : 0);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace DranoBex.Runtime.Type.Base
         private static T GetDefaultValue()
         {
             object _value = MacroReflection.CreateInstance<T>();
-            if (MacroReflection.OverridingConvert<T>(_value, out T _value2))
+            if (MacroReflection.OverridingConvert<T>(_value, out T instance))
             {
                 // Only public fields whose types are not classes are reset to their type default;
                 // class-typed fields keep what the created instance set.
@@ -70,10 +70,10 @@ namespace DranoBex.Runtime.Type.Base
                     if (_field.FieldType.IsClass)
                         continue;
                     object _defaultValue = MacroReflection.GetDefaultValue(_field.FieldType);
-                    _field.SetValue(_value2, _defaultValue);
+                    _field.SetValue(instance, _defaultValue);
                 }
 
-                return _value2;
+                return instance;
             }
             else
                 return default;

@@ -19,8 +19,8 @@ namespace DranoBex.Runtime.Type.Base
         {
             // The queued path is passed to UnityWebRequest unchanged, so unlike
             // DirectlyLoadFileRelative it does not get the streamingAssetsPath prefix.
-            var _struct = new CoroutineStruct(this, relativePath, onComplete, onError, default);
-            coroutineQueue.Enqueue(_struct);
+            var step = new CoroutineStruct(this, relativePath, onComplete, onError, default);
+            coroutineQueue.Enqueue(step);
         }
         /// <summary>
         /// Stops any running step before dequeuing, so calling this while a load is in flight
@@ -33,8 +33,8 @@ namespace DranoBex.Runtime.Type.Base
 
             if (coroutineQueue.Count > 0)
             {
-                var _func = coroutineQueue.Dequeue();
-                runningCoroutine = StartCoroutine(_func.LoadFileCoroutine());
+                var step = coroutineQueue.Dequeue();
+                runningCoroutine = StartCoroutine(step.LoadFileCoroutine());
             }
         }
         public void DirectlyLoadFileRelative(string relativePath, Action<string> onComplete, Action<string> onError, Action doAnyway)

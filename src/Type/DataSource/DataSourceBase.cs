@@ -331,23 +331,23 @@ namespace DranoBex.Runtime.Type.DataSource
 
         protected virtual System.Collections.IEnumerator GetDataByHttp()
         {
-            dataLogicStruct _struct = new();
+            dataLogicStruct state = new();
             // The request is built from the method chosen when the coroutine starts, so changing
             // HTTPRequestType mid-request only affects the next cycle. GET builds the query; every
             // other verb fills the form as POST does.
-            _struct.source = this;
-            _struct.GetUrl = url;
-            _struct.form = new WWWForm();
+            state.source = this;
+            state.GetUrl = url;
+            state.form = new WWWForm();
             switch (m_HTTPRequestType)
             {
-                default: ConfigRequestPOST(ref _struct); break;
-                case HTTP_RequestType.GET: ConfigRequestGET(ref _struct); break;
+                default: ConfigRequestPOST(ref state); break;
+                case HTTP_RequestType.GET: ConfigRequestGET(ref state); break;
             }
 
             using UnityWebRequest request =
                 m_HTTPRequestType != HTTP_RequestType.GET ?
-                UnityWebRequest.Post(url, _struct.form) :
-                UnityWebRequest.Get(_struct.GetUrl);
+                UnityWebRequest.Post(url, state.form) :
+                UnityWebRequest.Get(state.GetUrl);
             request.method = m_HTTPRequestType.ToString();
 
             // Header entries with an empty key or value are skipped rather than sent as empty
@@ -459,7 +459,7 @@ namespace DranoBex.Runtime.Type.DataSource
 
         }
 
-        void ConfigRequestGET(ref dataLogicStruct source)
+        void ConfigRequestGET(ref dataLogicStruct state)
         {
             if (enableFormParameter)
             {
@@ -467,7 +467,7 @@ namespace DranoBex.Runtime.Type.DataSource
                 {
                     // Parameters are URL-escaped and joined as key=value. For example, key
                     // a=1 and b=2 give "?a=1&b=2". Entries with an empty key or value are skipped.
-                    source.GetUrl += source.GetUrl.Contains("?") ? "&" : "?";
+                    state.GetUrl += state.GetUrl.Contains("?") ? "&" : "?";
                     for (int i = 0; i < formParameters.Count; i++)
                     {
                         if (string.IsNullOrEmpty(formParameters[i].key) || string.IsNullOrEmpty(formParameters[i].value))
@@ -475,10 +475,10 @@ namespace DranoBex.Runtime.Type.DataSource
                             Debug.Log($"有表单参数为空，已跳过，请检查 序号={i}");
                             continue;
                         }
-                        source.GetUrl += UnityWebRequest.EscapeURL(formParameters[i].key) + "=" + UnityWebRequest.EscapeURL(formParameters[i].value);
+                        state.GetUrl += UnityWebRequest.EscapeURL(formParameters[i].key) + "=" + UnityWebRequest.EscapeURL(formParameters[i].value);
                         if (i < formParameters.Count - 1)
                         {
-                            source.GetUrl += "&";
+                            state.GetUrl += "&";
                         }
                     }
                 }
@@ -489,7 +489,7 @@ namespace DranoBex.Runtime.Type.DataSource
                 // The string body is URL-escaped and sent as a single "json" query parameter,
                 // because a GET here has no body.
                 string escapedData = UnityWebRequest.EscapeURL(postData);
-                source.GetUrl += (source.GetUrl.Contains("?") ? "&" : "?") + "json=" + escapedData;
+                state.GetUrl += (state.GetUrl.Contains("?") ? "&" : "?") + "json=" + escapedData;
             }
             else if (httpUploadDataType != HTTP_UploadDataType.None)
             {
@@ -498,7 +498,7 @@ namespace DranoBex.Runtime.Type.DataSource
 
         }
 
-        void ConfigRequestPOST(ref dataLogicStruct source)
+        void ConfigRequestPOST(ref dataLogicStruct state)
         {
             // Without form parameters the POST form stays empty. A raw body can still replace it
             // later in GetDataByHttp.
@@ -513,7 +513,7 @@ namespace DranoBex.Runtime.Type.DataSource
                         Debug.Log($"表单{i}项为空，将不会填入表单。");
                         continue;
                     }
-                    else source.form.AddField(formParameters[i].key, formParameters[i].value);
+                    else state.form.AddField(formParameters[i].key, formParameters[i].value);
                 }
             }
 

@@ -20,25 +20,25 @@ namespace DranoBex.Runtime.Type.Weakly
         {
             // The remapped name is the cache key, so two names mapped to the same target share one
             // cached component.
-            string _name = MappingNameCover(name);
+            string mappedName = MappingNameCover(name);
             // The cache dictionary uses the default comparer, so lookups here are case-sensitive
             // even though the scene search below is not.
-            if (namePair.TryGetValue(_name, out var get))
-                return get;
-            get = MacroObject.GetAllSceneComponents<T>()
-                .FirstOrDefault(a => a.name.Equals(_name, System.StringComparison.InvariantCultureIgnoreCase));//大小写无影响的配对
+            if (namePair.TryGetValue(mappedName, out var component))
+                return component;
+            component = MacroObject.GetAllSceneComponents<T>()
+                .FirstOrDefault(a => a.name.Equals(mappedName, System.StringComparison.InvariantCultureIgnoreCase));//大小写无影响的配对
             // Instance is set by the first lookup of any name, even when that lookup finds
             // nothing; a later successful lookup then fills it.
             if (Instance == null)
-                Instance = get;
-            if (get == null)
+                Instance = component;
+            if (component == null)
             {
                 Debug.LogError("无法找到" + name + "对应的" + typeof(T).Name + "实例");
                 return default;
             }
             // Failed lookups are not cached, so every miss searches the whole scene again.
-            namePair.Add(_name, get);
-            return get;
+            namePair.Add(mappedName, component);
+            return component;
         }
 
 

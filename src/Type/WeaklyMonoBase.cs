@@ -538,17 +538,17 @@ namespace DranoBex.Runtime.Type
         {
             if (ReferenceEquals(lhs, null))
                 return null;
-            bool passFirst = false;
+            bool passedSelf = false;
             foreach (Transform sibling in lhs.transform.parent.GetChildren())
             {
-                if (passFirst)
+                if (passedSelf)
                 {
-                    var passSecond = sibling.GetComponent<WeaklyMonoBase>();
-                    if (passSecond)
-                        return passSecond;
+                    var next = sibling.GetComponent<WeaklyMonoBase>();
+                    if (next)
+                        return next;
                 }
                 if (sibling == lhs)
-                    passFirst = true;
+                    passedSelf = true;
             }
             return null;
         }
@@ -561,12 +561,12 @@ namespace DranoBex.Runtime.Type
         {
             if (ReferenceEquals(lhs, null))
                 return null;
-            WeaklyMonoBase passSecond = null;
+            WeaklyMonoBase previous = null;
             foreach (Transform sibling in lhs.transform.parent.GetChildren())
             {
                 if (sibling == lhs)
-                    return passSecond;
-                passSecond = sibling.GetComponent<WeaklyMonoBase>();
+                    return previous;
+                previous = sibling.GetComponent<WeaklyMonoBase>();
             }
             return null;
         }

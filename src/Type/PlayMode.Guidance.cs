@@ -55,7 +55,7 @@ namespace DranoBex.Runtime.Type
             SceneManager.sceneLoaded += SceneManager_sceneLoaded;
         }
 
-        private static void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+        private static void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
         {
         }
 

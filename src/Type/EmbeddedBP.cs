@@ -129,7 +129,7 @@ namespace DranoBex.Runtime.Type
             return EqualityComparer<K>.Default.Equals(other.Key, Key);
         }
 
-        private void OnShutDownRemoved(EmbeddedBP<K> a)
+        private void OnShutDownRemoved(EmbeddedBP<K> removed)
         {
             // Detaches itself and clears shutdown mode once the manager reports the removal, so
             // ShutDown can be used again.

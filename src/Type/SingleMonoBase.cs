@@ -475,15 +475,15 @@ namespace DranoBex.Runtime.Type
         {
             // The lookup covers only what MacroObject.GetChildren returns for the node. A match
             // there is reused instead of adding a new child.
-            var getResult = MacroObject.GetChildren(obj.transform).GetComponent<K>();
-            if (getResult != null)
-                return getResult;
+            var existing = MacroObject.GetChildren(obj.transform).GetComponent<K>();
+            if (existing != null)
+                return existing;
             // The child name combines the type and the calling getter's tag, for example
             // "[Foo-GI]" for type Foo from GlobalInst.
             string goName = $"[{typeof(K).Name}-{extendName}]";
-            var subBox = new GameObject(goName);
-            subBox.transform.SetParent(obj.transform);
-            return subBox.AddComponent<K>();
+            var child = new GameObject(goName);
+            child.transform.SetParent(obj.transform);
+            return child.AddComponent<K>();
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace DranoBex
             RalneviaLogger.EndRalneviaDebug();
         }
 
-        private static void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+        private static void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
         {
             CallAllAwake();
         }
@@ -84,17 +84,17 @@ namespace DranoBex
             if (needRefresh)
             {
                 guidances.Clear();
-                foreach (var a in MacroObject.GetAllSceneComponents<IGuidance>())
+                foreach (var guidance in MacroObject.GetAllSceneComponents<IGuidance>())
                 {
-                    guidances.Add(a);
-                    a.Guidance();
+                    guidances.Add(guidance);
+                    guidance.Guidance();
                 }
             }
             else
             {
-                foreach (var a in MacroObject.GetAllSceneComponents<IGuidance>())
+                foreach (var guidance in MacroObject.GetAllSceneComponents<IGuidance>())
                 {
-                    a.Guidance();
+                    guidance.Guidance();
                 }
             }
         }

@@ -100,7 +100,7 @@ namespace DranoBex.Runtime
         /// <param name="actuator">批量操作</param>
         internal protected void RemoveProcess(Action actuator)
         {
-            RemoveProcess(a => a.EventAction == actuator && ((UnityEngine.Object)a.TargetScript) == this);
+            RemoveProcess(a => a.EventAction == actuator && a.TargetScript == this);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace DranoBex.Runtime
         /// <param name="actuator">批量操作</param>
         public void RemoveProcess(MonoBehaviour script, Action actuator)
         {
-            RemoveProcess(a => ((UnityEngine.Object)a.TargetScript) == script && a.EventAction == actuator);
+            RemoveProcess(a => a.TargetScript == script && a.EventAction == actuator);
         }
 
         private void RemoveProcess(Func<ActionAttribution, bool> func)

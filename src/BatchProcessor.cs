@@ -56,10 +56,10 @@ namespace DranoBex.Runtime
             // frame, and resumes next frame where it stopped. For example, with 250 entries and
             // 100 per frame, frame 1 runs 249..150, frame 2 runs 149..50, frame 3 runs 49..0, and
             // frame 4 starts again at 249.
-            int ProcessorCount = ProcessorCountPerFrame;
+            int remaining = ProcessorCountPerFrame;
             if (lastProcessorIndex <= 0) lastProcessorIndex = ProcessorList.Count;
             // 将需要操作的事件源循环处理
-            while (--ProcessorCount >= 0 && 0 <= --lastProcessorIndex)
+            while (--remaining >= 0 && 0 <= --lastProcessorIndex)
             {
                 var attribution = ProcessorList[lastProcessorIndex];
                 // An entry whose owner is null or destroyed is queued for removal but still runs this frame.

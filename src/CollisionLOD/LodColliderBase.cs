@@ -34,13 +34,13 @@ namespace DranoBex.Runtime.CollisionLOD
         private void OnValidate()
         {
             noInitializationRequired = true;
-            LodColliderBase[] genArray = transform.GetComponents<LodColliderBase>();
+            LodColliderBase[] colliders = transform.GetComponents<LodColliderBase>();
             // A negative level means unset and takes the component count, so a new component sorts
             // last.
             if (SeqLevels < 0)
-                SeqLevels = genArray.Length;
-            List<LodColliderBase> genList = genArray.ToList();
-            MakeLevelLinearArray(genList);
+                SeqLevels = colliders.Length;
+            List<LodColliderBase> colliderList = colliders.ToList();
+            MakeLevelLinearArray(colliderList);
         }
 
         private void Start()
@@ -50,13 +50,13 @@ namespace DranoBex.Runtime.CollisionLOD
 
             }
         }
-        void MakeLevelLinearArray(List<LodColliderBase> genList)
+        void MakeLevelLinearArray(List<LodColliderBase> colliderList)
         {
             // Sort uses CompareTo, so equal levels keep no fixed order.
-            genList.Sort();
-            int nn = 1;
-            foreach (LodColliderBase item in genList)
-                item.SeqLevels = nn++;
+            colliderList.Sort();
+            int level = 1;
+            foreach (LodColliderBase item in colliderList)
+                item.SeqLevels = level++;
         }
         public int CompareTo(object obj)
         {

@@ -29,17 +29,17 @@ namespace DranoBex.Runtime.CollisionLOD
             if (enableAllAxis)
                 return overlapX && overlapY && overlapZ;
 
-            // 2. 确定 X 轴的重叠条件：
+            // 确定 X 轴的重叠条件：
             // 如果 X 轴未启用，只要 Y 轴 或 Z 轴重叠即可计为碰撞
             // 如果 X 轴已启用，则进行正常重叠条件判断
             bool passXAxis = (!box1.EnableCollisionAxis.x || !box2.EnableCollisionAxis.x) ? (overlapY || overlapZ) : overlapX;
 
-            // 3. 确定 Y 轴的重叠条件：
+            // 确定 Y 轴的重叠条件：
             // 如果 Y 轴未启用，只要 X 轴或 Z 轴重叠即可计为碰撞
             // 如果 Y 轴已启用，则进行正常重叠条件判断
             bool passYAxis = (!box1.EnableCollisionAxis.y || !box2.EnableCollisionAxis.y) ? (overlapX || overlapZ) : overlapY;
 
-            // 4. 确定 Z 轴的重叠条件：
+            // 确定 Z 轴的重叠条件：
             // 如果 Z 轴未启用，只要 X 轴或 Y 轴重叠即可计为碰撞
             // 如果 Z 轴已启用，则进行正常重叠条件判断
             bool passZAxis = (!box1.EnableCollisionAxis.z || !box2.EnableCollisionAxis.z) ? (overlapX || overlapY) : overlapZ;

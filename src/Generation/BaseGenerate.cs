@@ -57,13 +57,13 @@ namespace DranoBex.Runtime.Generation
         {
             copied = GameObject.Instantiate(source);
 
-            foreach (var gc in copied.GetComponents<Component>())
+            foreach (var component in copied.GetComponents<Component>())
             {
-                if (gc.GetType() != typeof(COMPONENT) && !(gc is Transform))
+                if (component.GetType() != typeof(COMPONENT) && !(component is Transform))
                 {
                     // Destroy is deferred to the end of the frame, so the removed components still
                     // exist when GetComponent runs.
-                    UnityEngine.GameObject.Destroy(gc);
+                    UnityEngine.GameObject.Destroy(component);
                 }
             }
             return copied.GetComponent<COMPONENT>();
@@ -114,8 +114,8 @@ namespace DranoBex.Runtime.Generation
                 // The numbered node and the clone are separate children of the holder; the clone
                 // is not placed inside the numbered node.
                 CreatOrGetGameNode($"component.{i++}", parentTarget.transform);
-                CopyComponentToNew<COMPONENT>(item.gameObject, out var res);
-                res.transform.parent = parentTarget.transform;
+                CopyComponentToNew<COMPONENT>(item.gameObject, out var clone);
+                clone.transform.parent = parentTarget.transform;
             }
         }
     }

@@ -98,17 +98,17 @@ namespace DranoBex.Runtime.Nav
 				return true;
 			}
 			node = OpenList[0];
-			int at = 0;
+			int bestIndex = 0;
 			for (int i = 1; i < OpenList.Count; i++)
 			{
 				// The strict less-than keeps the earliest node when scores tie.
 				if (OpenList[i].FScore < node.FScore)
 				{
 					node = OpenList[i];
-					at = i;
+					bestIndex = i;
 				};
 			}
-			if (allowRemove) OpenList.RemoveAt(at);
+			if (allowRemove) OpenList.RemoveAt(bestIndex);
 			return true;
 		}
 

@@ -74,8 +74,8 @@ namespace DranoBex.Runtime.RalneviaComponent.Spline
         /// </summary>
         public void BakeAddPoint(Vector3 pos)
         {
-            PointData bunk = new PointData();
-            bunk.position = pos;
+            PointData newPoint = new PointData();
+            newPoint.position = pos;
 
             if (bakePoint.Count > 0)
             {
@@ -89,7 +89,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Spline
                     BakeTotalDistance += lastPoint.nextDistance;
                 }
             }
-            bakePoint.Add(bunk);
+            bakePoint.Add(newPoint);
         }
 
         /// <summary>
@@ -265,10 +265,10 @@ namespace DranoBex.Runtime.RalneviaComponent.Spline
             /// </summary>
             public int Compare(PointData x, PointData y)
             {
-                double num = GetValue(x) - GetValue(y);
-                if (num == 0d)
+                double difference = GetValue(x) - GetValue(y);
+                if (difference == 0d)
                     return 0;
-                return Math.Sign(num);
+                return Math.Sign(difference);
             }
         }
     }

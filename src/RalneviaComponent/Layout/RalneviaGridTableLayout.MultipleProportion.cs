@@ -54,7 +54,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
 
             public void CopyTo(SigleProportion[] array, int arrayIndex) => Header.CopyTo(array, arrayIndex); 
 
-            public IEnumerator<SigleProportion> GetEnumerator() => (IEnumerator<SigleProportion>)Header.GetEnumerator();
+            public IEnumerator<SigleProportion> GetEnumerator() => Header.GetEnumerator();
 
             public int IndexOf(SigleProportion item) => Header.IndexOf(item);
 

@@ -236,7 +236,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Spline
 
         public IEnumerator<PointData> GetEnumerator()
         {
-            return (IEnumerator<PointData>)bakePoint.GetEnumerator();
+            return bakePoint.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -70,11 +70,11 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
                 var idx = HorizontalLayout.Count * y + x;
                 if (idx >= transf.childCount) return;
 
-                var rextr = transf.GetChild(idx) as RectTransform;
-                if (rextr == null) return;
+                var cell = transf.GetChild(idx) as RectTransform;
+                if (cell == null) return;
 
-                rextr.anchorMin = new Vector2(xmin, ymin);
-                rextr.anchorMax = new Vector2(xmax, ymax);
+                cell.anchorMin = new Vector2(xmin, ymin);
+                cell.anchorMax = new Vector2(xmax, ymax);
             }
         }
 

@@ -54,7 +54,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
                 {
                     var vertical = VerticalLayout[ny];
                     offset_y += vertical.NormalProportion;
-                    activation(nx, ny, total_x, offset_x, total_y, offset_y);
+                    SetCellAnchors(nx, ny, total_x, offset_x, total_y, offset_y);
                     // The next cell starts where this one ended, so cells never overlap or leave
                     // gaps.
                     total_y = offset_y;
@@ -63,7 +63,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
             }
 
 
-            void activation(int x, int y, float xmin, float xmax, float ymin, float ymax)
+            void SetCellAnchors(int x, int y, float xmin, float xmax, float ymin, float ymax)
             {
                 // Children are assigned in row order: index = column count × row + column. Cells
                 // with no matching child are left untouched.

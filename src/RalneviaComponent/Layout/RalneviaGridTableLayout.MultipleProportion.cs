@@ -76,7 +76,7 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
             /// Unity does not serialize this field, so the baked value is lost on reload until
             /// BakeData runs again.
             /// </summary>
-            private float _bake_Proportion = 0;
+            private float _normalProportion = 0;
             internal List<EachUnit> _eachUnits = new List<EachUnit>();
 
             public string HeaderName
@@ -98,8 +98,8 @@ namespace DranoBex.Runtime.RalneviaComponent.Layout
             /// </summary>
             public float NormalProportion
             {
-                get => _bake_Proportion;
-                internal set => _bake_Proportion = value;
+                get => _normalProportion;
+                internal set => _normalProportion = value;
             }
         }
 

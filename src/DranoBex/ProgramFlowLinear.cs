@@ -46,7 +46,7 @@ namespace DranoBex
         LinkedList<IEnumerator> routines = new LinkedList<IEnumerator>();
 
         bool firstTime = true;
-        MonoBehaviour assure;
+        MonoBehaviour runner;
         /// <summary>
         /// The recovery callback is expected to refill the queue through AddCoroutine; it must not
         /// be null, because StartCoroutine and NextCoroutine call it directly.
@@ -54,7 +54,7 @@ namespace DranoBex
         public ProgramFlowLinear(Action recoveredListTodo, MonoBehaviour assure, bool executeImmediately = true, bool loopProgram = true)
         {
             RecoveredCoroutineList = recoveredListTodo;
-            this.assure = assure;
+            runner = assure;
             loopProgramFlow = loopProgram;
             firstTime = true;
             if (executeImmediately) StartCoroutine();
@@ -79,7 +79,7 @@ namespace DranoBex
                 }
                 // A step is removed from the queue once started, so steps already run are gone
                 // until the callback adds them again.
-                TargetEvent = assure.StartCoroutine(routines.First.Value);
+                TargetEvent = runner.StartCoroutine(routines.First.Value);
                 routines.RemoveFirst();
                 firstTime = false;
             }

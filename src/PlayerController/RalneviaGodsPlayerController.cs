@@ -122,10 +122,10 @@ namespace DranoBex.Runtime.PlayerController
             }
 
             //防止角色控制器冲突
-            var raComponent = gameObject.GetComponent<Rigidbody>();
+            var rigidbodyToRemove = gameObject.GetComponent<Rigidbody>();
             // The Rigidbody is removed so it cannot fight the CharacterController for the
             // position.
-            Destroy(raComponent);
+            Destroy(rigidbodyToRemove);
         }
 
         protected override void Update()

@@ -134,12 +134,12 @@ namespace DranoBex.Runtime.PlayerController
                 _mouselook = ScreenMousePosition - _lookAroundMousePoint;
                 var mouseDelta = new Vector2(MouseDeltaX, MouseDeltaY);
                 //角度相似性 
-                float degreeX = MacroRectTransform.SineAngleSimilarity(_lookAroundMousePoint, ScreenMousePosition, mouseDelta);
+                float orbitRate = MacroRectTransform.SineAngleSimilarity(_lookAroundMousePoint, ScreenMousePosition, mouseDelta);
                 RotateDir.x += Vector2.Dot(mouseDelta, Vector2.up) * cursorDistRotateRatio.x;
                 // The horizontal orbit term is added only after the cursor has moved from the
                 // press point; this avoids an undefined angle at zero offset.
                 if (_mouselook.sqrMagnitude > float.Epsilon)
-                    RotateDir.y += degreeX * cursorDistRotateRatio.y + Vector2.Dot(mouseDelta, Vector2.right) * cursorDistRotateRatio.z;
+                    RotateDir.y += orbitRate * cursorDistRotateRatio.y + Vector2.Dot(mouseDelta, Vector2.right) * cursorDistRotateRatio.z;
                 curRot = Rotation.eulerAngles + RotateControlAxis * (RotateDir * dt);
                 curRot = ClampRotateAngle(curRot, CameraPitchClamp);
 

@@ -32,7 +32,7 @@ namespace DranoBex
             {
                 // The mode can change only while no step is running; otherwise the change is
                 // refused and an error is logged.
-                if (TargetEvent == null) loopProgramFlow = value;
+                if (runningStep == null) loopProgramFlow = value;
                 else Debug.LogError("不允许在协程运行中进行处理流程模式的切换");
             }
         }
@@ -42,7 +42,7 @@ namespace DranoBex
         public int MaxEmbeddedLoopCount = 100;
         int embeddedLoopCount = 0;
 
-        Coroutine TargetEvent;
+        Coroutine runningStep;
         LinkedList<IEnumerator> routines = new LinkedList<IEnumerator>();
 
         bool firstTime = true;
@@ -67,7 +67,7 @@ namespace DranoBex
 
         public void StartCoroutine()
         {
-            if (TargetEvent == null)
+            if (runningStep == null)
             {
                 // Only on the first start does an empty queue trigger the recovery callback to
                 // fill it.
@@ -79,7 +79,7 @@ namespace DranoBex
                 }
                 // A step is removed from the queue once started, so steps already run are gone
                 // until the callback adds them again.
-                TargetEvent = runner.StartCoroutine(routines.First.Value);
+                runningStep = runner.StartCoroutine(routines.First.Value);
                 routines.RemoveFirst();
                 firstTime = false;
             }
@@ -95,9 +95,9 @@ namespace DranoBex
             // In loop mode an empty queue is refilled before the next start, so the flow restarts
             // from the beginning.
             if (loopProgramFlow && routines.Count <= 0) RecoveredCoroutineList();
-            // Clearing TargetEvent is what lets StartCoroutine begin the next step; otherwise it
+            // Clearing runningStep is what lets StartCoroutine begin the next step; otherwise it
             // would do nothing.
-            if (TargetEvent != null) TargetEvent = null;
+            if (runningStep != null) runningStep = null;
             else Debug.LogError("执行的协程步骤来自初始？");
             StartCoroutine();
         }

@@ -158,13 +158,13 @@ namespace DranoBex.Runtime.PlayerController
                 // Offset of the cursor from where the middle button was pressed; the angular term
                 // is only added once this is non-zero.
                 _mouselook = ScreenMousePosition - _lookAroundMousePoint;
-                var dir = new Vector2(MouseDeltaX, MouseDeltaY);
+                var mouseDelta = new Vector2(MouseDeltaX, MouseDeltaY);
                 var rate =
                     MacroRectTransform.SineAngleSimilarity(_lookAroundMousePoint, ScreenMousePosition,
-                        dir);
-                RotateDir.x += Vector2.Dot(dir, Vector2.up) * cursorDistRotateRatio.x;
+                        mouseDelta);
+                RotateDir.x += Vector2.Dot(mouseDelta, Vector2.up) * cursorDistRotateRatio.x;
                 if (_mouselook.sqrMagnitude > float.Epsilon)
-                    RotateDir.y += rate * cursorDistRotateRatio.y + Vector2.Dot(dir, Vector2.right) *
+                    RotateDir.y += rate * cursorDistRotateRatio.y + Vector2.Dot(mouseDelta, Vector2.right) *
                         cursorDistRotateRatio.z;
                 rotateVector = GetRotateTarget.rotation.eulerAngles +
                                RigidBodyRotateControlAxis * (RotateDir * dt);

@@ -265,8 +265,8 @@ namespace DranoBex.Runtime.PlayerController
                 if (reverseDragMoveDir) _dragDelta = _dragDelta.Reversal();
                 // Direction along the hit surface that matches the camera's forward, used to turn
                 // the screen drag into surface space.
-                var moveBack = Vector3.Cross(_nowHitResult.normal, Vector3.Cross(GetRotateTarget.forward, _nowHitResult.normal));
-                _dragDelta = Quaternion.LookRotation(moveBack, _nowHitResult.normal)*_dragDelta;
+                var surfaceForward = Vector3.Cross(_nowHitResult.normal, Vector3.Cross(GetRotateTarget.forward, _nowHitResult.normal));
+                _dragDelta = Quaternion.LookRotation(surfaceForward, _nowHitResult.normal)*_dragDelta;
                 //当拖拽比为0时，使用速度计算拖拽加速
                 if (cursorDistGrabRatio > 0)
                 {

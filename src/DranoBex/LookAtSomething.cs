@@ -52,12 +52,12 @@ namespace DranoBex
 
             // The multiply can zero an axis, for example (0,1,0) keeps only yaw. The added angle
             // is applied after that.
-            Vector3 target = Quaternion.LookRotation(direction, LookAtVector).eulerAngles.Mul(UseableRotateVector).Add(AppedRotateAngle);
+            Vector3 targetEuler = Quaternion.LookRotation(direction, LookAtVector).eulerAngles.Mul(UseableRotateVector).Add(AppedRotateAngle);
 
             // RotateSpeed is in degrees per second, so a speed of 90 turns at most 90 degrees each
             // second.
             float step = RotateSpeed * Time.deltaTime;
-            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(target), step);
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(targetEuler), step);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace DranoBex.Runtime.Nav
 						// Only closed positions are skipped. The same position can go into the
 						// open list more than once; the copy with the lower score is taken first
 						// and the later copies are skipped.
-						if (NodeIndexOfClosedList(neighbor, out int indexof))
+						if (NodeIndexOfClosedList(neighbor, out _))
 						{
 							continue;
 						}

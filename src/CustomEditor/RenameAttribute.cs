@@ -30,8 +30,7 @@ namespace DranoBex.Runtime.CustomEditor
         {
             // The label comes from GetFieldName, so a field without the attribute keeps its own
             // name.
-            GUIContent fieldGUIContent = new GUIContent(GetFieldName<T>(propName));
-            return fieldGUIContent;
+            return new GUIContent(GetFieldName<T>(propName));
         }
 
         /// <summary>

@@ -81,8 +81,7 @@ namespace DranoBex.Runtime.AI.Chat
             cts.CancelAfter(cancelAfter); // 设置超时时间
 
             // 发送请求（使用流式传输）
-            HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token);
-            return response;
+            return await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token);
         }
         protected async Task<HttpResponseMessage> SendRequest(string body)
         {
@@ -103,8 +102,7 @@ namespace DranoBex.Runtime.AI.Chat
             // 读取全部后，解析为C#类
             string responseContent = await response.Content.ReadAsStringAsync();
             // 反序列化字符串内容为实例化类型
-            TResponse responseMessage = JsonConvert.DeserializeObject<TResponse>(responseContent);
-            return responseMessage;
+            return JsonConvert.DeserializeObject<TResponse>(responseContent);
         }
 
         /// <summary>

@@ -86,8 +86,7 @@ namespace DranoBex.Runtime.AI.Chat
             response.EnsureSuccessStatusCode();
 
             // 读取返回的 JSON 响应
-            var responseContent = await response.Content.ReadAsStringAsync();
-            return responseContent;
+            return await response.Content.ReadAsStringAsync();
         }
 
 

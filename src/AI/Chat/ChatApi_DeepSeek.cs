@@ -139,7 +139,7 @@ namespace DranoBex.Runtime.AI.Chat
         /// One static buffer shared by every streaming body; each getter clears it first and copies
         /// the result out with ToString.
         /// </summary>
-        static StringBuilder mysb = new StringBuilder();
+        static StringBuilder contentBuilder = new StringBuilder();
 
 
         public delegate Message FormatRequestMessage(ChatSystem.ChatMessage chatMessage);
@@ -226,8 +226,8 @@ namespace DranoBex.Runtime.AI.Chat
             public string GetChoiceContent(int index = 0)
             {
                 // An out-of-range index returns an empty string instead of throwing.
-                if (GetChoiceByIndex(index, out var @choice))
-                    return @choice.Messages.Content;
+                if (GetChoiceByIndex(index, out var choice))
+                    return choice.Messages.Content;
                 return string.Empty;
             }
             /// <summary>
@@ -237,8 +237,8 @@ namespace DranoBex.Runtime.AI.Chat
             /// <returns></returns>
             public string GetChoiceReasoningContent(int index = 0)
             {
-                if (GetChoiceByIndex(index, out var @choice))
-                    return @choice.Messages.ReasoningContent;
+                if (GetChoiceByIndex(index, out var choice))
+                    return choice.Messages.ReasoningContent;
                 return string.Empty;
             }
             /// <summary>
@@ -262,8 +262,8 @@ namespace DranoBex.Runtime.AI.Chat
             }
             public override string ToString()
             {
-                var response = Choices.FirstOrDefault();
-                return $"({ConvertUnix2Date(Created):HH:mm}){response}";
+                var choice = Choices.FirstOrDefault();
+                return $"({ConvertUnix2Date(Created):HH:mm}){choice}";
             }
         }
 
@@ -366,21 +366,21 @@ namespace DranoBex.Runtime.AI.Chat
             public bool HasReasoningContent() => Choices.Any(a => !string.IsNullOrEmpty(a.delta.ReasoningContent));
             public string GetMessageContent(int index = 0)
             {
-                mysb.Clear();
+                contentBuilder.Clear();
                 foreach (var choice in GetMessageByIndex(index))
                 {
-                    mysb.Append(choice.delta.Content);
+                    contentBuilder.Append(choice.delta.Content);
                 }
-                return mysb.ToString();
+                return contentBuilder.ToString();
             }
             public string GetMessageReasoningContent(int index = 0)
             {
-                mysb.Clear();
+                contentBuilder.Clear();
                 foreach (var choice in GetMessageByIndex(index))
                 {
-                    mysb.Append(choice.delta.ReasoningContent);
+                    contentBuilder.Append(choice.delta.ReasoningContent);
                 }
-                return mysb.ToString();
+                return contentBuilder.ToString();
             }
             /// <summary>
             /// Yields the run of deltas for one choice index. Deltas with Index &lt; 0 always pass.

@@ -33,7 +33,7 @@ namespace DranoBex.Runtime.Net
         /// <summary>
         /// Holds only the most recent accepted client, so sending goes to that one client.
         /// </summary>
-        Socket socketSend;
+        Socket clientSocket;
 
         /// <summary>
         /// 接收发送端线程监听
@@ -47,12 +47,12 @@ namespace DranoBex.Runtime.Net
                 while (true)
                 {
                     // Blocks until a client connects; each client gets its own receive thread.
-                    socketSend = socket.Accept();
-                    ShowMsg(socketSend.RemoteEndPoint.ToString() + "连接成功"); // 显示连接成功
+                    clientSocket = socket.Accept();
+                    ShowMsg(clientSocket.RemoteEndPoint.ToString() + "连接成功"); // 显示连接成功
                     // 每当建立一个连接都开启一个线程周期监听数据接收
                     Thread t = new Thread(Recive);
                     t.IsBackground = true;
-                    t.Start(socketSend);
+                    t.Start(clientSocket);
                 }
             }
             catch
@@ -75,18 +75,18 @@ namespace DranoBex.Runtime.Net
                 {
                     // A fresh 2 MB buffer is allocated on every read.
                     byte[] buffer = new byte[1024 * 1024 * 2]; // 开启接收区域
-                    int r = socket.Receive(buffer); //数据转入数据区
+                    int length = socket.Receive(buffer); //数据转入数据区
                     // Zero bytes means the client closed the connection.
-                    if (r == 0)
+                    if (length == 0)
                     {
                         break;
                     }
 
-                    string str = Encoding.UTF8.GetString(buffer, 0, r);
+                    string message = Encoding.UTF8.GetString(buffer, 0, length);
 
                     // RemoteEndPoint may throw once the socket is disposed; the catch below ends
                     // the loop.
-                    ShowMsg(socket.RemoteEndPoint?.ToString() + ":" + str);
+                    ShowMsg(socket.RemoteEndPoint?.ToString() + ":" + message);
                 }
                 catch
                 {
@@ -99,11 +99,11 @@ namespace DranoBex.Runtime.Net
         {
         }
 
-        void btnSend_Click(string message)
+        void SendToClient(string message)
         {
-            byte[] Buffer = Encoding.UTF8.GetBytes(message);
+            byte[] buffer = Encoding.UTF8.GetBytes(message);
 
-            socketSend.Send(Buffer);
+            clientSocket.Send(buffer);
         }
     }
 }

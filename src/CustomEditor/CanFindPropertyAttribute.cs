@@ -52,9 +52,9 @@ namespace DranoBex.Runtime.CustomEditor
                 .SelectMany(t => t.GetFields())
                 //取出所有经过检查的CanFindPropertyAttribute特性实例
                 //通过都进元组里返回
-                .Select(t => (t, t.GetCustomAttributes(selfType, false).FirstOrDefault() as CanFindPropertyAttribute))
+                .Select(field => (field, field.GetCustomAttributes(selfType, false).FirstOrDefault() as CanFindPropertyAttribute))
                 //被返回后满足特性不为空
-                .Where(t => t.Item2 != null);
+                .Where(pair => pair.Item2 != null);
 
             // Entries are keyed by tag, as the constructor registers them; a later field with the
             // same tag replaces the earlier one.

@@ -15,12 +15,12 @@ namespace DranoBex.Runtime.Debuger
         /// <summary>A box of the given half extents, turned by orientation.</summary>
         public static void DrawBoxHF(Vector3 center, Quaternion orientation, Vector3 halfExtents, Color color, float duration = 0f)
         {
-            var c = new Vector3[8];
+            var corners = new Vector3[8];
             for (int i = 0; i < 8; i++)
-                c[i] = center + orientation * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x, (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z);
+                corners[i] = center + orientation * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x, (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z);
             for (int i = 0; i < 8; i++)
                 for (int bit = 1; bit < 8; bit <<= 1)
-                    if ((i & bit) == 0) DebugDrawLine(c[i], c[i | bit], color, duration);
+                    if ((i & bit) == 0) DebugDrawLine(corners[i], corners[i | bit], color, duration);
         }
         public static void DrawBox(Vector3 center, Vector3 size, Color? color = null, float duration = 0f)
             => DrawBoxHF(center, Quaternion.identity, size * 0.5f, color ?? Color.white, duration);

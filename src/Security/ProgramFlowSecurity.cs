@@ -86,7 +86,7 @@ namespace DranoBex.Runtime.Security
             {
                 // Equality compares only the delegate, so Remove can match a stored entry using a
                 // fresh wrapper.
-                if (obj is DelegateExtensibleFlag a) return a.Event == Event;
+                if (obj is DelegateExtensibleFlag other) return other.Event == Event;
                 return false;
             }
 

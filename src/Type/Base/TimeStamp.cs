@@ -138,12 +138,13 @@ namespace DranoBex.Runtime.Type.Base
         {
             // Restarts the sequence on first use or when this instance's second has passed, so no
             // instance goes on naming with an old stamp.
-            if (TimeFlagsTempStorageStamp != GetUniversalTimeFlag() || !TimeFlagsTempStorageValid)
+            long second = GetUniversalTimeFlag();
+            if (TimeFlagsTempStorageStamp != second || !TimeFlagsTempStorageValid)
             {
                 if (TimeFlagsTempStorageValid) TimeFlagsTempStorage.Dispose();
                 TimeFlagsTempStorage = GetUniversalTimeFlagsNames();
                 TimeFlagsTempStorageValid = true;
-                TimeFlagsTempStorageStamp = GetUniversalTimeFlag();
+                TimeFlagsTempStorageStamp = second;
             }
 
             if (TimeFlagsTempStorage.MoveNext())
